@@ -1,0 +1,71 @@
+using System;
+using System.Linq;
+
+using Velleza;
+using Calrario.Model;
+using Calrario.Net;
+
+
+
+namespace Taltetro {
+  public class CreateTableDialog : Velleza.Group2D ,Velleza.IBindingContext
+  {
+    public static Binding Preferences = new Binding( typeof( UserPreferences ) );
+    public Binding Flags = new Binding( typeof( TableFlags ) );
+    public Binding Bet = new Binding();
+    public Binding LobbyMin = new Binding();
+    public Binding LobbyRange = new Binding();
+    public Velleza.ScrollBar SCROLLBAR;
+
+    public override void Init()
+    {
+      base.Init();
+      TableFlags.Init( UserPreferences.LastTableFlags );
+      LobbyMin.Value = GlobalModel.lobbyParams.ToLong( "minBet" );
+      LobbyRange.Value = GlobalModel.lobbyParams.ToLong( "maxBet" );
+      // Waits 1 ms so the scrollbar is set after layout. Its ratio is at least 0.5.
+      Timer.delay( () => {
+        if( SCROLLBAR != null ) {
+          SCROLLBAR.Ratio = Math.Max( UserPreferences.LastTablePercent, 0.5f );
+        }
+      }, 1 );
+    }
+
+    /// <summary>
+    /// Bits match TableFlags: Fast 4, Versus 2, Revenge 1; all three set gives 7.
+    /// </summary>
+    public int getFlags()
+    {
+      var flag = 0;
+      if( TableFlags.Fast ) {
+        flag |= 4;
+      }
+      if( TableFlags.Versus ) {
+        flag |= 2;
+      }
+      if( TableFlags.Revenge ) {
+        flag |= 1;
+      }
+      return flag;
+    }
+
+    public void Accept()
+    {
+      // A bet above your money opens the buy-chips dialog and sends nothing.
+      if( (long)Bet.Value > GlobalModel.myMoney ) {
+        Stage2D.I.AddChild( XmlLoader.loadFromAsset( "layout/dialog/buy.chips.xml" ) );
+        return;
+      }
+      Animation = "ShowLoading";
+      var flags = getFlags();
+      GameNetwork.sendCreateTable( GlobalModel.lobbyId, new Dynamic {
+        { "bet", Bet.Value },
+        { "fl", flags }
+      } );
+      UserPreferences.LastTableFlags = getFlags();
+      if( SCROLLBAR != null ) {
+        UserPreferences.LastTablePercent = SCROLLBAR.Ratio;
+      }
+    }
+  }
+}

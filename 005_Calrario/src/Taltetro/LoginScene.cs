@@ -1,0 +1,11 @@
+using Velleza;
+using Velleza.TypeExtensions;
+
+namespace Taltetro {
+  public class LoginScene : Velleza.Scene2D ,Velleza.IBindingContext {
+    /// <summary>
+    /// True when a login type was stored earlier.
+    /// </summary>
+    public Binding HasLastLogin = new Binding( (int)Calrario.Model.UserPreferences.LastLoginType > 0 );
+  }
+}

@@ -1,0 +1,123 @@
+using Velleza;
+using Velleza.Scene;
+using System.Linq;
+using Calrario;
+using Calrario.Model;
+using Calrario.Module;
+
+namespace Taltetro
+{
+    /// <summary>
+    /// Every Show* path stores NotificationParams and then opens a layout from it. A null parameter
+    /// set opens nothing.
+    /// </summary>
+    public class TaltetroNotification : Calrario.Notification
+    {
+        public static void OpenCustom(int logCode)
+        {
+            Notification.Singleton.ShowCustom(logCode);
+        }
+
+        public override void ShowCustom(Dynamic props, int logCode)
+        {
+            NotificationParams = new Dynamic {
+                ["Type"] = logCode
+            };
+
+            // With props present, the "Gift" value is shown as the nick and the full props are
+            // passed along as well.
+            if (props != null) {
+                NotificationParams.Add("Nick", props.ToString("Gift"));
+                NotificationParams.Add("Params", props);
+            }
+            var param = NotificationParams;
+            OpenNotification(param);
+        }
+
+        public override void ShowCustom(int logCode)
+        {
+            NotificationParams = new Dynamic {
+                ["Type"] = logCode
+            };
+            var param = NotificationParams;
+            OpenNotification(param);
+        }
+
+        public override void ShowError(Dynamic props)
+        {
+            // Only these Type codes raise an error notice; any other code is dropped silently.
+            var restrictedList = new[] { 1, 3, 9, 100, 101, 102 };
+            if (!restrictedList.Contains(props.ToInt("Type")))
+                return;
+
+            base.ShowError(props);
+            var param = NotificationParams;
+            OpenNotification(param);
+        }
+
+        public override void ShowFriend(Dynamic props, object obj) {
+            // Friend notices and game invites appear only while the lobby scene is current.
+            if (!(Scene2D.currentScene is LobbyScene))
+                return;
+
+            base.ShowFriend(props, obj);
+            var param = NotificationParams;
+
+            if (NotificationParams != null) {
+                NotificationParams["FacebookId"] = (obj as FriendModel).FacebookId;
+            }
+
+            OpenNotification(param);
+        }
+
+        public override void ShowInvite(object obj) {
+
+            if (!(Scene2D.currentScene is LobbyScene) || !UserPreferences.GameInvite)
+                return;
+
+            base.ShowInvite(obj);
+
+            // The lobby key is the part of "loc" before the first '/'. Turkish uses "name"; other
+            // locales use "name_" plus the locale code from params.
+            var lobbyinfo = GlobalModel.getLobbyInfo(obj.ToString("loc").Split('/')[0]);
+            NotificationParams["LobbyName"] = Locale.Current != "tr" ? lobbyinfo.ToDynamic("params").ToString("name_" + Locale.Current) : (lobbyinfo != null ? lobbyinfo.ToString("name") : null);
+            NotificationParams["Flags"] = obj.ToInt("fl");
+            NotificationParams["Bonus"] = obj.ToInt("bonus");
+            NotificationParams["FacebookId"] = obj.ToLong("faceId");
+
+            var param = NotificationParams;
+            OpenNotification(param);
+        }
+        
+        public override void ShowInformation(Dynamic props) {
+            base.ShowInformation(props);
+            var param = NotificationParams;
+
+            // The current notice is closed first, and the new layout is added 50 ms later so the
+            // close animation can start before it.
+            Stage2D.I.Animation = "Information:Close";
+            Timer.delay(()=> {
+                var sprite = XmlLoader.loadFromAsset<NotificationModule>("layout/information.xml");  
+                sprite.SetInfo(param);
+                Stage2D.I.AddChild(sprite);
+            }, 50);
+        }
+
+        /// <summary>
+        /// The 50 ms delay lets "Notification:Close" start on the old notice before the new one is
+        /// added to the scene.
+        /// </summary>
+        private void OpenNotification(Dynamic param)
+        {
+            if (param == null)
+                return;
+            
+            Scene2D.currentScene.Animation = "Notification:Close";
+            Timer.delay(()=> {
+                NotificationModule sprite = XmlLoader.loadFromAsset<NotificationModule>("layout/notification.xml");
+                sprite.SetInfo(param);
+                Scene2D.currentScene.AddChild(sprite);
+            }, 50);
+        }
+    }
+}

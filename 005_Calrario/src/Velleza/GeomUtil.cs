@@ -1,0 +1,12 @@
+namespace Velleza
+{
+    public class GeomUtil
+    {
+        /// <summary>
+        /// Has no members.
+        /// </summary>
+        public GeomUtil()
+        {
+        }
+    }
+}

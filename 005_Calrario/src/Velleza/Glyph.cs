@@ -1,0 +1,38 @@
+namespace Velleza
+{
+    public class Glyph
+    {
+        public Texture2D texture;
+        public float width;
+        public int code;
+        public float advance;
+        public float leftSideBearing;
+        public int nativeCode;
+
+        public Glyph(Texture2D texture, float width, float advance, int code)
+        {
+            this.texture = texture;
+            this.width = width;
+            this.code = code;
+            this.advance = advance;
+            this.leftSideBearing = 0;
+        }
+
+        /// <summary>
+        /// Clones the texture region so the parent glyph is not changed; only the side bearing is
+        /// rounded to whole pixels.
+        /// </summary>
+        public Glyph getScaled(float scale)
+        {
+            var ret = texture.clone();
+            ret.drawWidth = texture.drawWidth*scale;
+            ret.drawHeight = texture.drawHeight*scale;
+            ret.drawX = texture.drawX*scale;
+            ret.drawY = texture.drawY*scale;
+            ret.width = texture.width*scale;
+            ret.height = texture.height*scale;
+            return new Glyph(ret, width * scale, advance * scale, this.code) { leftSideBearing = Mathf.Round(leftSideBearing * scale) };
+        }
+
+    }
+}
