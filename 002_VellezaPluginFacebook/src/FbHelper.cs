@@ -16,23 +16,32 @@ using Xamarin.Facebook.Share.Model;
 
 namespace Velleza.Plugin.Facebook
 {
+    /// <summary>
+    /// Numeric values: Success 1, CancelledByUser 0, SignInError -1.
+    /// </summary>
+    public enum ResponseType
+    {
+        Success = 1,
+        CancelledByUser = 0,
+        SignInError = -1,
+    }
+
+    /// <summary>
+    /// How a login ended; Exception is the SDK's error for SignInError, when it gave one.
+    /// </summary>
+    public class LoginResponse
+    {
+        public LoginResponse(ResponseType response, Exception exception = null) { Response = response; Exception = exception; }
+        public ResponseType Response { get; }
+        public Exception Exception { get; }
+    }
+
     public static class FbHelper
     {
-
-        /// <summary>
-        /// Numeric values: Success 1, Cancel 0, Error -1.
-        /// </summary>
-        public enum ResponseType
-        {
-            Success = 1,
-            Cancel = 0,
-            Error = -1,
-        }
-
         private static FacebookCallback<LoginResult> _loginCallback = null;
         private static ICallbackManager _callbackManager;
         private static Activity _currentActivity;
-        private static TaskCompletionSource<ResponseType> _loginTaskSource;
+        private static TaskCompletionSource<LoginResponse> _loginTaskSource;
         private static bool _initalized = false;
         private static bool _saveInstallSource = false;
 
@@ -65,16 +74,16 @@ namespace Velleza.Plugin.Facebook
                     if (_loginTaskSource != null)
                     {
                         // The token is read from the SDK's current access token rather than from
-                        // loginResult; a null token is reported as Error even though the SDK
+                        // loginResult; a null token is reported as SignInError even though the SDK
                         // called success.
                         Token = AccessToken.CurrentAccessToken.Token;
                         if (Token != null)
                         {
-                            _loginTaskSource.TrySetResult(ResponseType.Success);
+                            _loginTaskSource.TrySetResult(new LoginResponse(ResponseType.Success));
                         }
                         else
                         {
-                            _loginTaskSource.TrySetResult(ResponseType.Error);
+                            _loginTaskSource.TrySetResult(new LoginResponse(ResponseType.SignInError));
                         }
                     }
                 },
@@ -83,7 +92,7 @@ namespace Velleza.Plugin.Facebook
                 {
                     if (_loginTaskSource != null)
                     {
-                        _loginTaskSource.TrySetResult(ResponseType.Cancel);
+                        _loginTaskSource.TrySetResult(new LoginResponse(ResponseType.CancelledByUser));
                     }
                 },
 
@@ -91,7 +100,7 @@ namespace Velleza.Plugin.Facebook
                 {
                     if (_loginTaskSource != null)
                     {
-                        _loginTaskSource.TrySetResult(ResponseType.Error);
+                        _loginTaskSource.TrySetResult(new LoginResponse(ResponseType.SignInError, loginError));
                     }
                 }
             };
@@ -120,11 +129,11 @@ namespace Velleza.Plugin.Facebook
         // Call this when the user requests logging in.
         // Logging in will prompt the user for permissions, which is also done via a callback.
         // https://developers.facebook.com/docs/unity/reference/current/FB.LogInWithReadPermissions
-        public static Task<ResponseType> Login(string[] permissions)
+        public static Task<LoginResponse> Login(string[] permissions)
         {
             // Each call replaces the shared task source, so the login callbacks only ever complete
             // the most recent Login task; an earlier task still waiting gets no result from them.
-            _loginTaskSource = new TaskCompletionSource<ResponseType>();
+            _loginTaskSource = new TaskCompletionSource<LoginResponse>();
 
             // RunOnUiThread invokes a user defined runnable on the UI thread.
             _currentActivity.RunOnUiThread(() =>
@@ -134,8 +143,8 @@ namespace Velleza.Plugin.Facebook
                 {
                     Token = AccessToken.CurrentAccessToken.Token;
                     // Same outcome mapping as the login callback: a missing token string counts as
-                    // Error.
-                    _loginTaskSource.TrySetResult((Token != null) ? ResponseType.Success : ResponseType.Error);
+                    // SignInError.
+                    _loginTaskSource.TrySetResult(new LoginResponse((Token != null) ? ResponseType.Success : ResponseType.SignInError));
                     return;
                 }
 

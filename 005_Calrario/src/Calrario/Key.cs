@@ -69,7 +69,7 @@ namespace Calrario {
 			var buildName = "35" + (board.Length % 10) + (brand.Length % 10) + (cpu_abi.Length % 10) + (device.Length % 10) + (display.Length % 10) + (host.Length % 10) + (buildID.Length % 10) + (manufacturer.Length % 10) + (model.Length % 10) + (product.Length % 10) + (tags.Length % 10) + (type.Length % 10) + (user.Length % 10);
 			string android_id = Settings.Secure.GetString (GameActivity.I.ContentResolver, Settings.Secure.AndroidId);
 
-			WifiManager wifiManager = (WifiManager)GameActivity.I.GetSystemService (Context.WifiService);
+			WifiManager wifiManager = (WifiManager)GameActivity.I.GetSystemService (Android.Content.Context.WifiService);
 			string wifi_address = wifiManager.ConnectionInfo.MacAddress;
 
 			// Null parts concatenate as empty strings, so a missing serial or MAC still yields a

@@ -1,0 +1,36 @@
+// Stand-in for Android.Provider, Android.Text, Android.Views, and the namespaces the code only names in usings.
+namespace Android.Provider
+{
+    public static class Settings
+    {
+        public static class Secure
+        {
+            public const string AndroidId = "android_id";
+
+            /// <summary>The Android id is a stable value made from this machine's name.</summary>
+            public static string GetString(Android.Content.ContentResolver resolver, string name) =>
+                name == AndroidId ? System.Convert.ToHexString(System.Security.Cryptography.MD5.HashData(System.Text.Encoding.UTF8.GetBytes(System.Environment.MachineName))).Substring(0, 16).ToLowerInvariant() : null;
+        }
+    }
+}
+
+namespace Android.Text
+{
+    public class ClipboardManager
+    {
+        public string Text { get; set; }
+    }
+}
+
+namespace Android.Views
+{
+    public class View
+    {
+        public bool KeepScreenOn { get; set; }
+    }
+}
+
+namespace Android.Media { class Unused { } }
+namespace Android.Util { class Unused { } }
+namespace Android.Widget { class Unused { } }
+namespace Android.Print.Pdf { class Unused { } }

@@ -1,0 +1,25 @@
+// Stand-in for the AppCenter crash-report plugin: a reported error is printed as one line on stderr.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Velleza.Plugin.AppCenter
+{
+    /// <summary>
+    /// Error reports sent with their properties.
+    /// </summary>
+    public static class Logger
+    {
+        public static void LogError(Exception exception, Dictionary<string, string> properties)
+        {
+            var line = exception.GetType().Name + ": " + exception.Message + "; "
+                + string.Join(", ", properties.Select(p => p.Key + p.Value));
+            Console.Error.WriteLine("appcenter error " + line.Replace("\r", "").Replace("\n", " "));
+        }
+    }
+}
+
+// Imported by two game files; nothing in it is used.
+namespace Velleza.Plugin.IronSource
+{
+}
