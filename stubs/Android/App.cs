@@ -52,6 +52,8 @@ namespace Android.App
         protected virtual void OnPause() { }
         protected virtual void OnDestroy() { }
         public virtual void OnBackPressed() { }
+        public virtual bool DispatchTouchEvent(Android.Views.MotionEvent ev) => false;
+        public virtual bool DispatchKeyEvent(Android.Views.KeyEvent e) => false;
 
         public void SetContentView(int layoutResID) => ContentView = layoutResID;
 

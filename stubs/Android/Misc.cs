@@ -28,6 +28,46 @@ namespace Android.Views
     {
         public bool KeepScreenOn { get; set; }
     }
+
+    public enum MotionEventActions
+    {
+        Down = 0,
+        Up = 1,
+        Move = 2,
+    }
+
+    /// <summary>One touch of the primary pointer, in screen pixels.</summary>
+    public class MotionEvent
+    {
+        float x, y;
+
+        public MotionEventActions Action { get; private set; }
+
+        public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState) =>
+            new MotionEvent { Action = action, x = x, y = y };
+
+        public float GetX() => x;
+        public float GetY() => y;
+    }
+
+    public enum KeyEventActions
+    {
+        Down = 0,
+        Up = 1,
+    }
+
+    /// <summary>One key of a hardware keyboard, with the character it types.</summary>
+    public class KeyEvent
+    {
+        public KeyEvent(KeyEventActions action, int unicodeChar)
+        {
+            Action = action;
+            UnicodeChar = unicodeChar;
+        }
+
+        public KeyEventActions Action { get; }
+        public int UnicodeChar { get; }
+    }
 }
 
 namespace Android.Media { class Unused { } }

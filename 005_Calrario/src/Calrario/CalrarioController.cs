@@ -115,6 +115,12 @@ namespace Calrario {
         public virtual void RefreshBonus(string bonusId, BonusClaimInfo claimInfo = null) {
             Binding.DispatchByTag("bonusinfo:" + bonusId, claimInfo);
         }
+        /// <summary>
+        /// Dispatches value to the league tag, for example "LeagueModule:MyScore".
+        /// </summary>
+        public virtual void RefreshLeagueInfo(string tag, object value) {
+            Binding.DispatchByTag(tag, value);
+        }
         public virtual void receiveMission(Dynamic missions) {}
         public virtual void RefreshSpinBonus(Dynamic spinInfo) {}
         #endregion

@@ -1,7 +1,6 @@
 using System;
 using Calrario.Net;
 using Calrario.Model;
-using Calrario.Net.Connection;
 using Android.App;
 using Android.Content;
 using Android.OS;

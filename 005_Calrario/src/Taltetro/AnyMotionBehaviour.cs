@@ -13,7 +13,7 @@ namespace Taltetro {
 		public float RotationSpeed =  0;
 		public float MoveStart = float.MaxValue;
 		public float MoveSpeed = 0;
-		public float MoveDirection = Util.Random.Float( 0.0f, 360 );
+		public float MoveDirection = Velleza.Util.Random.Float( 0.0f, 360 );
 		public float MoveSize = 0;
 		public float AlphaSpeed = 0;
 		public float AlphaSize = 0;
@@ -22,8 +22,8 @@ namespace Taltetro {
 
 		public override void Init() {
 			base.Init();
-			if( ScaleStart == float.MaxValue) ScaleStart = Util.Random.Float( 0, 360 );
-			if( MoveStart  == float.MaxValue) MoveStart  = Util.Random.Float( 0, 360 );
+			if( ScaleStart == float.MaxValue) ScaleStart = Velleza.Util.Random.Float( 0, 360 );
+			if( MoveStart  == float.MaxValue) MoveStart  = Velleza.Util.Random.Float( 0, 360 );
 		}
 
 		public override bool Update( float time ) {

@@ -1,7 +1,6 @@
 using System;
 
 using Velleza;
-using Velleza.TypeExtensions;
 
 using Calrario.Model;
 using Calrario.Net;

@@ -26,7 +26,7 @@ namespace Taltetro
     public void Process( int step )
     {
       Step.Value = step;
-      Keyboard.Type = step == 0 ? KeyboardType.Ascii : KeyboardType.Default;
+      Keyboard.Type = step == 0 ? KeyboardType.Email : KeyboardType.Normal;
       Keyboard.PlaceHolder = step == 0 ? "e-posta" : "mesaj";
       Keyboard.Show( () => {
         // Only the email step is checked; the message step callback does nothing.

@@ -1,5 +1,4 @@
 using Velleza;
-using Velleza.TypeExtensions;
 using Calrario.Net;
 
 

@@ -1,5 +1,4 @@
 using Velleza;
-using Velleza.TypeExtensions;
 
 namespace Taltetro {
   public class LoginScene : Velleza.Scene2D ,Velleza.IBindingContext {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Calrario;
 using Velleza;
-using Taltetro.Table.StoneLayer;
+using static Taltetro.Table.StoneLayer;
 
 namespace Taltetro
 {
@@ -17,8 +17,8 @@ namespace Taltetro
         {
             var screenName = "SortClick";
             var param = new Dictionary<string, string>();
-            // Only SortType.Pair sends "Seri"; every other sort type sends "Cift".
-            param.Add("Type", type == SortType.Pair ? "Seri" : "Cift");
+            // Only SortType.SERI sends "Seri"; every other sort type sends "Cift".
+            param.Add("Type", type == SortType.SERI ? "Seri" : "Cift");
             LogAppCenterEvent(screenName, param);
         }
 

@@ -3,7 +3,6 @@ using Calrario.Module;
 using Calrario;
 using Calrario.Model;
 using Calrario.Net;
-using Taltetro.Locale.Cdata;
 using Taltetro.Tools;
 using Taltetro.ui;
 

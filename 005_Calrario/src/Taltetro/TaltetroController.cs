@@ -7,7 +7,6 @@ using Calrario.Net;
 using Calrario.Module;
 
 using Velleza;
-using Velleza.TypeExtensions;
 using Taltetro.model;
 
 namespace Taltetro
@@ -114,9 +113,9 @@ namespace Taltetro
         {
             var ts = Velleza.Scene2D.currentScene as Table.TableScene;
             if( ts != null ) {
-                // Your own seat logs without a name and as Normal; others log as Important.
+                // Your own seat logs without a name as GostergeSelf; others log as GostergeThem.
                 var playerName = seat == GlobalModel.tableModel.mySeat ? null : GlobalModel.tableModel.seats[ seat ].ToString( "name" );
-                var type = playerName == null ? GameLog.Normal : GameLog.Important;
+                var type = playerName == null ? GameLog.GostergeSelf : GameLog.GostergeThem;
                 ts.GameLog( type, playerName );
                 ts.GostergeAction( seat );
                 ts.Refresh( true );
@@ -236,7 +235,7 @@ namespace Taltetro
             // A disconnect this client started itself shows no dialog. Any other one also empties
             // the lobby list.
             if( !GameNetwork.I.selfKilled ) {
-                Connection.Open( isKilled ? LoginError.GameserverKill : LoginError.GameserverDc );
+                Connection.Open( isKilled ? LoginError.NetworkKilled : LoginError.GameserverDc );
                 Velleza.Binding.DispatchByTag( "LobbyListModule:LobbyList", new List<object>() );
             }
         }

@@ -4,13 +4,9 @@ using System.Linq;
 using Calrario;
 using Calrario.Model;
 using Calrario.Net;
-using Calrario.Zone;
 using Velleza;
-using Taltetro.Model;
 using Debug = Velleza.Debug;
-using Taltetro.Locale.Cdata;
 using Taltetro.Table;
-using Calrario.Model.Extension;
 
 namespace Taltetro
 {

@@ -39,9 +39,9 @@ namespace Calrario.Module
 			Analytics.Singleton.TrackLoginIntent(type);
 			Auth.Login(type, (response) => {
                 _response = response;
-                // A null response counts as Failed; otherwise the server error code maps straight
+                // A null response counts as WebserverError; otherwise the server error code maps straight
                 // onto LoginError.
-                var err = response == null ? LoginError.Failed : (LoginError)response.ErrorCode;
+                var err = response == null ? LoginError.WebserverError : (LoginError)response.ErrorCode;
                 if (response != null)
                     BanDuration = response.BanDuration;
                 ErrorCode = (int)err;

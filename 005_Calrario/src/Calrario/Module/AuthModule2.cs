@@ -2,7 +2,6 @@ using Velleza;
 using Velleza.Plugin.FireBase;
 using Calrario.Model;
 using Calrario.Net;
-using Calrario.Util;
 using System;
 using System.Collections.Generic;
 
@@ -111,7 +110,7 @@ namespace Calrario.Module
         public void Reconnect()
         {
             // Nothing happens if no login type has been stored yet.
-            if (UserPreferences.LastLoginType == LoginType.Unset)
+            if (UserPreferences.LastLoginType == LoginType.None)
                 return;
             Login(UserPreferences.LastLoginType);
         }

@@ -209,11 +209,11 @@ namespace Calrario.Module
 		private void CheckXML(string response, int offerId, bool isAuto = false, string source = "AutoShow")
 		{
 			// A body that parses to -1 is the error signal: the queue is dropped and the failure
-			// is reported under the Default show type.
+			// is reported under the Fail show type.
 			if (response.ToInt() == -1)
 			{
 				XmlLoadError();
-				SendAnalytics(offerId, (int)OfferShowType.Default);
+				SendAnalytics(offerId, (int)OfferShowType.Fail);
 				return;
 			}
 			try
@@ -222,7 +222,7 @@ namespace Calrario.Module
 				if (obj == null)
 				{
 					XmlLoadError();
-					SendAnalytics(offerId, (int)OfferShowType.Default);
+					SendAnalytics(offerId, (int)OfferShowType.Fail);
 					return;
 				}
 				var timer = obj.GetChildByNameRecursive<TimerSprite>("OFFERTIMER");
@@ -261,13 +261,13 @@ namespace Calrario.Module
 				}
 
 				Scene2D.currentScene.AddChild(obj);
-				SendAnalytics(offerId, isAuto ? (int)OfferShowType.AutoShow : (int)OfferShowType.Manual);
+				SendAnalytics(offerId, isAuto ? (int)OfferShowType.AutoShow : (int)OfferShowType.LobbyClick);
 
 			}
 			catch (Exception ex)
 			{
 				XmlLoadError();
-				SendAnalytics(offerId, (int)OfferShowType.Default);
+				SendAnalytics(offerId, (int)OfferShowType.Fail);
 				Analytics.Singleton.LogError(ex);
 			}
 		}

@@ -1,4 +1,5 @@
 using Calrario.Model;
+using Calrario.Net;
 using Velleza;
 using System;
 using System.Collections.Generic;

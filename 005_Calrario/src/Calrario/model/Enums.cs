@@ -85,10 +85,12 @@ namespace Calrario.Model
     }
 
     /// <summary>
-    /// Login failure codes are negative; the gaps in numbering are values not listed here.
+    /// Login failure codes are negative and 0 is success; the gaps in numbering are values not
+    /// listed here.
     /// </summary>
     public enum LoginError
     {
+        Success = 0,
         UnexpectedError = -1,
         Banned = -3,
         OldVersion = -4,
@@ -99,6 +101,8 @@ namespace Calrario.Model
         NotRegistered = -14,
         CancelFbLogin = -15,
         InternetFilter = -17,
+        ErrorLocation = -18,
+        ErrorVpn = -19,
         InvalidAppleLogin = -21,
         TooManyNewAccounts = -22,
     }

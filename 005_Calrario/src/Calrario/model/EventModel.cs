@@ -242,13 +242,6 @@ namespace Calrario.Model
 
     public class BonusModel
     {
-        public enum BonusType
-        {
-            Soon, 
-            Interval,
-            PlayCount,
-            Entrance
-        }
         /// <summary>
         /// Set by UpdateSelf so only one BonusCheck is sent; nothing shown here clears it.
         /// </summary>

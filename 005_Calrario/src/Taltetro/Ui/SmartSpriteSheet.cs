@@ -28,7 +28,7 @@ namespace Taltetro.Ui
             base.Init();
             
             // Index -1 picks a random start frame; any other value is kept.
-            Index = Index == -1 ? Util.Random.Int(Start,Start+Count) : Index;
+            Index = Index == -1 ? Velleza.Util.Random.Int(Start,Start+Count) : Index;
             _currentIndex = Index;
             _img = Parent as Image;
             _img.Src = $"{ImageName}{Index}";

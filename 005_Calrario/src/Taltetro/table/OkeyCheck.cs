@@ -83,9 +83,8 @@ namespace Taltetro.table
                     }
 
                     if (k - i != step * (next - original)) {
-                        // One break is allowed only at the end: a 0 stone after a 12, a joker, or
-                        // the okey stone.
-                        return k == j && next % 13 == 0 && ((myStones[k-1] % 13 == 12) || (myStones[k-1] == JOKER) || (myStones[k-1] == okey));
+                        // One break is allowed only at the end: a 0 stone after a 12 or a joker.
+                        return k == j && next % 13 == 0 && ((myStones[k-1] % 13 == 12) || (myStones[k-1] == JOKER));
                     }
                 }
             }

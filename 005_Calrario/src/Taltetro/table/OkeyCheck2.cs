@@ -221,8 +221,8 @@ namespace Taltetro.table
 			{
 				return true;
 			}
-			// A set holds at most four real tiles, one per colour.
-			if (group.Count > 4)
+			// A set holds at most four tiles, jokers included.
+			if (oldGroup.Count > 4)
 			{
 				return false;
 			}

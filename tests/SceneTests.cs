@@ -1,0 +1,97 @@
+using Velleza;
+using Xunit;
+
+/// <summary>The stage's mapping of screen pixels to design space, and button clicks through it.</summary>
+[Collection("Stage2D")]
+public class SceneTests
+{
+    /// <summary>
+    /// A 3000x1920 screen fits the 1440x960 design at scale 2 (1920 / 960), centred with 60 px
+    /// left over on each side.
+    /// </summary>
+    static void SetupStage()
+    {
+        Stage2D.Setup(new Point2D(1440, 960));
+        Stage2D.I.Resize(3000, 1920);
+    }
+
+    static void Tap(float downX, float downY, float upX, float upY)
+    {
+        Input.dispatchPointer(Input.PointerDown, downX, downY);
+        Input.dispatchPointer(Input.PointerUp, upX, upY);
+    }
+
+    [Fact]
+    public void ButtonClicksOnlyWhenPressedAndReleasedInsideItThroughTheStageScale()
+    {
+        SetupStage();
+        // Design rectangle x 200..300, y 100..150, which is screen x 460..660, y 200..300.
+        var sprite = new UISprite { X = 200, Y = 100, Width = 100, Height = 50 };
+        Stage2D.I.AddChild(sprite);
+        var clicks = 0;
+        sprite.AddBehaviour(new ButtonBehaviour { OnClick = s => clicks++ });
+
+        Tap(480, 220, 640, 290);
+        Assert.Equal(1, clicks);
+
+        // Screen 450 is design 195: left of the button, though inside it if the offset were lost.
+        Tap(450, 220, 450, 220);
+        // Screen 250, 120 is design 95, 60; it would be inside without the scale.
+        Tap(250, 120, 250, 120);
+        // Pressed inside, released outside.
+        Tap(480, 220, 700, 220);
+        Assert.Equal(1, clicks);
+    }
+
+    [Fact]
+    public void PressGoesToTheTopmostSpriteAndBubblesToItsAncestors()
+    {
+        SetupStage();
+        var panel = new Group2D { X = 100, Y = 100, Width = 400, Height = 300 };
+        var under = new UISprite { Width = 100, Height = 100 };
+        var over = new UISprite { Width = 100, Height = 100, Depth = 5 };
+        var hidden = new UISprite { Width = 100, Height = 100, Depth = 9, Visible = false };
+        panel.AddChild(over);
+        panel.AddChild(under);
+        panel.AddChild(hidden);
+        Stage2D.I.AddChild(panel);
+        Sprite2D pressedOnPanel = null, releasedOnPanel = null;
+        panel.OnPointerDown += s => pressedOnPanel = s;
+        panel.OnPointerUp += s => releasedOnPanel = s;
+
+        // Design 110, 110 lies in all three children; the visible one of greatest depth takes it.
+        Tap(60 + 220, 220, 2000, 1500);
+        Assert.Same(over, pressedOnPanel);
+        Assert.Same(over, releasedOnPanel);
+
+        // Design 300, 300 is on the panel only.
+        Tap(60 + 600, 600, 60 + 600, 600);
+        Assert.Same(panel, pressedOnPanel);
+    }
+
+    [Fact]
+    public void GlobalToLocalUndoesLocalToGlobalUnderScaleRotationAndOffset()
+    {
+        SetupStage();
+        var parent = new UISprite { X = 100, Y = 50, Width = 200, Height = 100, PivotX = 0.5f, Scale = 2 };
+        var child = new UISprite { X = 30, Y = 40, Rotation = 30, ScaleX = 0.5f, ScaleY = 3 };
+        parent.AddChild(child);
+        Stage2D.I.AddChild(parent);
+
+        // The parent's top-left is design (100 - 0.5 * 200 * 2, 50) = (-100, 50), which is screen
+        // (60 + 2 * -100, 2 * 50); its local (10, 20) is 2 * 2 = 4 times that far on screen.
+        var corner = parent.LocalToGlobal(10, 20);
+        Assert.Equal(-140 + 40, corner.x, 3);
+        Assert.Equal(100 + 80, corner.y, 3);
+
+        var global = child.LocalToGlobal(7, -11);
+        var back = child.GlobalToLocal(global.x, global.y);
+        Assert.Equal(7, back.x, 3);
+        Assert.Equal(-11, back.y, 3);
+
+        var local = child.GlobalToLocal(1234, 567);
+        var again = child.LocalToGlobal(local.x, local.y);
+        Assert.Equal(1234, again.x, 2);
+        Assert.Equal(567, again.y, 2);
+    }
+}
