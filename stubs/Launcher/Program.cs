@@ -9,6 +9,7 @@ using System.Threading;
 using Android.App;
 using Android.Content;
 using Android.Views;
+using KeyEvent = Android.Views.KeyEvent;
 using Velleza;
 
 /// <summary>

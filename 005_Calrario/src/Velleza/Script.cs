@@ -37,9 +37,10 @@ namespace Velleza
         /// <summary>
         /// Runs statements separated by ';', each a name and arguments separated by spaces. An
         /// argument {Name} or {Name.Member} is read from the binding now. The name is a public
-        /// method of the element or its nearest ancestor that has one (the arguments are converted
-        /// to its parameters, missing ones take their defaults); otherwise a command registered
-        /// with Context, which gets the element as sender and the arguments as an object[].
+        /// method of the element or its nearest ancestor that has one, or Class.Method, a public
+        /// static method of a layout class (the arguments are converted to its parameters, missing
+        /// ones take their defaults); otherwise a command registered with Context, which gets the
+        /// element as sender and the arguments as an object[].
         /// </summary>
         internal static void Run(string script, Sprite2D element, object context)
         {
@@ -54,17 +55,24 @@ namespace Velleza
 
         static bool Call(Sprite2D element, string name, object[] args)
         {
+            var dot = name.IndexOf('.');
+            if (dot > 0)
+                return Invoke(XmlLoader.Class(name.Substring(0, dot)).GetMethod(name.Substring(dot + 1)), null, args);
             for (var sprite = element; sprite != null; sprite = sprite.Parent)
             {
-                var method = sprite.GetType().GetMethods().FirstOrDefault(m => m.Name == name);
-                if (method != null)
-                {
-                    var parameters = method.GetParameters();
-                    method.Invoke(sprite, parameters.Select((p, i) => i < args.Length ? XmlLoader.Convert(args[i], p.ParameterType) : p.DefaultValue).ToArray());
+                if (Invoke(sprite.GetType().GetMethods().FirstOrDefault(m => m.Name == name), sprite, args))
                     return true;
-                }
             }
             return false;
+        }
+
+        static bool Invoke(System.Reflection.MethodInfo method, object target, object[] args)
+        {
+            if (method == null)
+                return false;
+            var parameters = method.GetParameters();
+            method.Invoke(target, parameters.Select((p, i) => i < args.Length ? XmlLoader.Convert(args[i], p.ParameterType) : p.DefaultValue).ToArray());
+            return true;
         }
     }
 }

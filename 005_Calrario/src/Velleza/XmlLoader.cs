@@ -100,7 +100,7 @@ namespace Velleza
             return element;
         }
 
-        static Type Class(string name)
+        internal static Type Class(string name)
         {
             if (_classes == null)
             {
@@ -128,7 +128,7 @@ namespace Velleza
             if (value.StartsWith("{"))
             {
                 var path = value.Trim('{', '}').Split('.');
-                var binding = FindBinding(path[0], element, context);
+                var binding = FindBinding(path[0], element, context) ?? throw new ArgumentException("No Binding field " + path[0] + " for " + element.GetType().Name);
                 binding.AddView(target, bound => SetMember(bound, member, Read(binding.Value, path)));
             }
             else if (member is EventInfo || typeof(Delegate).IsAssignableFrom(MemberType(member)))
@@ -167,16 +167,23 @@ namespace Velleza
                 if (sprite.GetType().GetField(name, Members)?.GetValue(sprite) is Binding binding)
                     return binding;
             }
-            return context?.GetType().GetField(name, Members)?.GetValue(context) as Binding ?? throw new ArgumentException("No Binding field " + name + " for " + element.GetType().Name);
+            return context?.GetType().GetField(name, Members)?.GetValue(context) as Binding;
         }
 
         /// <summary>
-        /// The current value of "{X.Member...}" as seen from element.
+        /// The current value of "{X.Member...}" as seen from element: the binding X, else the plain
+        /// member X of the element or its nearest ancestor that has one (a module's ErrorCode).
         /// </summary>
         internal static object ReadBinding(string expression, Sprite2D element, object context)
         {
             var path = expression.Trim('{', '}').Split('.');
-            return Read(FindBinding(path[0], element, context).Value, path);
+            var binding = FindBinding(path[0], element, context);
+            if (binding != null)
+                return Read(binding.Value, path);
+            var owner = element;
+            while (owner.GetType().GetMember(path[0], MemberTypes.Field | MemberTypes.Property, Members).Length == 0)
+                owner = owner.Parent ?? throw new ArgumentException("No member " + path[0] + " for " + element.GetType().Name);
+            return Read(owner, path.Prepend("").ToArray());
         }
 
         static object Read(object value, string[] path)
