@@ -115,6 +115,9 @@ namespace Velleza
                         if (typeof(Sprite2D).IsAssignableFrom(type) || typeof(Behaviour).IsAssignableFrom(type))
                             _classes.TryAdd(type.Name, type);
                     }
+                    // Other classes come after, for the Class.Method of scripts (GameNetwork.sendJoinLobby).
+                    foreach (var type in assembly.GetExportedTypes())
+                        _classes.TryAdd(type.Name, type);
                 }
             }
             return _classes[name];

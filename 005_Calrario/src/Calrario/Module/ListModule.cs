@@ -15,6 +15,14 @@ namespace Calrario.Module
         public Sprite2D Container = null;
         public string Xml { get; set; }
 
+        /// <summary>
+        /// A plain ListModule in a layout lists what is dispatched to its Tag.
+        /// </summary>
+        public override void Init()
+        {
+            SetupListBinding(Tag);
+        }
+
         internal void SetupListBinding(string tags = null)
         {
             if(Container != null && Xml != null)
