@@ -180,7 +180,7 @@ public class GameConnectionTests
     static readonly Loop loop = new Loop();
 
     /// <summary>Runs game frames until done is true; fails after the given seconds.</summary>
-    static void RunUntil(Func<bool> done, int seconds)
+    internal static void RunUntil(Func<bool> done, int seconds)
     {
         var watch = Stopwatch.StartNew();
         while (!done())
@@ -191,22 +191,22 @@ public class GameConnectionTests
         }
     }
 
-    static T RunUntil<T>(Task<T> task, int seconds)
+    internal static T RunUntil<T>(Task<T> task, int seconds)
     {
         RunUntil(() => task.IsCompleted, seconds);
         return task.Result;
     }
 
-    static TcpListener Listen()
+    internal static TcpListener Listen()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
         return listener;
     }
 
-    static int Port(TcpListener listener) => ((IPEndPoint)listener.LocalEndpoint).Port;
+    internal static int Port(TcpListener listener) => ((IPEndPoint)listener.LocalEndpoint).Port;
 
-    static async Task<Dynamic> ReadPacket(NetworkStream stream)
+    internal static async Task<Dynamic> ReadPacket(NetworkStream stream)
     {
         var header = new byte[2];
         await stream.ReadExactlyAsync(header);
@@ -215,7 +215,7 @@ public class GameConnectionTests
         return (Dynamic)new Codec().decode(new ByteArray(payload));
     }
 
-    static byte[] Frame(Dynamic packet)
+    internal static byte[] Frame(Dynamic packet)
     {
         var bytes = new Codec().encode(packet);
         return bytes.Buffer[..bytes.Length];

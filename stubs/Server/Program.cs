@@ -1,8 +1,9 @@
 // Stand-in for the game server and its HTTP API: answers from a script file and holds no game rules.
 //
-// dotnet run --project stubs/Server -- SCRIPT.json [--http-port N] [--socket-port N]
+// dotnet run --project stubs/Server -- SCRIPT.json [MORE.json ...] [--http-port N] [--socket-port N]
 //
-// The script is JSON:
+// A later script adds to the earlier ones: its HTTP replies win and its socket rules are tried first.
+// A script is JSON:
 //   "httpPort", "socketPort": where it listens on 127.0.0.1 (default 8090 and 8091; the options win).
 //   "http": { "<Method>": reply }. A request's method is the last segment of its path, so the HTTP port
 //       also serves as the http_proxy for the address the game names. A string reply is sent as it is,
@@ -22,16 +23,27 @@ using System.Threading;
 using Calrario.Net;
 using Velleza;
 
-var script = (Dynamic)Json.parse(File.ReadAllText(args[0]));
-int httpPort = script.ContainsKey("httpPort") ? script.ToInt("httpPort") : 8090;
-int socketPort = script.ContainsKey("socketPort") ? script.ToInt("socketPort") : 8091;
-for (int i = 1; i + 1 < args.Length; i += 2)
+int httpPort = 8090, socketPort = 8091;
+var http = new Dynamic();
+var rules = new List<object>();
+for (int i = 0; i < args.Length; i++)
+{
+    if (args[i].StartsWith("--"))
+    {
+        i++;
+        continue;
+    }
+    var script = (Dynamic)Json.parse(File.ReadAllText(args[i]));
+    httpPort = script.ContainsKey("httpPort") ? script.ToInt("httpPort") : httpPort;
+    socketPort = script.ContainsKey("socketPort") ? script.ToInt("socketPort") : socketPort;
+    http.AddAll(script.ToDynamic("http") ?? new Dynamic());
+    rules.InsertRange(0, script.ToList<object>("socket") ?? new List<object>());
+}
+for (int i = 0; i + 1 < args.Length; i++)
 {
     if (args[i] == "--http-port") httpPort = int.Parse(args[i + 1]);
     if (args[i] == "--socket-port") socketPort = int.Parse(args[i + 1]);
 }
-var http = script.ToDynamic("http") ?? new Dynamic();
-var rules = script.ToList<object>("socket") ?? new List<object>();
 
 var httpListener = new TcpListener(IPAddress.Loopback, httpPort);
 var socketListener = new TcpListener(IPAddress.Loopback, socketPort);

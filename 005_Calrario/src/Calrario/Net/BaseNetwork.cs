@@ -68,6 +68,7 @@ namespace Calrario.Net
 		{
 			this.sendPacket(new Dynamic { {"c", BaseNetwork.CMD_KILL} });
 			this.selfKilled = true;
+			this._killed = true;
 			SocialNetwork.I.resetListRequests();
 		}
 

@@ -1,0 +1,90 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Threading;
+using Android.App;
+using Android.Content;
+using Calrario.Model;
+using Calrario.Net;
+using Taltetro;
+using Velleza;
+using Xunit;
+using static GameConnectionTests;
+
+// The game's statics (stage, network, plugins) are shared by every test class.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>The program's start: QuareLinActivity on the Android stand-in, run frame by frame as the launcher does.</summary>
+[Collection("Stage2D")]
+public class StartTests
+{
+    static GameView Start()
+    {
+        Application.SynchronizationContext = null;
+        Application.Context.StartActivity(new Intent(Application.Context, typeof(QuareLinActivity)));
+        var view = GameActivity.I.GameView;
+        view.SurfaceChanged(1440, 960);
+        return view;
+    }
+
+    static void Frames(GameView view, Func<bool> done, int seconds = 5)
+    {
+        var watch = Stopwatch.StartNew();
+        while (!done())
+        {
+            Assert.True(watch.Elapsed.TotalSeconds < seconds, "timed out");
+            view.DrawFrame();
+            Thread.Sleep(1);
+        }
+    }
+
+    [Fact]
+    public void TheLaunchSceneGivesWayToTheLoginSceneAfterSixtyFrames()
+    {
+        var view = Start();
+        Assert.IsType<LaunchScene>(Scene2D.currentScene);
+        for (int i = 0; i < 59; i++)
+            view.DrawFrame();
+        Assert.IsType<LaunchScene>(Scene2D.currentScene);
+        view.DrawFrame();
+        Assert.IsType<LoginScene>(Scene2D.currentScene);
+        Assert.NotNull(Scene2D.currentScene.GetChildByNameRecursive("Guest"));
+    }
+
+    [Fact]
+    public void ALobbyMessageTakesTheGameToTheLobbySceneWithItsTables()
+    {
+        var view = Start();
+        var server = Listen();
+        GlobalModel.gameNetworkParams = new Dynamic
+        {
+            { "host", "127.0.0.1" }, { "port", Port(server).ToString() }, { "session", "s-7" }, { "player", 7 },
+            { "portAlternatives", new List<string> { Port(server).ToString() } }, { "serviceHost", "//start.example" },
+        };
+        GameNetwork.start();
+        try
+        {
+            var accept = server.AcceptTcpClientAsync();
+            Frames(view, () => accept.IsCompleted);
+            using var client = accept.Result;
+            var stream = client.GetStream();
+            stream.Write(Frame(new Dynamic { { "c", 1 }, { "t", 3 }, { "player", new Dynamic { { "id", 7 }, { "name", "Ali" }, { "money", 100000 } } } }));
+            stream.Write(Frame(new Dynamic
+            {
+                { "c", 1 }, { "t", 1 }, { "id", "101" }, { "name", "Rookie" }, { "params", new Dynamic { { "tableListBetRatio", 10 } } },
+                { "l", new List<object> { new Dynamic { { "id", 1 }, { "name", "Table 1" }, { "bet", 100 } } } },
+            }));
+            Frames(view, () => Scene2D.currentScene is LobbyScene);
+            Frames(view, () => Scene2D.currentScene.GetChildByNameRecursive("Tables").GetChildByNameRecursive("Name") != null);
+            Assert.Equal("Table 1", ((Label)Scene2D.currentScene.GetChildByNameRecursive("Tables").GetChildByNameRecursive("Name")).Text);
+            Assert.Equal("101", GlobalModel.lobbyId);
+        }
+        finally
+        {
+            GameNetwork.I._timer.stop();
+            GameNetwork.I.destroy();
+            GameNetwork.I = null;
+            server.Stop();
+        }
+    }
+}
