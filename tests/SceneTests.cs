@@ -94,4 +94,13 @@ public class SceneTests
         Assert.Equal(1234, again.x, 2);
         Assert.Equal(567, again.y, 2);
     }
+
+    [Fact]
+    public void LabelLocaleTextTakesTheCurrentLanguagesTranslationWithItsArguments()
+    {
+        Locale.Init(null, "tr", null);
+        Locale.set("tableSceneLog206", "%%0 sent %%1 a gift");
+        var label = new Label { LocaleText = "Log: {locale:tableSceneLog206|Ali|Ayse}, {locale:missingKey}" };
+        Assert.Equal("Log: Ali sent Ayse a gift, missingKey", label.Text);
+    }
 }
