@@ -23,7 +23,7 @@ using Timer = Velleza.Timer;
 public class AuthTests
 {
     /// <summary>Answers every request with one reply and keeps the last request.</summary>
-    sealed class ApiServer : IDisposable
+    internal sealed class ApiServer : IDisposable
     {
         readonly HttpListener listener = new HttpListener();
         public readonly string Url;

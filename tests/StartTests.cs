@@ -55,6 +55,9 @@ public class StartTests
     public void ALobbyMessageTakesTheGameToTheLobbySceneWithItsTables()
     {
         var view = Start();
+        // The lobby's modules ask the web API for their lists.
+        using var api = new AuthTests.ApiServer(200, "[]");
+        Api.ApiUrl = api.Url;
         var server = Listen();
         GlobalModel.gameNetworkParams = new Dynamic
         {
