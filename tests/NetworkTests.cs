@@ -45,7 +45,8 @@ public class AuthTests
                 {
                     var context = await listener.GetContextAsync();
                     Path = context.Request.HttpMethod + " " + context.Request.Url.AbsolutePath;
-                    Body = (Dynamic)Json.parse(new StreamReader(context.Request.InputStream).ReadToEnd());
+                    var body = new StreamReader(context.Request.InputStream).ReadToEnd();
+                    Body = body.Length > 0 ? Json.parse(body) as Dynamic : null;
                     context.Response.StatusCode = status;
                     var bytes = Encoding.UTF8.GetBytes(reply);
                     context.Response.OutputStream.Write(bytes);

@@ -18,6 +18,8 @@ using static GameConnectionTests;
 [Collection("Stage2D")]
 public class StartTests
 {
+    static readonly AuthTests.ApiServer api = new AuthTests.ApiServer(200, "[]");
+
     static GameView Start()
     {
         Application.SynchronizationContext = null;
@@ -55,8 +57,7 @@ public class StartTests
     public void ALobbyMessageTakesTheGameToTheLobbySceneWithItsTables()
     {
         var view = Start();
-        // The lobby's modules ask the web API for their lists.
-        using var api = new AuthTests.ApiServer(200, "[]");
+        // The lobby's modules ask the web API for their lists, also after the test.
         Api.ApiUrl = api.Url;
         var server = Listen();
         GlobalModel.gameNetworkParams = new Dynamic

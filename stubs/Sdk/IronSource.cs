@@ -29,7 +29,12 @@ namespace Com.Ironsource.Mediationsdk
         public static bool IsRewardedVideoAvailable { get; private set; }
 
         public static void SetUserId(string userId) { }
-        public static void AddImpressionDataListener(ILevelPlayImpressionDataListener listener) => impressionListeners.Add(listener);
+        /// <summary>A listener added again is kept once.</summary>
+        public static void AddImpressionDataListener(ILevelPlayImpressionDataListener listener)
+        {
+            if (!impressionListeners.Contains(listener))
+                impressionListeners.Add(listener);
+        }
         public static void SetLevelPlayRewardedVideoListener(ILevelPlayRewardedVideoListener listener) => rewardedListener = listener;
         public static void SetConsent(bool consent) { }
         public static void SetMetaData(string key, string value) { }
