@@ -22,6 +22,8 @@ public class StartTests
 
     static GameView Start()
     {
+        // A returning player: the language was chosen before.
+        UserPreferences.Language = "tr";
         Application.SynchronizationContext = null;
         Application.Context.StartActivity(new Intent(Application.Context, typeof(QuareLinActivity)));
         var view = GameActivity.I.GameView;

@@ -13,9 +13,11 @@ using KeyEvent = Android.Views.KeyEvent;
 using Velleza;
 
 /// <summary>
-/// Commands, one a line: tap X Y, drag X1 Y1 X2 Y2, type TEXT, back, wait N (frames), dump, quit.
+/// Commands, one a line: tap X Y, drag X1 Y1 X2 Y2, type TEXT, back, push KEY=VALUE... (the user
+/// opens a push notification with that data), wait N (frames), dump, quit.
 /// Each command takes a frame or more; at the end of the input the program quits.
-/// Options: --screen WxH (default 1440x960).
+/// Options: --screen WxH (default 1440x960), --intent URL (the app is started by a link, as
+/// `am start -d URL` does: the game activity, which takes links, starts with it as its data).
 /// </summary>
 static class Launcher
 {
@@ -40,7 +42,11 @@ static class Launcher
         Application.SynchronizationContext = ui;
 
         var launcher = typeof(GameActivity).Assembly.GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
-        Application.Context.StartActivity(new Intent(Application.Context, launcher));
+        var start = new Intent(Application.Context, launcher);
+        int link = Array.IndexOf(args, "--intent");
+        if (link >= 0)
+            start = new Intent(Application.Context, typeof(GameActivity).Assembly.GetTypes().First(t => t.IsSubclassOf(typeof(GameActivity)))).SetData(Android.Net.Uri.Parse(args[link + 1]));
+        Application.Context.StartActivity(start);
 
         var input = new BlockingCollection<string>();
         new Thread(() =>
@@ -93,7 +99,7 @@ static class Launcher
     {
         var words = line.Trim().Split(' ', 2);
         var rest = words.Length > 1 ? words[1] : "";
-        float[] n = words[0] == "type" ? null : rest.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(w => float.Parse(w, CultureInfo.InvariantCulture)).ToArray();
+        float[] n = words[0] == "type" || words[0] == "push" ? null : rest.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(w => float.Parse(w, CultureInfo.InvariantCulture)).ToArray();
         switch (words[0])
         {
             case "tap":
@@ -112,6 +118,9 @@ static class Launcher
                 break;
             case "type":
                 steps.Enqueue(() => Type(rest));
+                break;
+            case "push":
+                steps.Enqueue(() => Com.OneSignal.OneSignal.Current.OpenNotification(rest.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(pair => pair.Split('=', 2)).ToDictionary(pair => pair[0], pair => (object)pair[1])));
                 break;
             case "back":
                 steps.Enqueue(() => Activity.Current?.OnBackPressed());
@@ -158,7 +167,7 @@ static class Launcher
 
     /// <summary>
     /// Prints the stage as the screen shows it: each sprite's class, name, screen position and
-    /// size, visibility and text.
+    /// size, visibility, text and texture.
     /// </summary>
     static void Dump()
     {
@@ -173,7 +182,7 @@ static class Launcher
         shown &= sprite.Visible;
         var topLeft = sprite.LocalToGlobal(0, 0);
         var bottomRight = sprite.LocalToGlobal(sprite.GetNaturalWidth(), sprite.GetNaturalHeight());
-        var text = sprite is Label label ? $" text=\"{label.Text}\"" : "";
+        var text = sprite is Label label ? $" text=\"{label.Text}\"" : sprite is TextureSprite texture ? $" src={texture.Src}" : "";
         Console.WriteLine(FormattableString.Invariant($"{new string(' ', depth * 2)}{sprite.GetType().Name}{(sprite.Name != null ? " name=" + sprite.Name : "")} at=({topLeft.x:0},{topLeft.y:0}) size=({bottomRight.x - topLeft.x:0}x{bottomRight.y - topLeft.y:0}){(shown ? "" : " hidden")}{text}"));
         for (var child = sprite.FirstChild; child != null; child = child.Next)
             Dump(child, depth + 1, shown);

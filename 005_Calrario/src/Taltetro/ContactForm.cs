@@ -5,12 +5,14 @@ using Velleza;
 
 namespace Taltetro
 {
-  public class ContactForm : Velleza.Group2D ,Velleza.IBindingContext
+  /// <summary>
+  /// The contact form typed on the device keyboard: step 0 the e-mail, step 1 the message, which
+  /// ContactUsModule's Mail and Message hold for SendContactForm.
+  /// </summary>
+  public class ContactForm : Calrario.Module.ContactUsModule
   {
     public Action<Sprite2D> OnWrongEmail;
     public Action<Sprite2D> OnStepChange;
-    public Binding Email = new Binding();
-    public Binding Message = new Binding();
     public Binding Step = new Binding();
     /// <summary>
     /// Not anchored, so text only needs to contain an address to pass.
@@ -29,14 +31,17 @@ namespace Taltetro
       Keyboard.Type = step == 0 ? KeyboardType.Email : KeyboardType.Normal;
       Keyboard.PlaceHolder = step == 0 ? "e-posta" : "mesaj";
       Keyboard.Show( () => {
-        // Only the email step is checked; the message step callback does nothing.
+        // Only the email step is checked.
         if( step == 0 ) {
           if( !validEmailRegex.IsMatch( Keyboard.Text ) ) {
             OnWrongEmail?.Invoke((Sprite2D)this);
             return;
           }
-          Email.Value = Keyboard.Text;
+          Mail.Value = Keyboard.Text;
           OnStepChange?.Invoke((Sprite2D)this);
+        }
+        else {
+          Message.Value = Keyboard.Text;
         }
       } );
     }

@@ -21,6 +21,7 @@ namespace Taltetro {
     {
       base.Init();
       TableFlags.Init( UserPreferences.LastTableFlags );
+      Flags.Value = typeof( TableFlags );
       LobbyMin.Value = GlobalModel.lobbyParams.ToLong( "minBet" );
       LobbyRange.Value = GlobalModel.lobbyParams.ToLong( "maxBet" );
       // Waits 1 ms so the scrollbar is set after layout. Its ratio is at least 0.5.
@@ -29,6 +30,16 @@ namespace Taltetro {
           SCROLLBAR.Ratio = Math.Max( UserPreferences.LastTablePercent, 0.5f );
         }
       }, 1 );
+    }
+
+    public override void UpdateBehaviours( float time, bool isParentVisible )
+    {
+      base.UpdateBehaviours( time, isParentVisible );
+      // The bet follows the slider from the lobby's minimum to its maximum, in steps of the
+      // minimum, e.g. min 100, max 1000, 0.5 gives 600.
+      if( SCROLLBAR != null ) {
+        Bet.Value = CreateTable.LobbyBetRound( (long)LobbyMin.Value + ( (long)LobbyRange.Value - (long)LobbyMin.Value ) * SCROLLBAR.Ratio );
+      }
     }
 
     /// <summary>

@@ -30,10 +30,9 @@ namespace Taltetro
 
             CmdScript.Register();
 
-            // Locale starts in Turkish, and the chosen language is then saved to user preferences.
-            Locale.Init(null, "tr", null);
-
-            UserPreferences.Language = Locale.Current;
+            // Locale starts in the saved language, else in Turkish; until one is chosen,
+            // LaunchScene shows the language picker.
+            Locale.Init(UserPreferences.Language, "tr", null);
 
             // Sets up the table controller and model used by the Calrario layer, and must run before
             // any scene needs them.

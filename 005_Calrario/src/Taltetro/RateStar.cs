@@ -89,6 +89,15 @@ namespace Taltetro
             Analytics.Singleton.TrackRateStars("Later", _count.ToString());
         }
 
+        /// <summary>
+        /// Hands the player's answer to Rate: yes opens the store page, no asks again later (30
+        /// days later once a feedback mail was sent).
+        /// </summary>
+        public void RateUs(bool decision, bool isSentEmail = false)
+        {
+            Rate.Singleton.RateUs(decision, "com.example.quarelin2", isSentEmail);
+        }
+
         private void BeforeOpenMailTo()
         {
             Analytics.Singleton.TrackRateStars("Feedback", _count.ToString());
@@ -124,6 +133,7 @@ namespace Taltetro
 
         public override void UpdateBehaviours(float time, bool isParentVisible)
         {
+            base.UpdateBehaviours(time, isParentVisible);
             if (_update)
             {
                 // Maps pointer x to a count clamped to 0..5, 110 px per star. For example, x=0

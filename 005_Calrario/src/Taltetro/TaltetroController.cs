@@ -102,7 +102,7 @@ namespace Taltetro
                 // Rate setup needs both values; if either is missing the rate prompt is not
                 // configured.
                 if( args.ContainsKey( "RFDS" ) && args.ContainsKey( "RSDS" ) ) {
-                    Rate.Singleton.Setup( args.ToInt( "RFDS" ), args.ToInt( "RSDS" ), 7, GlobalModel.myId, IsNewPlayer );
+                    Rate.Singleton.Setup( args.ToInt( "RFDS" ), args.ToInt( "RSDS" ), 7, GlobalModel.myId, GlobalModel.isNewPlayer );
                 }
 
                 GlobalModel.socialModel.setLastPlayed();
@@ -133,6 +133,11 @@ namespace Taltetro
             Dialog.Close<Connection>();
             Velleza.Scene2D.currentScene.Animation = "Scene:Loaded";
             Velleza.Binding.DispatchByTag( "LobbyListModule:LobbyList", GlobalModel.lobbyList );
+        }
+
+        public override void RefreshBlockedFriendList ()
+        {
+            Velleza.Binding.DispatchByTag( BlockedFriendListModule.BlockedFriendListTag, GlobalModel.socialModel.BlockedFriends );
         }
 
         public override void refreshLastPlayedList ()
@@ -238,6 +243,11 @@ namespace Taltetro
                 Connection.Open( isKilled ? LoginError.NetworkKilled : LoginError.GameserverDc );
                 Velleza.Binding.DispatchByTag( "LobbyListModule:LobbyList", new List<object>() );
             }
+        }
+
+        public override void receiveEvent ( List<object> events, long startTime )
+        {
+            _ = EventModel.Setup( events, startTime );
         }
 
         public override void receiveTableInvite ( object source )

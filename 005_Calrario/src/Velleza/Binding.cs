@@ -17,6 +17,7 @@ namespace Velleza
         List<KeyValuePair<WeakReference<object>, Action<object>>> _views = new List<KeyValuePair<WeakReference<object>, Action<object>>>();
 
         object _value;
+        string[] _tags;
 
         /// <summary>
         /// Called after each set as (sender, new value, old value); sender is null. The return
@@ -27,6 +28,7 @@ namespace Velleza
         public Binding(object value = null, params string[] tags)
         {
             _value = value;
+            _tags = tags;
             foreach (var tag in tags)
             {
                 // ListModule passes a null tag when it has none.
@@ -66,6 +68,18 @@ namespace Velleza
         {
             _views.Add(new KeyValuePair<WeakReference<object>, Action<object>>(new WeakReference<object>(target), apply));
             apply(target);
+        }
+
+        /// <summary>
+        /// Stops taking what is dispatched to this binding's tags.
+        /// </summary>
+        internal void Release()
+        {
+            foreach (var tag in _tags)
+            {
+                if (tag != null)
+                    _tagged[tag].RemoveAll(reference => !reference.TryGetTarget(out var binding) || binding == this);
+            }
         }
 
         /// <summary>

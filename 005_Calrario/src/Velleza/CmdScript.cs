@@ -39,7 +39,7 @@ namespace Velleza
             public override void Handle(object sender, object args)
             {
                 var sprite = (Sprite2D)sender;
-                while (sprite.Parent != Stage2D.I && !(sprite.Parent is Scene2D))
+                while (sprite.Parent != null && sprite.Parent != Stage2D.I && !(sprite.Parent is Scene2D))
                     sprite = sprite.Parent;
                 sprite.RemoveSelf();
             }

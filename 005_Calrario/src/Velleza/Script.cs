@@ -39,7 +39,7 @@ namespace Velleza
         /// argument {Name} or {Name.Member} is read from the binding now. The name is a public
         /// method of the element or its nearest ancestor that has one, or Class.Method, a public
         /// static method of a layout class (the arguments are converted to its parameters, missing
-        /// ones take their defaults); otherwise a command registered with Context, which gets the
+        /// ones take their defaults, or null); otherwise a command registered with Context, which gets the
         /// element as sender and the arguments as an object[].
         /// </summary>
         internal static void Run(string script, Sprite2D element, object context)
@@ -71,7 +71,7 @@ namespace Velleza
             if (method == null)
                 return false;
             var parameters = method.GetParameters();
-            method.Invoke(target, parameters.Select((p, i) => i < args.Length ? XmlLoader.Convert(args[i], p.ParameterType) : p.DefaultValue).ToArray());
+            method.Invoke(target, parameters.Select((p, i) => i < args.Length ? XmlLoader.Convert(args[i], p.ParameterType) : p.HasDefaultValue ? p.DefaultValue : XmlLoader.Convert(null, p.ParameterType)).ToArray());
             return true;
         }
     }

@@ -155,6 +155,10 @@ namespace Velleza {
 
 		public virtual void Dispose() {
 			IsDisposed = true;
+			// A disposed sprite's own bindings stop taking what is dispatched to their tags.
+			foreach (var field in GetType().GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance)) {
+				(field.GetValue(this) as Binding)?.Release();
+			}
 			while (FirstBehaviour != null) RemoveBehaviour(FirstBehaviour);
 			for (var child = FirstChild; child != null; child = child.Next) {
 				child.Dispose();

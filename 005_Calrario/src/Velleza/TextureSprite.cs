@@ -4,9 +4,11 @@ namespace Velleza {
 	/// </summary>
 	public class TextureSprite : Sprite2D {
 		Texture2D _texture;
+		string _src;
 
 		public string Src {
-			set { _texture = value != null ? Texture2D.get(value) : null; }
+			get { return _src; }
+			set { _src = value; _texture = value != null ? Texture2D.get(value) : null; }
 		}
 
 		public override float GetNaturalWidth() {

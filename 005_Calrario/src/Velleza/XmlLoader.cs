@@ -68,9 +68,13 @@ namespace Velleza
             // Listed before any Init runs, so that rows an Init adds elsewhere are not initialised twice.
             var sprites = new List<Sprite2D>();
             ChildrenFirst(root, sprites);
+            // A scene is the current one while it initialises, as its sprites look it up there.
+            var previous = Scene2D.currentScene;
+            Scene2D.currentScene = root as Scene2D ?? previous;
             foreach (var sprite in sprites)
                 sprite.Init();
             (root as Scene2D)?.InitCompleted();
+            Scene2D.currentScene = previous;
             return root;
         }
 

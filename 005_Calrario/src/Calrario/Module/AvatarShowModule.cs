@@ -20,7 +20,7 @@ namespace Calrario.Module
 		/// </summary>
 		public async void GetAvatars()
 		{
-			AvatarList = new ListBinding();
+			AvatarList = ListBinding;
 			List<AvatarModel> newAvatarList = await Api.Avatar();
 			ListBinding.Value = newAvatarList;
 

@@ -216,8 +216,7 @@ namespace Calrario.Module
             {
                 StartTransactionModel startResponse = await Api.StartTransaction(productId, GlobalModel.myId, _source, ProductAmount);
 
-                // Returns before the try block, so _makingPurchase stays true and later purchases
-                // on this instance are refused.
+                // Returns inside the try block, so the finally still clears _makingPurchase.
                 if (startResponse == null || !startResponse.Success || startResponse.TransactionId <= 0)
                 {
                     OnPurchaseError?.Invoke(this);

@@ -91,7 +91,8 @@ namespace Taltetro.Ui
 
         public override void UpdateBehaviours(float time, bool isParentVisible)
         {
-            // Updates are throttled by _nextCheckTime, and a seat of -1 stops all updates.
+            base.UpdateBehaviours(time, isParentVisible);
+            // The clock is throttled by _nextCheckTime, and a seat of -1 stops it.
             if (time < _nextCheckTime || MySeat == -1) {
                 return;
             }

@@ -1,0 +1,289 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Sockets;
+using System.Threading;
+using Calrario;
+using Calrario.Model;
+using Calrario.Module;
+using Calrario.Net;
+using Taltetro;
+using Velleza;
+using Xunit;
+using static GameConnectionTests;
+
+/// <summary>Table chat and gifts, invitations, friends and their packets, over a game connection to the test.</summary>
+[Collection("Stage2D")]
+public class SocialTests : IDisposable
+{
+    readonly TcpListener server = Listen();
+    readonly TcpClient client;
+    readonly NetworkStream stream;
+
+    public SocialTests()
+    {
+        CalrarioController.Setup(new TaltetroController(), new TaltetroTableModel());
+        Notification.Setup(new TaltetroNotification());
+        GameActivity.I ??= new GameActivity();
+        Stage2D.Setup(new Point2D(1440, 960));
+        Stage2D.I.Resize(1440, 960);
+        CmdScript.Register();
+        Locale.Current = "en";
+        BlockManager.BlockedIds = new List<float>();
+        GlobalModel.ME = new Dynamic { { "id", 1001 }, { "money", 1000 } };
+        GlobalModel.chatBan = false;
+        GlobalModel.lobbyList = new List<object>
+        {
+            new Dynamic { { "id", "101" }, { "params", new Dynamic { { "freeChat", 0 } } } },
+            new Dynamic { { "id", "102" }, { "params", new Dynamic { { "freeChat", 1 } } } },
+        };
+        GlobalModel.lobbyId = "101";
+        GlobalModel.gameNetworkParams = new Dynamic
+        {
+            { "host", "127.0.0.1" }, { "port", Port(server).ToString() }, { "session", "s-1001" }, { "player", 1001 },
+            { "portAlternatives", new List<string> { Port(server).ToString() } }, { "serviceHost", "//social.example" },
+        };
+        GameNetwork.start();
+        client = RunUntil(server.AcceptTcpClientAsync(), 5);
+        stream = client.GetStream();
+        RunUntil(ReadPacket(stream), 5);
+    }
+
+    public void Dispose()
+    {
+        Keyboard.Hide();
+        GameNetwork.I._timer.stop();
+        GameNetwork.I.destroy();
+        GameNetwork.I = null;
+        client.Dispose();
+        server.Stop();
+    }
+
+    /// <summary>The next packet the client sent with command c; others (the friend list request) are skipped.</summary>
+    Dynamic Sent(int c)
+    {
+        while (true)
+        {
+            var packet = RunUntil(ReadPacket(stream), 5);
+            if (packet.ToInt("c") == c)
+                return packet;
+        }
+    }
+
+    void Receive(Dynamic packet, Func<bool> handled)
+    {
+        stream.Write(Frame(packet));
+        RunUntil(handled, 5);
+    }
+
+    /// <summary>The game's clock starts with the test run, within the usual 2.5 s flood time, so each test sets its own.</summary>
+    static TableChatModule LoadChat(long floodTime)
+    {
+        var chat = XmlLoader.loadFromAsset<TableChatModule>("layout/table/chat.xml");
+        chat.FloodTime = floodTime;
+        Stage2D.I.AddChild(chat);
+        return chat;
+    }
+
+    static void Tap(float x, float y)
+    {
+        Input.dispatchPointer(Input.PointerDown, x, y);
+        Input.dispatchPointer(Input.PointerUp, x, y);
+    }
+
+    static IEnumerable<string> Texts(Sprite2D sprite)
+    {
+        for (var child = sprite.FirstChild; child != null; child = child.Next)
+        {
+            if (child is Label label)
+                yield return label.Text;
+        }
+    }
+
+    static Dynamic Friend(long id, string name, int rel, bool online) =>
+        new Dynamic { { "id", id }, { "name", name }, { "rel", rel }, { "online", online }, { "login", 1700000000 } };
+
+    [Fact]
+    public void ATypedTableMessageGoesOutTrimmedAndTheServersEchoIsListedAsText()
+    {
+        var chat = LoadChat(1);
+
+        Tap(190, 695);
+        Assert.True(Keyboard.Visible);
+        Keyboard.Typed("  Hello all  ");
+        Assert.Equal("Hello all", Sent(1).ToString("chat"));
+
+        Receive(new Dynamic { { "c", 1 }, { "t", 2 }, { "chat", new Dynamic { { "sender", new Dynamic { { "id", 2001 }, { "name", "Ayşe" } } }, { "text", "<b>hi</b> & bye" } } } },
+            () => chat.Container.FirstChild != null);
+        Stage2D.I.Update();
+        var row = (TableChatRow)chat.Container.FirstChild;
+        Assert.Equal(new[] { "Ayşe: ", "<b>hi</b> & bye" }, Texts(row));
+    }
+
+    [Fact]
+    public void AMessageWithinTheFloodTimeOfTheLastSentIsDropped()
+    {
+        var chat = LoadChat(300);
+
+        chat.SendQuickMessage(0);
+        chat.SendQuickMessage(1);
+        chat.SendMessage();
+        Assert.False(Keyboard.Visible);
+        Thread.Sleep(300);
+        chat.SendQuickMessage(2);
+
+        Assert.Equal(Locale.get("tableChatQuickMessage0"), Sent(1).ToString("chat"));
+        Assert.Equal(Locale.get("tableChatQuickMessage2"), Sent(1).ToString("chat"));
+    }
+
+    [Fact]
+    public void AChatBanStopsTableMessagesExceptInAFreeChatLobby()
+    {
+        var chat = LoadChat(1);
+        GlobalModel.chatBan = true;
+        try
+        {
+            chat.SendQuickMessage(0);
+            chat.SendMessage();
+            Assert.False(Keyboard.Visible);
+            GlobalModel.lobbyId = "102";
+            chat.SendQuickMessage(1);
+
+            Assert.Equal(Locale.get("tableChatQuickMessage1"), Sent(1).ToString("chat"));
+        }
+        finally
+        {
+            GlobalModel.chatBan = false;
+        }
+    }
+
+    [Fact]
+    public void AGiftDearerThanTheMoneyIsRefusedAndNotSent()
+    {
+        var gift = new TableGiftModule { PlayerId = 2001 };
+        var refused = 0;
+        gift.OnNotEnoughMoney = sender => refused++;
+
+        Assert.Equal(-1, gift.SendGift(2, 1001));
+        Assert.Equal(0, gift.SendGift(1, 1000, true));
+
+        var sent = Sent(1);
+        Assert.Equal(2001, sent.ToInt("receiver"));
+        Assert.Equal(1, sent.ToInt("gift"));
+        Assert.True(sent.ToBool("animated"));
+        Assert.Equal(1, refused);
+    }
+
+    [Fact]
+    public void AGiftToTheTableCostsItsPriceForEveryOccupiedSeatMineIncluded()
+    {
+        GlobalModel.tableModel.raw = new Dynamic
+        {
+            { "seats", new List<object> { new Dynamic { { "id", 1001 } }, new Dynamic { { "id", 2001 } }, new Dynamic(), new Dynamic { { "id", 2005 } } } },
+        };
+        var gift = new TableGiftModule();
+        var refused = 0;
+        gift.OnNotEnoughMoney = sender => refused++;
+
+        Assert.Equal(-1, gift.SendGiftToAll(2, 334));
+        Assert.Equal(0, gift.SendGiftToAll(1, 333));
+
+        Assert.Equal(1, Sent(1).ToInt("gifttable"));
+        Assert.Equal(1, refused);
+    }
+
+    [Theory]
+    [InlineData(RELATION_OPCODES.ADDFRIEND, 1)]
+    [InlineData(RELATION_OPCODES.REMOVEFRIEND, -2)]
+    [InlineData(RELATION_OPCODES.ACCEPTREQUEST, 2)]
+    [InlineData(RELATION_OPCODES.DENYREQUEST, -1)]
+    [InlineData(RELATION_OPCODES.BLOCKFRIEND, 3)]
+    [InlineData(RELATION_OPCODES.UNBLOCKFRIEND, -3)]
+    public void EachFriendshipOperationSendsItsCodeForTheTarget(RELATION_OPCODES operation, int code)
+    {
+        SocialNetwork.ConnectingPlayers((int)operation, 2001, new ProfileModel { PlayerId = 2001 });
+
+        var sent = Sent(SocialNetwork.CMD_UPDATEFRIENDSHIP);
+        Assert.Equal(code, sent.ToInt("op"));
+        Assert.Equal(2001, sent.ToInt("target"));
+    }
+
+    [Fact]
+    public void BlockingAFriendMovesHimToTheBlockedListAndUnblockingThenAddingTakesHimOff()
+    {
+        SocialNetwork.I.onPacket(new Dynamic { { "c", 233 }, { "f", new List<object> { Friend(2001, "Ayşe", 1, true) } } });
+
+        FriendListModule.Block(GlobalModel.socialModel.findFriendById(2001));
+        Assert.False(GlobalModel.socialModel.isMyFriend(2001));
+        Assert.Equal("Ayşe", Assert.Single(GlobalModel.socialModel.BlockedFriends).Nick);
+        Assert.True(BlockManager.IsBlocked(2001));
+
+        new BlockedFriendListModule().ConnectingPlayers((int)RELATION_OPCODES.UNBLOCKFRIEND, 2001);
+        Assert.False(BlockManager.IsBlocked(2001));
+        Assert.True(GlobalModel.socialModel.BlockedFriends[0].IsAddFriend);
+
+        SocialNetwork.ConnectingPlayers((int)RELATION_OPCODES.ADDFRIEND, 2001);
+        Assert.Empty(GlobalModel.socialModel.BlockedFriends);
+        Assert.Equal(new[] { 3, -3, 1 }, new[] { Sent(234), Sent(234), Sent(234) }.Select(p => p.ToInt("op")));
+    }
+
+    [Fact]
+    public void APresenceUpdateWithoutOnlineTakesItFromTheLocationAndMovesTheFriendUp()
+    {
+        SocialNetwork.I.onPacket(new Dynamic { { "c", 233 }, { "f", new List<object> { Friend(2001, "Ayşe", 1, true), Friend(2002, "Mehmet", 1, false) } } });
+
+        SocialNetwork.I.onPacket(new Dynamic { { "c", 232 }, { "s", "f/2001" }, { "p", new Dynamic { { "online", false } } } });
+        SocialNetwork.I.onPacket(new Dynamic { { "c", 232 }, { "s", "f/2002" }, { "p", new Dynamic { { "loc", "101/4" } } } });
+
+        var mehmet = GlobalModel.socialModel.findFriendById(2002);
+        Assert.True(mehmet.Online);
+        Assert.Equal(0, mehmet.LastLogin);
+        Assert.Equal("4", mehmet.TableId);
+        Assert.False(GlobalModel.socialModel.findFriendById(2001).Online);
+        Assert.Equal(new[] { "Mehmet", "Ayşe" }, GlobalModel.socialModel.SortedFriends.Select(f => f.Nick));
+        Assert.Equal(1, GlobalModel.OnlineFriendCount);
+    }
+
+    [Fact]
+    public void UnreadCountsAddUpAndEachReachesTheChatsOfItsTag()
+    {
+        SocialNetwork.I.onPacket(new Dynamic { { "c", 233 }, { "f", new List<object> { Friend(2001, "Ayşe", 1, true) } } });
+        var chat = new Binding(null, ChatModule.ChatTag);
+
+        for (int i = 0; i < 2; i++)
+            SocialNetwork.I.onPacket(new Dynamic { { "c", 232 }, { "s", "f/2001" }, { "p", new Dynamic { { "unreadcount", 1 }, { "online", true } } } });
+
+        Assert.Equal(2, GlobalModel.socialModel.findFriendById(2001).UnreadCount);
+        Assert.Equal(2, GlobalModel.UnreadMessageCount);
+        Assert.Equal(2001, chat.Value.ToLong("PlayerId"));
+        Assert.Equal(2, chat.Value.ToInt("UnreadCount"));
+    }
+
+    [Fact]
+    public void AnUnknownFriendsUpdateAddsHimAndANullUpdateEndsTheFriendship()
+    {
+        SocialNetwork.I.onPacket(new Dynamic { { "c", 233 }, { "f", new List<object>() } });
+        var list = new Binding(null, FriendListModule.FriendListTag);
+
+        SocialNetwork.I.onPacket(new Dynamic { { "c", 232 }, { "s", "f/2005" }, { "p", Friend(2005, "Elif", 0, true) } });
+        Assert.True(Assert.Single((List<FriendModel>)list.Value).IsPending);
+
+        SocialNetwork.I.onPacket(new Dynamic { { "c", 232 }, { "s", "f/2005" }, { "p", null } });
+        Assert.Empty((List<FriendModel>)list.Value);
+    }
+
+    [Fact]
+    public void AnInvitationNoticeOffersAJoinThatAsksForTheTable()
+    {
+        var notice = XmlLoader.loadFromAsset<NotificationModule>("layout/notification.xml");
+        notice.SetInfo(new Dynamic { { "Type", -100 }, { "Nick", "Ayşe" }, { "Loc", "101/4" } });
+        Stage2D.I.AddChild(notice);
+        Stage2D.I.Update();
+        Assert.True(notice.GetChildByNameRecursive("Join").Visible);
+
+        Tap(1130, 910);
+
+        Assert.Equal("101/4", Sent(0).ToString("target"));
+        Assert.Null(notice.Parent);
+    }
+}
