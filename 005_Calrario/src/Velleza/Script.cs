@@ -39,8 +39,8 @@ namespace Velleza
         /// argument {Name} or {Name.Member} is read from the binding now. The name is a public
         /// method of the element or its nearest ancestor that has one, or Class.Method, a public
         /// static method of a layout class (the arguments are converted to its parameters, missing
-        /// ones take their defaults, or null); otherwise a command registered with Context, which gets the
-        /// element as sender and the arguments as an object[].
+        /// ones take their defaults, or null if they have none); otherwise a command registered
+        /// with Context, which gets the element as sender and the arguments as an object[].
         /// </summary>
         internal static void Run(string script, Sprite2D element, object context)
         {
