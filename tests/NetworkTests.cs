@@ -22,46 +22,9 @@ using Timer = Velleza.Timer;
 [Collection("Plugins")]
 public class AuthTests
 {
-    /// <summary>Answers every request with one reply and keeps the last request.</summary>
-    internal sealed class ApiServer : IDisposable
-    {
-        readonly HttpListener listener = new HttpListener();
-        public readonly string Url;
-        public string Path;
-        public Dynamic Body;
-
-        public ApiServer(int status, string reply)
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-            listener.Start();
-            Url = "//127.0.0.1:" + port + "/api";
-            Task.Run(async () =>
-            {
-                while (true)
-                {
-                    var context = await listener.GetContextAsync();
-                    Path = context.Request.HttpMethod + " " + context.Request.Url.AbsolutePath;
-                    var body = new StreamReader(context.Request.InputStream).ReadToEnd();
-                    Body = body.Length > 0 ? Json.parse(body) as Dynamic : null;
-                    context.Response.StatusCode = status;
-                    var bytes = Encoding.UTF8.GetBytes(reply);
-                    context.Response.OutputStream.Write(bytes);
-                    context.Response.Close();
-                }
-            });
-        }
-
-        public void Dispose() => listener.Close();
-    }
-
     static ApiServer Serve(int status, string reply)
     {
-        var server = new ApiServer(status, reply);
-        Api.DefaultApiUrl = server.Url;
+        var server = new ApiServer(reply, status);
         Api.ApiUrl = null;
         GlobalModel.gameNetworkParams = null;
         Analytics.Setup(new OkeyAnalytics());
@@ -85,9 +48,9 @@ public class AuthTests
         var reply = await Login(LoginType.Guest);
 
         Assert.True(reply.Success);
-        Assert.Equal("POST /api/Login", server.Path);
-        Assert.Equal(1, server.Body.ToInt("type"));
-        Assert.Equal(Key.Value, server.Body.ToString("deviceKey"));
+        Assert.Equal("Login", Assert.Single(server.Requests).Method);
+        Assert.Equal(1, server.LastBody.ToInt("type"));
+        Assert.Equal(Key.Value, server.LastBody.ToString("deviceKey"));
         var p = GlobalModel.gameNetworkParams;
         Assert.Equal("127.0.0.1", p.ToString("host"));
         Assert.Equal("9001", p.ToString("port"));
@@ -135,7 +98,7 @@ public class AuthTests
         AppleSignIn.NextResult = outcome;
 
         Assert.Equal(-21, (await Login(LoginType.Apple)).ErrorCode);
-        Assert.Null(server.Path);
+        Assert.Empty(server.Requests);
     }
 
     [Fact]
@@ -144,8 +107,8 @@ public class AuthTests
         using var server = Serve(200, "{\"success\":false,\"code\":-1}");
 
         Assert.Equal(-1, (await Login(LoginType.Apple)).ErrorCode);
-        Assert.Equal(3, server.Body.ToInt("type"));
-        Assert.NotEmpty(server.Body.ToString("appleAuthCode"));
+        Assert.Equal(3, server.LastBody.ToInt("type"));
+        Assert.NotEmpty(server.LastBody.ToString("appleAuthCode"));
     }
 
     [Theory]
@@ -161,7 +124,7 @@ public class AuthTests
 
         Assert.Equal(code, (await Login(LoginType.Facebook, new[] { "public_profile" })).ErrorCode);
         Assert.Equal(LoginType.None, UserPreferences.LastLoginType);
-        Assert.Null(server.Path);
+        Assert.Empty(server.Requests);
     }
 }
 

@@ -22,45 +22,6 @@ using static GameConnectionTests;
 [Collection("Stage2D")]
 public class ProfileTests
 {
-    /// <summary>Answers each API method with its reply in Replies and counts the requests per method.</summary>
-    sealed class ApiServer : IDisposable
-    {
-        readonly HttpListener listener = new HttpListener();
-        public readonly Dictionary<string, string> Replies = new Dictionary<string, string>();
-        public readonly Dictionary<string, int> Calls = new Dictionary<string, int>();
-        public Dynamic LastBody;
-
-        public ApiServer()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-            listener.Start();
-            Api.DefaultApiUrl = "//127.0.0.1:" + port + "/api";
-            Api.ApiUrl = null;
-            Task.Run(async () =>
-            {
-                while (true)
-                {
-                    var context = await listener.GetContextAsync();
-                    var method = context.Request.Url.Segments[^1];
-                    lock (Calls)
-                    {
-                        LastBody = (Dynamic)Json.parse(new StreamReader(context.Request.InputStream).ReadToEnd());
-                        Calls[method] = Calls.GetValueOrDefault(method) + 1;
-                    }
-                    var bytes = Encoding.UTF8.GetBytes(Replies[method]);
-                    context.Response.OutputStream.Write(bytes);
-                    context.Response.Close();
-                }
-            });
-        }
-
-        public void Dispose() => listener.Close();
-    }
-
     static void Until(Func<bool> done)
     {
         var watch = Stopwatch.StartNew();
@@ -168,8 +129,8 @@ public class ProfileTests
     public async Task ALeagueRefreshRanksTheGroupAndMarksWhoMovedUpOrDown()
     {
         using var api = new ApiServer();
-        api.Replies["LeagueInfo"] = "[{\"id\":1,\"desc_en\":\"Bronze\",\"divlist\":[\"I\"]},{\"id\":2,\"desc_en\":\"Silver\",\"divlist\":[\"II\",\"I\"]}]";
-        api.Replies["LeagueList"] = Group(70);
+        api.Reply("LeagueInfo", "[{\"id\":1,\"desc_en\":\"Bronze\",\"divlist\":[\"I\"]},{\"id\":2,\"desc_en\":\"Silver\",\"divlist\":[\"II\",\"I\"]}]");
+        api.Reply("LeagueList", Group(70));
         CalrarioController.Setup(new CalrarioController(), new TableModel());
         GlobalModel.myId = 5001;
         MyLeagueModel.ResetLeagueData();
@@ -186,7 +147,7 @@ public class ProfileTests
         Assert.Equal("Silver", league.MyLeagueInfo.NameEN);
         Assert.All(league.List, row => Assert.Equal(1, row.RankChange));
 
-        api.Replies["LeagueList"] = Group(95);
+        api.Reply("LeagueList", Group(95));
         league = await LeagueModel.UpdateLeague(true);
 
         Assert.Equal(1, api.LastBody.ToInt("listVersion"));
@@ -200,8 +161,8 @@ public class ProfileTests
     public async Task ALeagueIsNotFetchedAgainBeforeItsGamesArePlayed()
     {
         using var api = new ApiServer();
-        api.Replies["LeagueInfo"] = "[{\"id\":1,\"desc_en\":\"Bronze\",\"divlist\":[\"I\"]}]";
-        api.Replies["LeagueList"] = "{\"success\":true,\"remPlayCount\":3,\"state\":1}";
+        api.Reply("LeagueInfo", "[{\"id\":1,\"desc_en\":\"Bronze\",\"divlist\":[\"I\"]}]");
+        api.Reply("LeagueList", "{\"success\":true,\"remPlayCount\":3,\"state\":1}");
         GlobalModel.myId = 5002;
         MyLeagueModel.Rank = 4;
 
@@ -209,7 +170,7 @@ public class ProfileTests
         Assert.Equal(LeagueModel.League.LEAGUE_STATE_NOTELIGIBLE, league.State);
         Assert.Same(league, await LeagueModel.UpdateLeague(true));
 
-        Assert.Equal(1, api.Calls["LeagueList"]);
+        Assert.Equal(1, api.Sent("LeagueList").Count);
         Assert.Equal(0, MyLeagueModel.Rank);
     }
 
@@ -219,7 +180,7 @@ public class ProfileTests
     public void TheRatePromptWantsTheFirstDaysScoreThenTheLaterOneAndWaitsAfterANo()
     {
         using var api = new ApiServer();
-        api.Replies["Ask2Rate"] = "{\"isRated\":false}";
+        api.Reply("Ask2Rate", "{\"isRated\":false}");
         Storage.Delete(RateKey + 6001);
         var rate = Rate.Singleton;
 
@@ -247,7 +208,7 @@ public class ProfileTests
     public void APlayerWhoRatedIsNotAskedAgain()
     {
         using var api = new ApiServer();
-        api.Replies["Ask2Rate"] = "{\"isRated\":true}";
+        api.Reply("Ask2Rate", "{\"isRated\":true}");
         Storage.Delete(RateKey + 6002);
 
         Rate.Singleton.Setup(0, 0, 7, 6002, false);

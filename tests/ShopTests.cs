@@ -63,51 +63,6 @@ public class ShopTests : IDisposable
         }
     }
 
-    /// <summary>The web API: each method answers its queued replies in turn, the last one for good, and every request is kept.</summary>
-    sealed class ApiServer : IDisposable
-    {
-        readonly HttpListener listener = new HttpListener();
-        readonly Dictionary<string, Queue<string>> replies = new Dictionary<string, Queue<string>>();
-        public readonly ConcurrentQueue<(string Method, Dynamic Body)> Requests = new ConcurrentQueue<(string, Dynamic)>();
-
-        public ApiServer()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-            listener.Start();
-            Api.ApiUrl = "//127.0.0.1:" + port + "/api";
-            Task.Run(async () =>
-            {
-                while (true)
-                {
-                    var context = await listener.GetContextAsync();
-                    var method = context.Request.Url.Segments.Last();
-                    Requests.Enqueue((method, Json.parse(new StreamReader(context.Request.InputStream).ReadToEnd()) as Dynamic));
-                    string reply;
-                    lock (replies)
-                        reply = replies[method].Count > 1 ? replies[method].Dequeue() : replies[method].Peek();
-                    var bytes = Encoding.UTF8.GetBytes(reply);
-                    context.Response.OutputStream.Write(bytes);
-                    context.Response.Close();
-                }
-            });
-        }
-
-        public ApiServer Reply(string method, params string[] texts)
-        {
-            lock (replies)
-                replies[method] = new Queue<string>(texts);
-            return this;
-        }
-
-        public List<Dynamic> Sent(string method) => Requests.Where(r => r.Method == method).Select(r => r.Body).ToList();
-
-        public void Dispose() => listener.Close();
-    }
-
     readonly GameThread game = new GameThread();
     readonly SynchronizationContext previous = SynchronizationContext.Current;
 

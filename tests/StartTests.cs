@@ -18,7 +18,7 @@ using static GameConnectionTests;
 [Collection("Stage2D")]
 public class StartTests
 {
-    static readonly AuthTests.ApiServer api = new AuthTests.ApiServer(200, "[]");
+    static readonly ApiServer api = new ApiServer();
 
     static GameView Start()
     {

@@ -38,7 +38,7 @@ public class TableTests : IDisposable
     readonly TcpListener server = Listen();
     readonly TcpClient client;
     readonly NetworkStream stream;
-    readonly AuthTests.ApiServer api = new AuthTests.ApiServer(200, "[]");
+    readonly ApiServer api = new ApiServer();
     readonly TaltetroTableModel model;
 
     public TableTests()
@@ -265,9 +265,10 @@ public class TableTests : IDisposable
         // Without the 0 the rack still holds its runs and set, but the 50 is left alone.
         Drag(0, Middle("GOSTERGEZONE"));
         Assert.Equal((int)GameLog.CantFinish, ((Dynamic)Scene.TableLog.Value).ToInt("Type"));
-        Frames(() => api.Path == "POST /api/Error");
-        Assert.Equal("endtry", api.Body.ToString("type"));
-        Assert.Equal(45, api.Body.ToDynamic("data").ToInt("okey"));
+        Frames(() => api.Sent("Error").Count > 0);
+        var error = Assert.Single(api.Sent("Error"));
+        Assert.Equal("endtry", error.ToString("type"));
+        Assert.Equal(45, error.ToDynamic("data").ToInt("okey"));
 
         Drag(50, Middle("GOSTERGEZONE"));
         var finish = Sent(1);
