@@ -55,6 +55,22 @@ namespace Android.App
         public virtual bool DispatchTouchEvent(Android.Views.MotionEvent ev) => false;
         public virtual bool DispatchKeyEvent(Android.Views.KeyEvent e) => false;
 
+        /// <summary>True while another app (a page, the store, mail) is in front of this one.</summary>
+        public bool InBackground { get; private set; }
+
+        internal void Leave()
+        {
+            InBackground = true;
+            OnPause();
+        }
+
+        /// <summary>The user comes back from the app in front.</summary>
+        public void Return()
+        {
+            InBackground = false;
+            OnResume();
+        }
+
         public void SetContentView(int layoutResID) => ContentView = layoutResID;
 
         public void RunOnUiThread(Action action) => Application.RunOnUiThread(action);

@@ -48,12 +48,20 @@ namespace Android.Content
             }
         }
 
-        /// <summary>An intent naming an activity type starts that activity; any other is printed as opened.</summary>
+        /// <summary>
+        /// An intent naming an activity type starts that activity; any other is printed as opened,
+        /// by another app that comes in front of the current activity.
+        /// </summary>
         public void StartActivity(Intent intent)
         {
             if (intent.Component == null)
             {
                 Console.WriteLine($"open: {intent.Action} {intent.Data}".TrimEnd());
+                Application.RunOnUiThread(() =>
+                {
+                    if (Activity.Current is { InBackground: false } current)
+                        current.Leave();
+                });
                 return;
             }
             Application.RunOnUiThread(() =>

@@ -123,7 +123,7 @@ static class Launcher
                 steps.Enqueue(() => Com.OneSignal.OneSignal.Current.OpenNotification(rest.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(pair => pair.Split('=', 2)).ToDictionary(pair => pair[0], pair => (object)pair[1])));
                 break;
             case "back":
-                steps.Enqueue(() => Activity.Current?.OnBackPressed());
+                steps.Enqueue(Back);
                 break;
             case "wait":
                 for (int k = 0; k < (int)n[0]; k++)
@@ -141,6 +141,17 @@ static class Launcher
                 Console.WriteLine("unknown command: " + line);
                 break;
         }
+    }
+
+    /// <summary>
+    /// Back leaves an app that the game opened (a page, the store, mail), else goes to the activity.
+    /// </summary>
+    static void Back()
+    {
+        if (Activity.Current?.InBackground == true)
+            Activity.Current.Return();
+        else
+            Activity.Current?.OnBackPressed();
     }
 
     static void Touch(MotionEventActions action, float x, float y)
