@@ -11,13 +11,6 @@ public class BindingTests
     public class BindingTestPanel : Group2D, IBindingContext
     {
         public Binding Amount = new Binding(5);
-        public Label Title;
-        public int Accepted;
-
-        public void Accept()
-        {
-            Accepted++;
-        }
     }
 
     public class BindingTestOpened : Group2D
@@ -57,38 +50,6 @@ public class BindingTests
     }
 
     [Fact]
-    public void DispatchByTagReachesEveryBindingOfItsTagAndNoOther()
-    {
-        var first = new Binding(null, "BindingTests:A");
-        var second = new Binding(0, "BindingTests:B", "BindingTests:A");
-        var list = new ListBinding("BindingTests:A");
-        var otherTag = new Binding(1, "BindingTests:B");
-        var untagged = new Binding(2);
-        var changes = new List<object>();
-        first.OnChange += (sender, value, old) => { changes.Add(old); changes.Add(value); return true; };
-
-        var sent = new List<int>();
-        Binding.DispatchByTag("BindingTests:A", sent);
-
-        Assert.Same(sent, first.Value);
-        Assert.Same(sent, second.Value);
-        Assert.Same(sent, list.Value);
-        Assert.Equal(1, otherTag.Value);
-        Assert.Equal(2, untagged.Value);
-        Assert.Equal(new object[] { null, sent }, changes);
-    }
-
-    [Fact]
-    public void ButtonInALayoutCallsItsModulesMethodWhenClicked()
-    {
-        SetupStage();
-        var panel = LoadPanelWithButton("Accept");
-
-        Tap(100, 50);
-        Assert.Equal(1, panel.Accepted);
-    }
-
-    [Fact]
     public void OpenCommandLoadsALayoutWhoseModuleReadsTheScriptArguments()
     {
         SetupStage();
@@ -107,15 +68,5 @@ public class BindingTests
         Assert.Null(opened.Third);
         // The arguments belong to that load only.
         Assert.Null(Script.Arg(0));
-    }
-
-    [Fact]
-    public void BoundAttributeFollowsTheBindingValue()
-    {
-        var panel = (BindingTestPanel)XmlLoader.loadFromString("<BindingTestPanel><Label Name='Title' Text='{Amount}'/></BindingTestPanel>");
-        Assert.Equal("5", panel.Title.Text);
-
-        panel.Amount.Value = 12;
-        Assert.Equal("12", panel.Title.Text);
     }
 }

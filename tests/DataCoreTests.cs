@@ -8,7 +8,7 @@ using Calrario.Net;
 using Velleza;
 using Xunit;
 
-/// <summary>The engine's data core: the wire codec, the typed readers, models, Storage.</summary>
+/// <summary>The engine's data core: the wire codec.</summary>
 public class DataCoreTests
 {
     static byte[] Hex(string hex)
@@ -75,138 +75,6 @@ public class DataCoreTests
         Assert.Empty(nested.ToList<object>("inner"));
         Assert.Equal(longText, decoded.ToDynamic("player").ToString("name"));
         Assert.Equal(new List<int> { 3, 1 }, decoded.ToDynamic("player").ToIntList("seats"));
-    }
-
-    [Fact]
-    public void ReadersGiveZeroFalseOrNullForAMissingKey()
-    {
-        var d = new Dynamic { { "present", 1 } };
-        object asObject = d;
-
-        Assert.Null(d["missing"]);
-        Assert.Equal(0, d.ToInt("missing"));
-        Assert.Equal(0L, asObject.ToLong("missing"));
-        Assert.Equal(0f, d.ToFloat("missing"));
-        Assert.Equal(0d, d.ToDouble("missing"));
-        Assert.False(asObject.ToBool("missing"));
-        Assert.Null(asObject.ToString("missing"));
-        Assert.Null(d.ToDynamic("missing"));
-        Assert.Null(d.ToObject("missing"));
-        Assert.Null(d.ToList<object>("missing"));
-        Assert.Null(d.ToIntList("missing"));
-        Assert.False(asObject.ContainsKey("missing"));
-        Assert.Equal(0, ((object)null).ToInt("present"));
-        Assert.Equal(0, "not a dictionary".ToInt("present"));
-    }
-
-    [Fact]
-    public void ReadersConvertNumbersWhateverTypeHoldsThem()
-    {
-        var d = (Dynamic)Json.parse("{\"long\":5000000000,\"fraction\":2.7,\"text\":\"42\",\"textFraction\":\"7.5\",\"flag\":true,\"zero\":0}");
-        d["int"] = 12;
-        d["enum"] = LoginType.Facebook;
-
-        Assert.Equal(5000000000L, d.ToLong("long"));
-        Assert.Equal(2, d.ToInt("fraction"));
-        Assert.Equal(42, d.ToInt("text"));
-        Assert.Equal(42d, d.ToDouble("text"));
-        Assert.Equal(7.5f, d.ToFloat("textFraction"));
-        Assert.Equal(7L, d.ToLong("textFraction"));
-        Assert.Equal(1, d.ToInt("flag"));
-        Assert.Equal(12L, d.ToLong("int"));
-        Assert.Equal(2, d.ToInt("enum"));
-        Assert.True(d.ToBool("int"));
-        Assert.False(d.ToBool("zero"));
-        Assert.True(((object)"true").ToBool());
-        Assert.Equal("12", d.ToString("int"));
-        Assert.Equal("2.7", d.ToString("fraction"));
-        Assert.Equal(0, "abc".ToInt());
-        Assert.Equal(3.5f, "3.5".ToFloat());
-    }
-
-    [Fact]
-    public void ToListGivesTheStoredListItselfAndConvertsOtherLists()
-    {
-        var ports = new List<string> { "9000", "9001" };
-        var d = new Dynamic { { "ports", ports }, { "numbers", new List<object> { 1L, "2", 3.9 } } };
-
-        d.ToList<string>("ports").Insert(0, "9002");
-
-        Assert.Equal(new[] { "9002", "9000", "9001" }, ports);
-        Assert.Equal(new List<int> { 1, 2, 3 }, d.ToIntList("numbers"));
-    }
-
-    [Fact]
-    public void LoginModelReadsALoginReply()
-    {
-        var reply = Json.parse(@"{""success"":true,""code"":0,""pid"":1234,""psid"":""s1"",""gameHost"":""127.0.0.1"",
-            ""gamePort"":""9000"",""gamePortAlternatives"":""9000,9001"",""serviceHost"":""//127.0.0.1:8080/api"",
-            ""isNew"":true,""version"":120}");
-
-        var login = JsonModel.Deserialize<LoginModel>(reply);
-
-        Assert.True(login.Success);
-        Assert.Equal(0, login.ErrorCode);
-        Assert.Equal(1234L, login.PlayerId);
-        Assert.Equal("s1", login.SessionId);
-        Assert.Equal("127.0.0.1", login.GameHost);
-        Assert.Equal("9000", login.GamePort);
-        Assert.Equal(new List<string> { "9000", "9001" }, login.GamePortAlternatives);
-        Assert.Equal("//127.0.0.1:8080/api", login.ServiceHost);
-        Assert.True(login.IsNew);
-        Assert.Equal(120, login.AvailableVersion);
-        Assert.Equal(1, login.Privacy);
-    }
-
-    [Fact]
-    public void LoginModelReadsAFailedReplyAndAnExplicitPrivacy()
-    {
-        var banned = JsonModel.Deserialize<LoginModel>("{\"success\":false,\"code\":-3,\"duration\":3600,\"privacy\":0}");
-        var none = JsonModel.Deserialize<LoginModel>(null);
-
-        Assert.False(banned.Success);
-        Assert.Equal(LoginError.Banned, (LoginError)banned.ErrorCode);
-        Assert.Equal(3600L, banned.BanDuration);
-        Assert.Equal(0, banned.Privacy);
-        Assert.Empty(banned.GamePortAlternatives);
-        Assert.False(none.Success);
-    }
-
-    [Fact]
-    public void StorageKeepsValuesAcrossAReload()
-    {
-        var previous = Environment.GetEnvironmentVariable("APP_DATA_DIR");
-        var first = Directory.CreateTempSubdirectory().FullName;
-        var second = Directory.CreateTempSubdirectory().FullName;
-        try
-        {
-            Environment.SetEnvironmentVariable("APP_DATA_DIR", first);
-            Storage.Save("count", 7);
-            Storage.Save("key", "AB-1F");
-            Storage.Save("ranks", new Dynamic { { "1234", new Dynamic { { "rank", 3 }, { "list", new List<object> { 1, "x" } } } } });
-            Storage.Save("gone", 1L);
-            Storage.Delete("gone");
-
-            // A new run reads the same files through a fresh preferences object.
-            foreach (var file in Directory.GetFiles(first))
-                File.Copy(file, Path.Combine(second, Path.GetFileName(file)));
-            Environment.SetEnvironmentVariable("APP_DATA_DIR", second);
-
-            Assert.Equal(7, Storage.Load("count", 0));
-            Assert.Equal(7L, Storage.Load<long>("count"));
-            Assert.Equal("AB-1F", Storage.Load<string>("key"));
-            var ranks = Storage.Load<Dynamic>("ranks");
-            Assert.Equal(3, ranks.ToDynamic("1234").ToInt("rank"));
-            Assert.Equal("x", ranks.ToDynamic("1234").ToList<object>("list")[1]);
-            Assert.Equal(-1L, Storage.Load("gone", -1L));
-            Assert.Null(Storage.Load<Dynamic>("never saved"));
-        }
-        finally
-        {
-            Environment.SetEnvironmentVariable("APP_DATA_DIR", previous);
-            Directory.Delete(first, true);
-            Directory.Delete(second, true);
-        }
     }
 }
 

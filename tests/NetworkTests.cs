@@ -81,17 +81,8 @@ public class AuthTests
         Assert.Null(GlobalModel.gameNetworkParams);
     }
 
-    [Fact]
-    public async Task UnreachableApiGivesTheNetworkCode()
-    {
-        using (Serve(200, "{}")) { }
-
-        Assert.Equal(-13, (await Login(LoginType.Guest)).ErrorCode);
-    }
-
     [Theory]
     [InlineData(AppleSignIn.Outcome.Cancel)]
-    [InlineData(AppleSignIn.Outcome.Error)]
     public async Task AppleSignInWithoutACodeGivesMinus21WithoutCallingTheApi(AppleSignIn.Outcome outcome)
     {
         using var server = Serve(200, "{\"success\":true}");

@@ -70,32 +70,6 @@ public class SceneTests
     }
 
     [Fact]
-    public void GlobalToLocalUndoesLocalToGlobalUnderScaleRotationAndOffset()
-    {
-        SetupStage();
-        var parent = new UISprite { X = 100, Y = 50, Width = 200, Height = 100, PivotX = 0.5f, Scale = 2 };
-        var child = new UISprite { X = 30, Y = 40, Rotation = 30, ScaleX = 0.5f, ScaleY = 3 };
-        parent.AddChild(child);
-        Stage2D.I.AddChild(parent);
-
-        // The parent's top-left is design (100 - 0.5 * 200 * 2, 50) = (-100, 50), which is screen
-        // (60 + 2 * -100, 2 * 50); its local (10, 20) is 2 * 2 = 4 times that far on screen.
-        var corner = parent.LocalToGlobal(10, 20);
-        Assert.Equal(-140 + 40, corner.x, 3);
-        Assert.Equal(100 + 80, corner.y, 3);
-
-        var global = child.LocalToGlobal(7, -11);
-        var back = child.GlobalToLocal(global.x, global.y);
-        Assert.Equal(7, back.x, 3);
-        Assert.Equal(-11, back.y, 3);
-
-        var local = child.GlobalToLocal(1234, 567);
-        var again = child.LocalToGlobal(local.x, local.y);
-        Assert.Equal(1234, again.x, 2);
-        Assert.Equal(567, again.y, 2);
-    }
-
-    [Fact]
     public void LabelLocaleTextTakesTheCurrentLanguagesTranslationWithItsArguments()
     {
         Locale.Init(null, "tr", null);

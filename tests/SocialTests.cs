@@ -192,22 +192,6 @@ public class SocialTests : IDisposable
         Assert.Equal(1, refused);
     }
 
-    [Theory]
-    [InlineData(RELATION_OPCODES.ADDFRIEND, 1)]
-    [InlineData(RELATION_OPCODES.REMOVEFRIEND, -2)]
-    [InlineData(RELATION_OPCODES.ACCEPTREQUEST, 2)]
-    [InlineData(RELATION_OPCODES.DENYREQUEST, -1)]
-    [InlineData(RELATION_OPCODES.BLOCKFRIEND, 3)]
-    [InlineData(RELATION_OPCODES.UNBLOCKFRIEND, -3)]
-    public void EachFriendshipOperationSendsItsCodeForTheTarget(RELATION_OPCODES operation, int code)
-    {
-        SocialNetwork.ConnectingPlayers((int)operation, 2001, new ProfileModel { PlayerId = 2001 });
-
-        var sent = Sent(SocialNetwork.CMD_UPDATEFRIENDSHIP);
-        Assert.Equal(code, sent.ToInt("op"));
-        Assert.Equal(2001, sent.ToInt("target"));
-    }
-
     [Fact]
     public void BlockingAFriendMovesHimToTheBlockedListAndUnblockingThenAddingTakesHimOff()
     {

@@ -15,9 +15,6 @@ namespace Com.Ironsource.Mediationsdk
         public enum AD_UNIT
         {
             RewardedVideo,
-            Interstitial,
-            Offerwall,
-            Banner,
         }
 
         /// <summary>The reward each watched video gives.</summary>

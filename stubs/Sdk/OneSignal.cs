@@ -44,8 +44,6 @@ namespace Com.OneSignal.Abstractions
 {
     public enum OSInFocusDisplayOption
     {
-        None,
-        InAppAlert,
         Notification,
     }
 

@@ -24,11 +24,11 @@ namespace Calrario
         }
 
         /// <summary>
-        /// The event is printed as one line on stderr, where this machine's AppCenter stand-in writes.
+        /// The event is handed to the AppCenter plugin.
         /// </summary>
         protected void LogAppCenterEvent(string name, Dictionary<string, string> properties)
         {
-            Console.Error.WriteLine("appcenter event " + name + " " + Json.stringify(properties));
+            Velleza.Plugin.AppCenter.Logger.LogEvent(name, properties);
         }
 
         public void LogError(Exception exception, Dictionary<string, string> extra = null)

@@ -130,7 +130,15 @@ namespace Velleza {
 		/// the first UISprite on each branch, so its children are not searched.
 		/// </summary>
 		public float SetAnimation(Sprite2D sprite, string[] name, bool queue = false){
-			return UISprite.PlayAnimation(sprite, name, queue);
+			var delay = 0.0f;
+			if(sprite is UISprite){				
+				delay = Mathf.Max((sprite as UISprite).PlayAnimation(name, queue), delay);
+			}else{
+				for(var child = sprite.FirstChild; child != null; child = child.Next){
+					delay = Mathf.Max(SetAnimation(child, name, queue), delay);
+				}			
+			}
+			return delay;
 		}
 
         public string Animation{

@@ -1,6 +1,7 @@
 namespace Velleza {
 	/// <summary>
-	/// A Label kept for layouts that name it; nothing beyond Label is used.
+	/// A Label kept because LeagueInfoModule imports it (using static Velleza.TimerLabel); it
+	/// declares nothing, so the import brings nothing in.
 	/// </summary>
 	public class TimerLabel : Label {
 	}

@@ -22,5 +22,9 @@ namespace Velleza {
 		public override bool Equals(object o) {
 			return o is Vec2 v && v == this;
 		}
+
+		public override int GetHashCode() {
+			return X.GetHashCode() * 31 + Y.GetHashCode();
+		}
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for the AppCenter crash-report plugin: a reported error is printed as one line on stderr.
+// Stand-in for the AppCenter plugin: a reported error or event is printed as one line on stderr.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -6,7 +6,7 @@ using System.Linq;
 namespace Velleza.Plugin.AppCenter
 {
     /// <summary>
-    /// Error reports sent with their properties.
+    /// Error reports and events sent with their properties.
     /// </summary>
     public static class Logger
     {
@@ -15,6 +15,11 @@ namespace Velleza.Plugin.AppCenter
             var line = exception.GetType().Name + ": " + exception.Message + "; "
                 + string.Join(", ", properties.Select(p => p.Key + p.Value));
             Console.Error.WriteLine("appcenter error " + line.Replace("\r", "").Replace("\n", " "));
+        }
+
+        public static void LogEvent(string name, Dictionary<string, string> properties)
+        {
+            Console.Error.WriteLine("appcenter event " + name + " " + Velleza.Json.stringify(properties));
         }
     }
 }

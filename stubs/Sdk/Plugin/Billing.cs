@@ -41,9 +41,6 @@ namespace Velleza.Plugin.Billing
             public List<Purchase> Purchases = new List<Purchase>();
         }
 
-        /// <summary>The products the store knows; null knows every id asked for at 4.99 TRY.</summary>
-        public static List<Product> Catalogue;
-
         static bool nextPurchasePaid;
         static readonly List<Purchase> pending = new List<Purchase>();
 
@@ -55,9 +52,10 @@ namespace Velleza.Plugin.Billing
 
         public static async Task<Response> GetProducts(string[] productIds)
         {
-            var known = Catalogue ?? productIds.Select(id => new Product { ProductId = id, MicrosPrice = 4990000, CurrencyCode = "TRY" }).ToList();
+            // The store knows every id asked for, at 4.99 TRY.
+            var known = productIds.Select(id => new Product { ProductId = id, MicrosPrice = 4990000, CurrencyCode = "TRY" }).ToList();
             await Task.Yield();
-            return new Response { Success = true, Products = known.Where(p => productIds.Contains(p.ProductId)).ToList() };
+            return new Response { Success = true, Products = known };
         }
 
         public static async Task<Response> GetPurchases()

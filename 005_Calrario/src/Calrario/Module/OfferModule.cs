@@ -281,9 +281,6 @@ namespace Calrario.Module
 				LastRefreshTime = Platform.RealTime;
 				_autoShow = true;
 				var list = await Api.OfferList();
-				// A failed fetch keeps the offers already held.
-				if (list == null)
-					return true;
 				for (int i = list.Count - 1; i >= 0 ; i--)
 				{
 					var offer = list[i];

@@ -242,12 +242,19 @@ namespace Calrario.Model
 
     public class BonusModel
     {
+        public enum BonusType
+        {
+            Soon, 
+            Interval,
+            PlayCount,
+            Entrance
+        }
         /// <summary>
         /// Set by UpdateSelf so only one BonusCheck is sent; nothing shown here clears it.
         /// </summary>
         public bool _refreshing = false;
         public string Id;
-        public BonusType Type;
+        public Calrario.Model.BonusType Type;
         public int CurrentIndex;
         public int AdBonusMultiplier;
         public int Duration;
@@ -339,7 +346,7 @@ namespace Calrario.Model
                 {
                     bonus.PlayRestriction--;
                 }
-                if (bonus.Type == BonusType.PlayCount && bonus.IsWaiting == false && bonus.Duration > 0)
+                if (bonus.Type == Calrario.Model.BonusType.PlayCount && bonus.IsWaiting == false && bonus.Duration > 0)
                 {
                     bonus.Duration--;
                     CalrarioController.instance.RefreshBonus(bonus.Id, null);
@@ -357,7 +364,7 @@ namespace Calrario.Model
                 BonusModel bonus = new BonusModel
                 {
                     Id = bonusId,
-                    Type = (BonusType)data.ToInt("t"),
+                    Type = (Calrario.Model.BonusType)data.ToInt("t"),
                     CurrentIndex = bonusMap.ToInt("c"),
                     Duration = bonusMap.ToInt("r"),
                     AdBonusMultiplier = bonusMap.ToInt("adm"),

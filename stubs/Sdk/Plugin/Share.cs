@@ -1,3 +1,4 @@
+// Stand-in for the share sheet plugin: nothing opens; the message is printed and counts as shared.
 using System;
 using System.Threading.Tasks;
 
