@@ -77,4 +77,18 @@ public class SceneTests
         var label = new Label { LocaleText = "Log: {locale:tableSceneLog206|Ali|Ayse}, {locale:missingKey}" };
         Assert.Equal("Log: Ali sent Ayse a gift, missingKey", label.Text);
     }
+
+    [Fact]
+    public void AnOpenDialogTakesTheTapsOnItsWholeAreaSoNothingUnderItIsPressed()
+    {
+        Stage2D.Setup(new Point2D(1440, 960));
+        Stage2D.I.Resize(1440, 960);
+        GameActivity.I ??= new GameActivity();
+        Stage2D.I.AddChild(XmlLoader.loadFromAsset("layout/login.scene.xml"));
+        var dialog = XmlLoader.loadFromAsset("layout/connection.xml");
+        Stage2D.I.AddChild(dialog);
+
+        // Over the login's Facebook button, on no button of the dialog.
+        Assert.Same(dialog, Stage2D.I.HitTest(600, 520));
+    }
 }

@@ -162,7 +162,7 @@ public class ShopTests : IDisposable
 
         public BonusScreen(GameThread game, Dynamic bonusinfo)
         {
-            CalrarioController.Setup(new CalrarioController(), new TableModel());
+            CalrarioController.Setup(new TaltetroController(), new TaltetroTableModel());
             GlobalModel.gameNetworkParams = new Dynamic
             {
                 { "host", "127.0.0.1" }, { "port", Port(listener).ToString() }, { "session", "s-1001" }, { "player", 1001 },
@@ -252,5 +252,22 @@ public class ShopTests : IDisposable
         game.RunUntil(() => server.Shown("Claim"));
         Tap(800, 170);
         Assert.Equal("BonusClaim", game.RunUntil(server.Next()).ToString("y"));
+    }
+
+    [Fact]
+    public void TheServersDailyGiftsFillTheGiftsListWithTodaysMarkedAndClaimAsksForIt()
+    {
+        using var server = new BonusScreen(game, TimedBonus(600));
+        server.Send(new Dynamic { { "c", 1 }, { "t", 4 }, { "bonus", new List<object> { 400, 800, 1200 } }, { "index", 1 } });
+        var gifts = (ClaimableBonusModule)server.Screen.GetChildByNameRecursive("Gifts");
+        game.RunUntil(() => ((Label)gifts.GetChildByNameRecursive("Today")).Text == "800");
+        var rows = new List<string>();
+        for (var row = gifts.Container.FirstChild; row != null; row = row.Next)
+            rows.Add(((Label)row.GetChildByNameRecursive("Money")).Text);
+        Assert.Equal(new[] { "400", "800", "1200" }, rows);
+
+        var next = server.Next();
+        Tap(870, 635);
+        Assert.Equal("ClaimDailyBonus", game.RunUntil(next).ToString("y"));
     }
 }

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Threading;
 using Android.App;
 using Android.Content;
+using Calrario;
 using Calrario.Model;
 using Calrario.Net;
 using Taltetro;
@@ -92,5 +93,52 @@ public class StartTests
             GameNetwork.I = null;
             server.Stop();
         }
+    }
+
+    [Fact]
+    public void ANewerVersionIsOfferedAtTheLoginAndContinueGoesOnToTheGameServer()
+    {
+        var view = Start();
+        Frames(view, () => Scene2D.currentScene is LoginScene);
+        var server = Listen();
+        Api.DefaultApiUrl = Api.ApiUrl = api.Url;
+        api.Reply("Login", "{\"success\":true,\"pid\":7,\"psid\":\"s-7\",\"gameHost\":\"127.0.0.1\",\"gamePort\":\"" + Port(server)
+            + "\",\"serviceHost\":\"" + api.Url + "\",\"version\":" + (GameInfo.Build + 1) + ",\"privacy\":1}");
+        try
+        {
+            Input.dispatchPointer(Input.PointerDown, 600, 420);
+            Input.dispatchPointer(Input.PointerUp, 600, 420);
+            var prompt = Scene2D.currentScene.GetChildByNameRecursive("NewVersion");
+            Frames(view, () => prompt.Visible);
+            Assert.Null(GameNetwork.I);
+
+            Input.dispatchPointer(Input.PointerDown, 720, 540);
+            Input.dispatchPointer(Input.PointerUp, 720, 540);
+            var accept = server.AcceptTcpClientAsync();
+            Frames(view, () => accept.IsCompleted);
+            accept.Result.Dispose();
+        }
+        finally
+        {
+            GameNetwork.I?._timer.stop();
+            GameNetwork.I?.destroy();
+            GameNetwork.I = null;
+            server.Stop();
+        }
+    }
+
+    [Fact]
+    public void ALinkOpenedWhileTheGameRunsIsReportedAndOneForAnotherHostIsNot()
+    {
+        var view = Start();
+        GlobalModel.myId = 7;
+        Api.ApiUrl = api.Url;
+        PromotionManager.Consume();
+        GameActivity.I.NewIntent(new Intent().SetData(Android.Net.Uri.Parse("https://other.example/?pagePost=6")));
+        GameActivity.I.NewIntent(new Intent().SetData(Android.Net.Uri.Parse("https://gamestudio.example/?pagePost=5")));
+        PromotionManager.Consume();
+
+        Frames(view, () => api.Sent("PagePostClick").Count > 0);
+        Assert.All(api.Sent("PagePostClick"), click => Assert.Equal("5", click.ToString("pagePostId")));
     }
 }

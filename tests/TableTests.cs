@@ -411,4 +411,67 @@ public class TableTests : IDisposable
         GameNetwork.sendStandUp("101");
         Assert.Equal("101/standup", Sent(0).ToString("target"));
     }
+
+    static Dynamic Lobby(string json) => (Dynamic)Json.parse("{\"c\":1,\"t\":1," + json + "}");
+
+    /// <summary>The text of the label of that name in each row of a list, in order.</summary>
+    static List<string> Rows(ListModule list, string label)
+    {
+        var texts = new List<string>();
+        for (var row = list.Container.FirstChild; row != null; row = row.Next)
+            texts.Add(((Label)row.GetChildByNameRecursive(label)).Text);
+        return texts;
+    }
+
+    [Fact]
+    public void ATableAddedChangedOrRemovedInTheLobbyChangesItsList()
+    {
+        Receive(Lobby("\"id\":\"101\",\"name\":\"Çaylak\",\"params\":{\"tableListBetRatio\":10},\"l\":[{\"id\":1,\"name\":\"Masa 1\",\"bet\":100}]"));
+        Frames(() => Scene2D.currentScene is LobbyScene);
+        var tables = Scene2D.currentScene.GetChildByNameRecursive<ListModule>("Tables");
+        Frames(() => Rows(tables, "Name").Count == 1);
+
+        Receive(Lobby("\"u\":{\"id\":2,\"name\":\"Masa 2\",\"bet\":500}"));
+        Frames(() => Rows(tables, "Name").Count == 2);
+        // Nearest to a tenth of the money first.
+        Assert.Equal(new[] { "Masa 2", "Masa 1" }, Rows(tables, "Name"));
+        Receive(Lobby("\"u\":{\"id\":2,\"bet\":900}"));
+        Frames(() => Rows(tables, "Bet").Contains("900"));
+        Assert.Equal(new[] { "Masa 1", "Masa 2" }, Rows(tables, "Name"));
+        Receive(Lobby("\"r\":1"));
+        Frames(() => Rows(tables, "Name").Count == 1);
+        Assert.Equal("Masa 2", Rows(tables, "Name")[0]);
+    }
+
+    [Fact]
+    public void APreviewShowsThatTablesSeatsWithAnEmptySeatLeftBlank()
+    {
+        Receive(Lobby("\"preview\":{\"id\":1,\"seats\":[{},{\"id\":2001,\"name\":\"Ayse\",\"money\":1500}]}"));
+        Frames(() => Stage2D.I.GetChild<ListModule>() is { Container.FirstChild: not null });
+        var preview = Stage2D.I.GetChild<ListModule>();
+        Assert.Equal(new[] { null, "Ayse" }, Rows(preview, "Name"));
+        Assert.Equal("1500", Rows(preview, "Money")[1]);
+
+        Receive(Lobby("\"preview\":{\"id\":2,\"seats\":[{\"id\":2002,\"name\":\"Mehmet\",\"money\":9000}]}"));
+        Frames(() => Rows(preview, "Name").SequenceEqual(new[] { "Mehmet" }));
+        Assert.Same(preview, Stage2D.I.GetChild<ListModule>());
+    }
+
+    [Fact]
+    public void AFinishedHandCountsForTheLeagueAndBackInTheLobbyThePlayerIsAskedToRate()
+    {
+        Storage.Delete("__rateV2Status__1001");
+        Rate.Singleton.Setup(1, 1, 7, 1001, true);
+        int played = LeagueModel.PlayCount["1001"].ToInt();
+        Play(Winning);
+
+        Receive(Update("\"action\":5,\"winner\":0,\"s\":50,\"fn\":1,\"money\":300,\"rv\":false,\"bonus\":0,\"tbl\":[]"));
+        Frames(() => model.State == 4);
+        Assert.Equal(played + 1, LeagueModel.PlayCount["1001"].ToInt());
+        Assert.Null(Stage2D.I.GetChild<RateStar>());
+
+        Receive(Lobby("\"id\":\"101\",\"name\":\"Çaylak\",\"params\":{},\"l\":[]"));
+        Frames(() => Scene2D.currentScene is LobbyScene);
+        Assert.NotNull(Stage2D.I.GetChild<RateStar>());
+    }
 }

@@ -34,11 +34,8 @@ namespace Android.App
         /// <summary>The most recently started activity still alive.</summary>
         public static Activity Current => live.Count == 0 ? null : live[live.Count - 1];
 
-        /// <summary>The intent that started this activity.</summary>
-        public Intent Intent { get; internal set; }
-
-        /// <summary>The layout id given to SetContentView.</summary>
-        public int ContentView { get; private set; }
+        /// <summary>The intent that started this activity, or one it was handed since.</summary>
+        public Intent Intent { get; set; }
 
         internal void Start()
         {
@@ -51,6 +48,7 @@ namespace Android.App
         protected virtual void OnResume() { }
         protected virtual void OnPause() { }
         protected virtual void OnDestroy() { }
+        protected virtual void OnNewIntent(Intent intent) { }
         public virtual void OnBackPressed() { }
         public virtual bool DispatchTouchEvent(Android.Views.MotionEvent ev) => false;
         public virtual bool DispatchKeyEvent(Android.Views.KeyEvent e) => false;
@@ -71,7 +69,10 @@ namespace Android.App
             OnResume();
         }
 
-        public void SetContentView(int layoutResID) => ContentView = layoutResID;
+        /// <summary>The system hands this running activity an intent, as a link opened while it runs.</summary>
+        public void NewIntent(Intent intent) => Application.RunOnUiThread(() => OnNewIntent(intent));
+
+        public void SetContentView(int layoutResID) { }
 
         public void RunOnUiThread(Action action) => Application.RunOnUiThread(action);
 
@@ -96,6 +97,5 @@ namespace Android.App
     {
         Canceled = 0,
         Ok = -1,
-        FirstUser = 1,
     }
 }

@@ -14,7 +14,8 @@ using Velleza;
 
 /// <summary>
 /// Commands, one a line: tap X Y, drag X1 Y1 X2 Y2, type TEXT, back, push KEY=VALUE... (the user
-/// opens a push notification with that data), wait N (frames), dump, quit.
+/// opens a push notification with that data), link URL (a link opened while the game runs, as
+/// `am start -d URL` does: the running game activity gets it), wait N (frames), dump, quit.
 /// Each command takes a frame or more; at the end of the input the program quits.
 /// Options: --screen WxH (default 1440x960), --intent URL (the app is started by a link, as
 /// `am start -d URL` does: the game activity, which takes links, starts with it as its data).
@@ -45,7 +46,7 @@ static class Launcher
         var start = new Intent(Application.Context, launcher);
         int link = Array.IndexOf(args, "--intent");
         if (link >= 0)
-            start = new Intent(Application.Context, typeof(GameActivity).Assembly.GetTypes().First(t => t.IsSubclassOf(typeof(GameActivity)))).SetData(Android.Net.Uri.Parse(args[link + 1]));
+            start = Link(args[link + 1]);
         Application.Context.StartActivity(start);
 
         var input = new BlockingCollection<string>();
@@ -95,11 +96,17 @@ static class Launcher
         }
     }
 
+    /// <summary>A link for the game activity, which takes links.</summary>
+    static Intent Link(string url)
+    {
+        return new Intent(Application.Context, typeof(GameActivity).Assembly.GetTypes().First(t => t.IsSubclassOf(typeof(GameActivity)))).SetData(Android.Net.Uri.Parse(url));
+    }
+
     static void Parse(string line)
     {
         var words = line.Trim().Split(' ', 2);
         var rest = words.Length > 1 ? words[1] : "";
-        float[] n = words[0] == "type" || words[0] == "push" ? null : rest.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(w => float.Parse(w, CultureInfo.InvariantCulture)).ToArray();
+        float[] n = words[0] == "type" || words[0] == "push" || words[0] == "link" ? null : rest.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(w => float.Parse(w, CultureInfo.InvariantCulture)).ToArray();
         switch (words[0])
         {
             case "tap":
@@ -121,6 +128,9 @@ static class Launcher
                 break;
             case "push":
                 steps.Enqueue(() => Com.OneSignal.OneSignal.Current.OpenNotification(rest.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(pair => pair.Split('=', 2)).ToDictionary(pair => pair[0], pair => (object)pair[1])));
+                break;
+            case "link":
+                steps.Enqueue(() => Activity.Current?.NewIntent(Link(rest)));
                 break;
             case "back":
                 steps.Enqueue(Back);

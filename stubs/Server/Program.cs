@@ -11,6 +11,8 @@
 //   "socket": [ { "match": {...}, "send": [packet, ...], "close": true } ]. The first rule whose match is
 //       a subset of a client packet (nested objects likewise) sends its packets in order, then closes
 //       the connection if "close" is true. A packet no rule matches gets nothing.
+// When standard input is a pipe (cat | dotnet run ...), a line on it is a packet (JSON) that the server
+// pushes to every open game connection; a terminal's input is left alone, so the server can run with &.
 // Every HTTP request and reply, every connection and every packet both ways is printed as one JSON line.
 using System;
 using System.Collections.Generic;
@@ -26,6 +28,7 @@ using Velleza;
 int httpPort = 8090, socketPort = 8091;
 var http = new Dynamic();
 var rules = new List<object>();
+var connections = new List<Action<object>>();
 for (int i = 0; i < args.Length; i++)
 {
     if (args[i].StartsWith("--"))
@@ -51,7 +54,22 @@ httpListener.Start();
 socketListener.Start();
 Log(new Dynamic { { "listening", new Dynamic { { "http", httpPort }, { "socket", socketPort } } } });
 new Thread(() => Accept(httpListener, ServeHttp)).Start();
+if (Console.IsInputRedirected)
+    new Thread(Push) { IsBackground = true }.Start();
 Accept(socketListener, ServeGame);
+
+void Push()
+{
+    string line;
+    while ((line = Console.ReadLine()) != null)
+        if (line.Trim() != "")
+            lock (connections)
+                foreach (var send in connections)
+                {
+                    try { send(Json.parse(line)); }
+                    catch (IOException) { }
+                }
+}
 
 void Accept(TcpListener listener, Action<TcpClient, int> serve)
 {
@@ -104,6 +122,16 @@ void ServeGame(TcpClient client, int id)
         var stream = client.GetStream();
         var decoder = new Codec();
         var encoder = new Codec();
+        Action<object> send = packet =>
+        {
+            lock (encoder)
+            {
+                var bytes = encoder.encode(packet);
+                stream.Write(bytes.Buffer, 0, bytes.Length);
+            }
+            Log(new Dynamic { { "conn", id }, { "out", packet } });
+        };
+        lock (connections) connections.Add(send);
         Log(new Dynamic { { "conn", id }, { "open", client.Client.RemoteEndPoint.ToString() } });
         try
         {
@@ -119,17 +147,14 @@ void ServeGame(TcpClient client, int id)
                 var rule = rules.FirstOrDefault(r => Matches(r.ToObject("match"), packet));
                 if (rule == null) continue;
                 foreach (var reply in rule.ToList<object>("send") ?? new List<object>())
-                {
-                    var bytes = encoder.encode(reply);
-                    stream.Write(bytes.Buffer, 0, bytes.Length);
-                    Log(new Dynamic { { "conn", id }, { "out", reply } });
-                }
+                    send(reply);
                 open = !rule.ToBool("close");
             }
         }
         catch (Exception e) when (e is IOException || e is EndOfStreamException)
         {
         }
+        lock (connections) connections.Remove(send);
         Log(new Dynamic { { "conn", id }, { "closed", true } });
     }
 }

@@ -149,9 +149,14 @@ namespace Taltetro
         {
             base.refreshTableList();
 
-            // A table list always ends on the lobby scene, switching to it if needed.
+            // A table list always ends on the lobby scene, switching to it if needed. Back from a
+            // table, the player may be asked to rate the game.
             if( !( Velleza.Scene2D.currentScene is LobbyScene ) ) {
+                bool fromTable = Velleza.Scene2D.currentScene is Table.TableScene;
                 Velleza.Scene2D.GotoByLayout( "layout/lobby.scene.xml" );
+                if( fromTable && Rate.Singleton.Check() ) {
+                    Dialog.Show<RateStar>( "layout/settings/rate.xml" );
+                }
             }
 
             Velleza.Binding.DispatchByTag( TagTableList, GlobalModel.sortedTableList );
@@ -168,6 +173,33 @@ namespace Taltetro
         public override void refreshPollingTableList ( List <object> list )
         {
             Velleza.Binding.DispatchByTag( TagTableList, GlobalModel.SortTableList( list ) );
+        }
+
+        public override void addNewTableToTableList ( Dynamic table )
+        {
+            RefreshSortedTableList();
+        }
+
+        public override void updateTableInTableList ( Dynamic table )
+        {
+            RefreshSortedTableList();
+        }
+
+        public override void removeTableFromTableList ( int it )
+        {
+            RefreshSortedTableList();
+        }
+
+        void RefreshSortedTableList ()
+        {
+            GlobalModel.sortedTableList = GlobalModel.SortTableList( GlobalModel.tableList );
+            Velleza.Binding.DispatchByTag( TagTableList, GlobalModel.sortedTableList );
+        }
+
+        public override void refreshPreview ( Dynamic preview )
+        {
+            Dialog.Show<ListModule>( "layout/lobby/preview.xml" );
+            Velleza.Binding.DispatchByTag( "Preview", preview.ToList<object>( "seats" ) );
         }
 
         public override void guestEntered ( int playerId, Dynamic guest )
@@ -248,6 +280,12 @@ namespace Taltetro
         public override void receiveEvent ( List<object> events, long startTime )
         {
             _ = EventModel.Setup( events, startTime );
+        }
+
+        public override void receiveBonusList ( List<object> bonusList, int index )
+        {
+            ClaimableBonusModel.BonusIndex = index;
+            ClaimableBonusModel.Setup( bonusList, bonusList[index].ToLong(), 0 );
         }
 
         public override void receiveTableInvite ( object source )

@@ -708,6 +708,7 @@ namespace Taltetro
                             // A win by normal finish or by finishing with the fake joker (52) adds
                             // 25 to the rating score. Any other result adds 1.
                             Rate.Singleton.IncrementPlayScore(AmIWon && (FinishType == 1 || ThrownStone == 52) ? 25 : 1);
+                            LeagueModel.League.IncreasePlayCount();
                         }
                     }
 

@@ -25,5 +25,19 @@ namespace Velleza
         {
             return Intent;
         }
+
+        /// <summary>
+        /// A link opened while the game runs becomes its intent and goes to DeepLinkEvent; an
+        /// intent without a link's host and query goes no further, as at the start.
+        /// </summary>
+        protected override void OnNewIntent(Intent intent)
+        {
+            base.OnNewIntent(intent);
+            Intent = intent;
+            if (intent.Data?.Host != null && intent.Data.Query != null)
+            {
+                DeepLinkEvent?.Invoke(intent);
+            }
+        }
     }
 }
