@@ -468,10 +468,9 @@ public class TableTests : IDisposable
         Receive(Update("\"action\":5,\"winner\":0,\"s\":50,\"fn\":1,\"money\":300,\"rv\":false,\"bonus\":0,\"tbl\":[]"));
         Frames(() => model.State == 4);
         Assert.Equal(played + 1, LeagueModel.PlayCount["1001"].ToInt());
-        Assert.Null(Stage2D.I.GetChild<RateStar>());
 
         Receive(Lobby("\"id\":\"101\",\"name\":\"Çaylak\",\"params\":{},\"l\":[]"));
         Frames(() => Scene2D.currentScene is LobbyScene);
-        Assert.NotNull(Stage2D.I.GetChild<RateStar>());
+        Assert.NotNull(Stage2D.I.LastChild.GetChild<RateStar>());
     }
 }

@@ -155,7 +155,7 @@ namespace Taltetro
                 bool fromTable = Velleza.Scene2D.currentScene is Table.TableScene;
                 Velleza.Scene2D.GotoByLayout( "layout/lobby.scene.xml" );
                 if( fromTable && Rate.Singleton.Check() ) {
-                    Dialog.Show<RateStar>( "layout/settings/rate.xml" );
+                    Velleza.Stage2D.I.AddChild( XmlLoader.loadFromAsset( "layout/settings/rate.xml" ) );
                 }
             }
 
