@@ -62,13 +62,16 @@ void Push()
 {
     string line;
     while ((line = Console.ReadLine()) != null)
-        if (line.Trim() != "")
-            lock (connections)
-                foreach (var send in connections)
-                {
-                    try { send(Json.parse(line)); }
-                    catch (IOException) { }
-                }
+    {
+        if (line.Trim() == "") continue;
+        var packet = Json.parse(line);
+        lock (connections)
+            foreach (var send in connections)
+            {
+                try { send(packet); }
+                catch (IOException) { }
+            }
+    }
 }
 
 void Accept(TcpListener listener, Action<TcpClient, int> serve)
