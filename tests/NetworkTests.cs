@@ -9,6 +9,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Calrario;
 using Calrario.Model;
+using Calrario.Module;
 using Calrario.Net;
 using Taltetro;
 using Velleza;
@@ -180,22 +181,40 @@ public class GameConnectionTests
     {
         CalrarioController.Setup(new CalrarioController(), new TableModel());
         GameActivity.I ??= new GameActivity();
+        Connect(7, ports);
+    }
+
+    /// <summary>
+    /// Starts the game's connection as the player to the ports in turn; a new service host each time,
+    /// so no port remembered by an earlier start is tried first.
+    /// </summary>
+    internal static void Connect(int player, params TcpListener[] ports)
+    {
         GlobalModel.gameNetworkParams = new Dynamic
         {
             { "host", "127.0.0.1" },
             { "port", Port(ports[0]).ToString() },
-            { "session", "s-7" },
-            { "player", 7 },
+            { "session", "s-" + player },
+            { "player", player },
             { "portAlternatives", new List<string>(Array.ConvertAll(ports, p => Port(p).ToString())) },
             { "serviceHost", "//" + Guid.NewGuid().ToString("N") + ".example" },
         };
         GameNetwork.start();
     }
 
-    static void Stop()
+    /// <summary>The text of the label of that name in each row of a list, in order.</summary>
+    internal static List<string> Rows(ListModule list, string label)
     {
-        GameNetwork.I._timer.stop();
-        GameNetwork.I.destroy();
+        var texts = new List<string>();
+        for (var row = list.Container.FirstChild; row != null; row = row.Next)
+            texts.Add(((Label)row.GetChildByNameRecursive(label)).Text);
+        return texts;
+    }
+
+    internal static void Stop()
+    {
+        GameNetwork.I?._timer.stop();
+        GameNetwork.I?.destroy();
         GameNetwork.I = null;
     }
 

@@ -85,12 +85,7 @@ public class ProfileTests
         GameActivity.I ??= new GameActivity();
         GlobalModel.ME = new Dynamic { { "id", 1001 }, { "name", "Ali" } };
         GlobalModel.myAvatarId = 4;
-        GlobalModel.gameNetworkParams = new Dynamic
-        {
-            { "host", "127.0.0.1" }, { "port", Port(server).ToString() }, { "session", "s-1001" }, { "player", 1001 },
-            { "portAlternatives", new List<string> { Port(server).ToString() } }, { "serviceHost", "//profile.example" },
-        };
-        GameNetwork.start();
+        Connect(1001, server);
         using var client = RunUntil(server.AcceptTcpClientAsync(), 5);
         var stream = client.GetStream();
         try
@@ -111,9 +106,7 @@ public class ProfileTests
         }
         finally
         {
-            GameNetwork.I._timer.stop();
-            GameNetwork.I.destroy();
-            GameNetwork.I = null;
+            Stop();
             server.Stop();
         }
     }

@@ -163,12 +163,7 @@ public class ShopTests : IDisposable
         public BonusScreen(GameThread game, Dynamic bonusinfo)
         {
             CalrarioController.Setup(new TaltetroController(), new TaltetroTableModel());
-            GlobalModel.gameNetworkParams = new Dynamic
-            {
-                { "host", "127.0.0.1" }, { "port", Port(listener).ToString() }, { "session", "s-1001" }, { "player", 1001 },
-                { "portAlternatives", new List<string> { Port(listener).ToString() } }, { "serviceHost", "//shop.example" },
-            };
-            GameNetwork.start();
+            Connect(1001, listener);
             client = game.RunUntil(listener.AcceptTcpClientAsync());
             stream = client.GetStream();
             game.RunUntil(ReadPacket(stream));
@@ -191,9 +186,7 @@ public class ShopTests : IDisposable
 
         public void Dispose()
         {
-            GameNetwork.I._timer.stop();
-            GameNetwork.I.destroy();
-            GameNetwork.I = null;
+            Stop();
             client.Dispose();
             listener.Stop();
         }
@@ -261,10 +254,7 @@ public class ShopTests : IDisposable
         server.Send(new Dynamic { { "c", 1 }, { "t", 4 }, { "bonus", new List<object> { 400, 800, 1200 } }, { "index", 1 } });
         var gifts = (ClaimableBonusModule)server.Screen.GetChildByNameRecursive("Gifts");
         game.RunUntil(() => ((Label)gifts.GetChildByNameRecursive("Today")).Text == "800");
-        var rows = new List<string>();
-        for (var row = gifts.Container.FirstChild; row != null; row = row.Next)
-            rows.Add(((Label)row.GetChildByNameRecursive("Money")).Text);
-        Assert.Equal(new[] { "400", "800", "1200" }, rows);
+        Assert.Equal(new[] { "400", "800", "1200" }, Rows(gifts, "Money"));
 
         var next = server.Next();
         Tap(870, 635);

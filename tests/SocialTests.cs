@@ -38,12 +38,7 @@ public class SocialTests : IDisposable
             new Dynamic { { "id", "102" }, { "params", new Dynamic { { "freeChat", 1 } } } },
         };
         GlobalModel.lobbyId = "101";
-        GlobalModel.gameNetworkParams = new Dynamic
-        {
-            { "host", "127.0.0.1" }, { "port", Port(server).ToString() }, { "session", "s-1001" }, { "player", 1001 },
-            { "portAlternatives", new List<string> { Port(server).ToString() } }, { "serviceHost", "//social.example" },
-        };
-        GameNetwork.start();
+        Connect(1001, server);
         client = RunUntil(server.AcceptTcpClientAsync(), 5);
         stream = client.GetStream();
         RunUntil(ReadPacket(stream), 5);
@@ -52,9 +47,7 @@ public class SocialTests : IDisposable
     public void Dispose()
     {
         Keyboard.Hide();
-        GameNetwork.I._timer.stop();
-        GameNetwork.I.destroy();
-        GameNetwork.I = null;
+        Stop();
         client.Dispose();
         server.Stop();
     }

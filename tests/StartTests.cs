@@ -63,12 +63,7 @@ public class StartTests
         // The lobby's modules ask the web API for their lists, also after the test.
         Api.ApiUrl = api.Url;
         var server = Listen();
-        GlobalModel.gameNetworkParams = new Dynamic
-        {
-            { "host", "127.0.0.1" }, { "port", Port(server).ToString() }, { "session", "s-7" }, { "player", 7 },
-            { "portAlternatives", new List<string> { Port(server).ToString() } }, { "serviceHost", "//start.example" },
-        };
-        GameNetwork.start();
+        Connect(7, server);
         try
         {
             var accept = server.AcceptTcpClientAsync();
@@ -88,9 +83,7 @@ public class StartTests
         }
         finally
         {
-            GameNetwork.I._timer.stop();
-            GameNetwork.I.destroy();
-            GameNetwork.I = null;
+            Stop();
             server.Stop();
         }
     }
@@ -120,9 +113,7 @@ public class StartTests
         }
         finally
         {
-            GameNetwork.I?._timer.stop();
-            GameNetwork.I?.destroy();
-            GameNetwork.I = null;
+            Stop();
             server.Stop();
         }
     }

@@ -60,12 +60,7 @@ public class TableTests : IDisposable
         BlockManager.BlockedIds = new List<float>();
         GlobalModel.ME = new Dynamic { { "id", 1001 }, { "money", 5000 } };
         GlobalModel.lobbyList = new List<object> { new Dynamic { { "id", "101" }, { "name", "Çaylak" }, { "params", new Dynamic { { "name_en", "Rookie" } } } } };
-        GlobalModel.gameNetworkParams = new Dynamic
-        {
-            { "host", "127.0.0.1" }, { "port", Port(server).ToString() }, { "session", "s-1001" }, { "player", 1001 },
-            { "portAlternatives", new List<string> { Port(server).ToString() } }, { "serviceHost", "//" + Guid.NewGuid().ToString("N") + ".example" },
-        };
-        GameNetwork.start();
+        Connect(1001, server);
         client = RunUntil(server.AcceptTcpClientAsync(), 5);
         stream = client.GetStream();
         RunUntil(ReadPacket(stream), 5);
@@ -76,9 +71,7 @@ public class TableTests : IDisposable
         // An old stage still hears the pointer, so it is left with nothing on it.
         while (Stage2D.I.FirstChild != null)
             Stage2D.I.FirstChild.RemoveSelf();
-        GameNetwork.I._timer.stop();
-        GameNetwork.I.destroy();
-        GameNetwork.I = null;
+        Stop();
         client.Dispose();
         server.Stop();
         api.Dispose();
@@ -413,15 +406,6 @@ public class TableTests : IDisposable
     }
 
     static Dynamic Lobby(string json) => (Dynamic)Json.parse("{\"c\":1,\"t\":1," + json + "}");
-
-    /// <summary>The text of the label of that name in each row of a list, in order.</summary>
-    static List<string> Rows(ListModule list, string label)
-    {
-        var texts = new List<string>();
-        for (var row = list.Container.FirstChild; row != null; row = row.Next)
-            texts.Add(((Label)row.GetChildByNameRecursive(label)).Text);
-        return texts;
-    }
 
     [Fact]
     public void ATableAddedChangedOrRemovedInTheLobbyChangesItsList()
