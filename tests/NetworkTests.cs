@@ -227,14 +227,14 @@ public class GameConnectionTests
         try
         {
             using var quiet = RunUntil(first.AcceptTcpClientAsync(), 5);
-            var watch = Stopwatch.StartNew();
             var login = RunUntil(ReadPacket(quiet.GetStream()), 5);
+            var connectedAt = GameNetwork.I.connectedAt;
             Assert.Equal(0, login.ToInt("c"));
             Assert.Equal(7, login.ToInt("player"));
             Assert.Equal("s-7", login.ToString("session"));
 
             Assert.Equal(0, RunUntil(quiet.GetStream().ReadAsync(new byte[1]).AsTask(), 10));
-            Assert.InRange(watch.ElapsedMilliseconds, 4500, 8000);
+            Assert.InRange(Platform.RealTime - connectedAt, 5000, 8000);
 
             using var next = RunUntil(second.AcceptTcpClientAsync(), 5);
             Assert.Equal("s-7", RunUntil(ReadPacket(next.GetStream()), 5).ToString("session"));
