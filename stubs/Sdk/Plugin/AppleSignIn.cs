@@ -5,8 +5,7 @@ using System.Threading.Tasks;
 namespace Velleza.Plugin.AppleSignIn
 {
     /// <summary>
-    /// Signs in with Apple and gives the authorization code; null when the user cancels, empty when
-    /// the sign-in fails.
+    /// Signs in with Apple and gives the authorization code; null when the user cancels.
     /// </summary>
     public static class Helper
     {
@@ -14,7 +13,6 @@ namespace Velleza.Plugin.AppleSignIn
         {
             Success,
             Cancel,
-            Error,
         }
 
         /// <summary>How the next login ends; it returns to Success after each login.</summary>
@@ -24,7 +22,7 @@ namespace Velleza.Plugin.AppleSignIn
         {
             var outcome = NextResult;
             NextResult = Outcome.Success;
-            return Task.FromResult(outcome == Outcome.Success ? "c" + Guid.NewGuid().ToString("N") : outcome == Outcome.Cancel ? null : "");
+            return Task.FromResult(outcome == Outcome.Success ? "c" + Guid.NewGuid().ToString("N") : null);
         }
     }
 }
