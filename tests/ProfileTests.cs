@@ -17,6 +17,7 @@ using Taltetro;
 using Velleza;
 using Xunit;
 using static GameConnectionTests;
+using static StartTests;
 
 /// <summary>The language picker, the profile's checks, the league refresh and the rate prompt's rules.</summary>
 [Collection("Stage2D")]
@@ -39,16 +40,6 @@ public class ProfileTests
         var view = GameActivity.I.GameView;
         view.SurfaceChanged(1440, 960);
         return view;
-    }
-
-    static void Frames(GameView view, Func<bool> done)
-    {
-        var watch = Stopwatch.StartNew();
-        while (!done())
-        {
-            Assert.True(watch.Elapsed.TotalSeconds < 5, "timed out");
-            view.DrawFrame();
-        }
     }
 
     [Fact]

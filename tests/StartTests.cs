@@ -32,7 +32,7 @@ public class StartTests
         return view;
     }
 
-    static void Frames(GameView view, Func<bool> done, int seconds = 5)
+    internal static void Frames(GameView view, Func<bool> done, int seconds = 5)
     {
         var watch = Stopwatch.StartNew();
         while (!done())
