@@ -177,23 +177,17 @@ namespace Taltetro
 
         public override void addNewTableToTableList ( Dynamic table )
         {
-            RefreshSortedTableList();
+            refreshPollingTableList( GlobalModel.tableList );
         }
 
         public override void updateTableInTableList ( Dynamic table )
         {
-            RefreshSortedTableList();
+            refreshPollingTableList( GlobalModel.tableList );
         }
 
         public override void removeTableFromTableList ( int it )
         {
-            RefreshSortedTableList();
-        }
-
-        void RefreshSortedTableList ()
-        {
-            GlobalModel.sortedTableList = GlobalModel.SortTableList( GlobalModel.tableList );
-            Velleza.Binding.DispatchByTag( TagTableList, GlobalModel.sortedTableList );
+            refreshPollingTableList( GlobalModel.tableList );
         }
 
         public override void refreshPreview ( Dynamic preview )
