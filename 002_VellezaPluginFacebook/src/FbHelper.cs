@@ -178,10 +178,9 @@ namespace Velleza.Plugin.Facebook
         {
             AccessToken token = AccessToken.CurrentAccessToken;
 
-            // With no token, this returns false. Otherwise a permission counts as granted unless
-            // it is in the declined list, so a permission that was never requested also returns
-            // true.
-            return token != null && token.DeclinedPermissions != null && (!token.DeclinedPermissions.Contains(permission));
+            // With no token, this returns false. Otherwise a permission counts as granted only when
+            // it is in the token's granted list.
+            return token != null && token.Permissions != null && token.Permissions.Contains(permission);
         }
 
         #region Games

@@ -47,11 +47,11 @@ namespace Xamarin.Facebook
 
     public class AccessToken
     {
-        public AccessToken(string token, string userId, ICollection<string> declinedPermissions)
+        public AccessToken(string token, string userId, ICollection<string> permissions)
         {
             Token = token;
             UserId = userId;
-            DeclinedPermissions = declinedPermissions;
+            Permissions = permissions;
         }
 
         public static AccessToken CurrentAccessToken { get; set; }
@@ -59,7 +59,8 @@ namespace Xamarin.Facebook
 
         public string Token { get; }
         public string UserId { get; }
-        public ICollection<string> DeclinedPermissions { get; }
+        /// <summary>The permissions granted: those the login asked for.</summary>
+        public ICollection<string> Permissions { get; }
     }
 
     public enum HttpMethod
@@ -125,7 +126,7 @@ namespace Xamarin.Facebook.Login
                 switch (outcome)
                 {
                     case Outcome.Success:
-                        AccessToken.CurrentAccessToken = new AccessToken("EAA" + Guid.NewGuid().ToString("N"), "10" + Random.Shared.NextInt64(1000000000000L, 9999999999999L), new List<string>());
+                        AccessToken.CurrentAccessToken = new AccessToken("EAA" + Guid.NewGuid().ToString("N"), "10" + Random.Shared.NextInt64(1000000000000L, 9999999999999L), new List<string>(permissions));
                         callback?.OnSuccess(new LoginResult());
                         break;
                     case Outcome.Cancel:
