@@ -10,7 +10,7 @@ namespace Velleza.Plugin.FireBase
 {
     public static class FireBaseHelper
     {
-        private static HttpMetric _metric;
+        private static readonly Dictionary<string, HttpMetric> _metrics = new Dictionary<string, HttpMetric>();
         private static Activity _currentActivity;
         #region Firebase
         /// <summary>
@@ -54,11 +54,11 @@ namespace Velleza.Plugin.FireBase
             {
                 if (!url.Contains("hotreload"))
                 {
-                    // Only one metric is held at a time: starting a second request before the
-                    // first stops replaces it, and the earlier metric is never stopped. Every
-                    // request is recorded as POST whatever its real method.
-                    _metric = FirebasePerformance.Instance.NewHttpMetric(url, "POST");
-                    _metric.Start();
+                    // A metric is held per URL until its stop, so overlapping requests keep their
+                    // own. Every request is recorded as POST, the method the game's API uses.
+                    var metric = FirebasePerformance.Instance.NewHttpMetric(url, "POST");
+                    _metrics[url] = metric;
+                    metric.Start();
                 }
             }
             catch (Exception ex) { }
@@ -68,14 +68,14 @@ namespace Velleza.Plugin.FireBase
         {
             try
             {
-                // _metric is not cleared after Stop, so a later stop call without a matching start
-                // stops the same metric again; the exception that may raise is swallowed below.
-                if (!url.Contains("hotreload") && _metric != null)
+                // The URL's metric is taken out at its stop, so a stop without a matching start
+                // does nothing.
+                if (!url.Contains("hotreload") && _metrics.Remove(url, out var metric))
                 {
                     // A null response is recorded as a zero-byte payload.
-                    _metric.SetResponsePayloadSize(response == null ? 0 : response.Length);
-                    _metric.SetHttpResponseCode(responseCode);
-                    _metric.Stop();
+                    metric.SetResponsePayloadSize(response == null ? 0 : response.Length);
+                    metric.SetHttpResponseCode(responseCode);
+                    metric.Stop();
                 }
             }
             catch (Exception ex) { }
