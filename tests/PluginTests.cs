@@ -52,6 +52,25 @@ public class PluginTests
         }
     }
 
+    /// <summary>The SDK may deliver a view's reward after its close: it goes to that view, not to the next one.</summary>
+    [Fact]
+    public void RewardArrivingAfterTheCloseIsReportedForItsOwnView()
+    {
+        var ad = AdAPI.Singleton;
+        var dismissed = new List<int>();
+        ad.OnRewardedDismiss = reward => dismissed.Add(reward);
+        var adInfo = new Com.Ironsource.Mediationsdk.Adunit.Adapter.Utility.AdInfo();
+
+        ad.OnAdOpened(adInfo);
+        ad.OnAdClosed(adInfo);
+        ad.OnAdRewarded(new Com.Ironsource.Mediationsdk.Model.Placement { RewardAmount = 5 }, adInfo);
+        Assert.Equal(new[] { 0, 5 }, dismissed);
+
+        ad.OnAdOpened(adInfo);
+        ad.OnAdClosed(adInfo);
+        Assert.Equal(new[] { 0, 5, 0 }, dismissed);
+    }
+
     [Fact]
     public async Task OneSignalHandsOnIdsAndOpenedNotificationData()
     {
@@ -82,6 +101,8 @@ public class PluginTests
             Assert.Null(first.Exception);
             Assert.NotEmpty(FbHelper.Token);
             Assert.Equal(AccessToken.CurrentAccessToken.Token, FbHelper.Token);
+            Assert.True(FbHelper.HasAccessTo("public_profile"));
+            Assert.False(FbHelper.HasAccessTo("user_friends"));
 
             // A second login while the token is active does not ask the SDK, so the failure set up here never happens.
             var token = FbHelper.Token;

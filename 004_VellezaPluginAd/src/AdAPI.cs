@@ -37,6 +37,7 @@ namespace Velleza.Plugin.Ad
         public Action OnInterstitialAdDismiss;
         public Action<ImpressionData> OnImpression;
         private int _reward;
+        private bool _closed;
 
         private static AdAPI _singleton;
 
@@ -178,24 +179,33 @@ namespace Velleza.Plugin.Ad
 
         /// <summary>
         /// The reward from OnAdRewarded is reported at close, then cleared so a later unrewarded
-        /// view reports zero.
+        /// view reports zero. A reward that arrives after the close is reported by OnAdRewarded.
         /// </summary>
         public void OnAdClosed(Com.Ironsource.Mediationsdk.Adunit.Adapter.Utility.AdInfo adInfo)
         {
             OnRewardedDismiss?.Invoke(_reward);
             _reward = 0;
+            _closed = true;
         }
 
         public void OnAdOpened(Com.Ironsource.Mediationsdk.Adunit.Adapter.Utility.AdInfo adInfo)
         {
+            _closed = false;
             OnRewardedOpen?.Invoke();
         }
 
         public void OnAdRewarded(Placement placement, Com.Ironsource.Mediationsdk.Adunit.Adapter.Utility.AdInfo adInfo)
         {
-            // Stored rather than reported here because the reward may arrive before or after the
-            // close callback.
-            _reward = placement.RewardAmount;
+            // The reward may arrive before or after the close callback: before, it is stored for
+            // the close; after, the view's dismiss is reported again with it.
+            if (_closed)
+            {
+                OnRewardedDismiss?.Invoke(placement.RewardAmount);
+            }
+            else
+            {
+                _reward = placement.RewardAmount;
+            }
         }
 
         public void OnAdShowFailed(IronSourceError error, Com.Ironsource.Mediationsdk.Adunit.Adapter.Utility.AdInfo adInfo)
