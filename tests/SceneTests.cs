@@ -91,4 +91,31 @@ public class SceneTests
         // Over the login's Facebook button, on no button of the dialog.
         Assert.Same(dialog, Stage2D.I.HitTest(600, 520));
     }
+
+    [Fact]
+    public void GoingToTheCurrentSceneAgainKeepsItOnStage()
+    {
+        SetupStage();
+        var scene = new Scene2D();
+        Scene2D.Goto(scene);
+        Scene2D.Goto(scene);
+        Assert.Same(Stage2D.I, scene.Parent);
+        Assert.False(scene.IsDisposed);
+    }
+
+    [Fact]
+    public void AStickyItemBelowTheViewIsPinnedWithItsBottomOnTheViewsBottomEdge()
+    {
+        SetupStage();
+        var scroller = new Scroller { Width = 200, Height = 100, Direction = UISprite.DirectionEnum.Vertical };
+        scroller.AddChild(new UISprite { Width = 200, Height = 300 });
+        var sticky = new UISprite { Y = 150, Width = 200, Height = 30 };
+        scroller.AddChild(sticky);
+        Stage2D.I.AddChild(scroller);
+        scroller.Sticky = sticky;
+
+        scroller.UpdateBehaviours(0, true);
+        // Its bottom at 150 + 30 is moved up to 100.
+        Assert.Equal(-80, sticky.AnimY);
+    }
 }

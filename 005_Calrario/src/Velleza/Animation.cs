@@ -83,9 +83,8 @@ namespace Velleza
 
         public Animation Clone()
         {
-            return new Animation
+            var clone = new Animation
             {
-                Timelines = Timelines,
                 RemoveOnComplete = RemoveOnComplete,
                 HideOnComplete = HideOnComplete,
                 OnlyVisible = OnlyVisible,
@@ -101,6 +100,10 @@ namespace Velleza
                 DelayAmount = DelayAmount,
                 Guide = Guide
             };
+            // Timelines and their keys are copied, and each copy belongs to the clone.
+            foreach (Timeline tl in Timelines)
+                clone.Timelines.Add(new Timeline { Frames = new List<AnimationFrame>(tl.Frames), Accessor = tl.Accessor, animation = clone });
+            return clone;
         }
 
         /// <summary>

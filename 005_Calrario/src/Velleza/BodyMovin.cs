@@ -59,7 +59,7 @@ namespace Velleza
     {
         var shapes = json.ToList<object>("shapes");
 
-        // A layer without "shapes" is skipped, but a shape without "it" is not guarded.
+        // A layer without "shapes" is skipped, and so are the items of a shape without "it".
         if (shapes == null)
             return;
         for (var i = 0; i < shapes.Count; i++)
@@ -68,7 +68,7 @@ namespace Velleza
             var items = shape.ToList<object>("it");
             //for shape items
             var j = 0;
-            while (j < items.Count)
+            while (items != null && j < items.Count)
             {
                 var item = items[j] as Dynamic;
 

@@ -19,7 +19,7 @@ namespace Velleza
             {
                 // The type name is a plain concatenation, so defaultPackage has to end with its
                 // own separator, such as a trailing dot.
-                var handle = Activator.CreateInstance(null, defaultPackage + name);
+                var handle = Type.GetType(defaultPackage + name) != null ? Activator.CreateInstance(null, defaultPackage + name) : null;
                 if (handle != null)
                 {
                     com = handle.Unwrap() as Command;

@@ -207,6 +207,8 @@ namespace Velleza
                 // Drawing stops at the first glyph whose right edge would pass maxX.
                 if (x + glyph.texture.drawX + glyph.texture.drawWidth > maxX) break;
 
+                // The shadow is the glyph in black at the text's alpha, drawn first at the offset.
+                if (hasShadow) canvas.DrawQuad(glyph.texture, color & 0xff000000, Mathf.Round(x + shadowX), Mathf.Round(y + shadowY), 0, 0, 0, Graphics.TextureMode.LinearClamp);
                 canvas.DrawQuad(glyph.texture, color, Mathf.Round(x), y, 0, 0, 0, Graphics.TextureMode.LinearClamp);
 
                 prev = glyph;

@@ -331,18 +331,18 @@ namespace Velleza
                         line = AllocLine();
                     }
 
-                    // Whitespace at the start of a wrapped line is skipped. If only whitespace
-                    // remains, layout stops.
+                    // Whitespace at the start of a wrapped line is skipped, up to a line break,
+                    // which is laid out as usual.
                     if (_lineCount > 1 && line.Width == 0 && i < _spanCount)
                     {
-                        while (i < _spanCount && span.Start == -1)
+                        while (i < _spanCount && span.Start == -1 && !_spans[i].Eol)
                         {
                             span = _spans[i++];
                         }
 
                         if (span.Start == -1)
                         {
-                            break;
+                            continue;
                         }
                     }
 

@@ -71,21 +71,22 @@ namespace Velleza
 				Http.load<byte[]>(path, response =>
 				{
 
-					// Loading is cleared before the texture is built, so a request arriving in
-					// that gap goes to the Bytes branch and builds its own texture.
-					found.Loading = false;
+					// Loading stays set until the texture is built, so a request arriving in that
+					// gap is queued on OnComplete too.
 					found.Bytes = response;
 
 					if (found.Bytes != null)
 					{
 						found.CreateTexture(tex =>
 						{
+							found.Loading = false;
 							found.OnComplete?.Invoke(found);
 							found.OnComplete = null;
 						});
 					}
 					else
 					{
+						found.Loading = false;
 						found.OnComplete?.Invoke(found);
 						found.OnComplete = null;
 					}
@@ -99,7 +100,7 @@ namespace Velleza
 		const int REPEATX_BIT = 2;
 		const int REPEATY_BIT = 4;
 
-		int renderFlags;
+		internal int renderFlags;
 
 		public bool Smoothing
 		{
@@ -219,6 +220,7 @@ namespace Velleza
 
 		bool _registered = false;
 		internal Texture2D calculatedTexture;
+		Texture2D croppedTexture;
 		internal bool _cropDirty = true;
 		internal string _Src;
 
@@ -316,12 +318,16 @@ namespace Velleza
 			if (calculatedTexture != null)
 			{
 
-				// The crop is applied only while _cropDirty; a later rebuild without a new crop or
-				// source draws the uncropped texture.
-				if (cropRectArray != null && _cropDirty)
+				// The crop is made again only while _cropDirty; a later rebuild without a new crop
+				// or source draws the crop made before.
+				if (cropRectArray != null)
 				{
-					calculatedTexture = Texture2D.fromTexture2D(texture, cropRectArray[0], cropRectArray[1], cropRectArray[2], cropRectArray[3]);
-					_cropDirty = false;
+					if (_cropDirty)
+					{
+						croppedTexture = Texture2D.fromTexture2D(texture, cropRectArray[0], cropRectArray[1], cropRectArray[2], cropRectArray[3]);
+						_cropDirty = false;
+					}
+					calculatedTexture = croppedTexture;
 				}
 
 				RegisterCache();
@@ -333,7 +339,8 @@ namespace Velleza
 
 				Canvas.Clear();
 				// Alpha is forced to opaque; transparency is expected to come from elsewhere.
-				Canvas.DrawQuad( calculatedTexture, Color | 0xff000000, 0, 0, 0, Width, Height, Graphics.TextureMode.LinearClamp);
+				// The render flags' bits are the texture mode's: 1 no smoothing, 2 repeat x, 4 repeat y.
+				Canvas.DrawQuad( calculatedTexture, Color | 0xff000000, 0, 0, 0, Width, Height, (Graphics.TextureMode)renderFlags);
 			}
 			else
 			{

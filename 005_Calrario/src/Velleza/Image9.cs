@@ -119,7 +119,7 @@ namespace Velleza
 
 						if (w > 0 && h > 0)
 						{
-							Canvas.DrawQuad(part, Color | 0xff000000, offsetX - part.drawX, offsetY - part.drawY, 0, w, h, Graphics.TextureMode.LinearClamp);
+							Canvas.DrawQuad(part, Color | 0xff000000, offsetX - part.drawX, offsetY - part.drawY, 0, w, h, (Graphics.TextureMode)renderFlags);
 						}
 
 						newOffsetX = Mathf.Max(newOffsetX, offsetX + w);

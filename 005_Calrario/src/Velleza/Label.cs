@@ -357,7 +357,8 @@ namespace Velleza
 		/// </summary>
 		private void SetTempFont()
 		{
-			_font = Face != null ? Font.getBest(Face, DEFAULTSIZE) : null;
+			string face = (Face == null) ? Font.DefaultFace : Face;
+			_font = face != null ? Font.getBest(face, DEFAULTSIZE) : null;
 		}
 
 		private static GlyphLayout _builder = new GlyphLayout();
@@ -414,6 +415,7 @@ namespace Velleza
 				int newSize = (int)(DEFAULTSIZE * wrapWidth / unconstrainedWidth);
 				Size = _maxSize > 0 ? Mathf.Min(newSize, _maxSize) : newSize;
 				SetFont();
+				unitScale = Font.GetScaleForSize(_size);
 			}
 
 			// Layout runs in font units; the results are multiplied back by unitScale.
@@ -482,16 +484,8 @@ namespace Velleza
 		{
 			if (_faceDirty)
 			{
-
-				if (Face != null)
-				{
-					this.Font = Font.getBest( Face, Size );
-				}
-				else
-				{
-					this.Font = null;
-				}
-
+				SetFont();
+				SetTempFont();
 				_faceDirty = false;
 			}
 

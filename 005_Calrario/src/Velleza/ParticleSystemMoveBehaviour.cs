@@ -14,7 +14,7 @@ namespace Velleza
         {
             base.Init();
             var spr = Parent as ParticleSprite;
-            Sys = spr.Systems[0];
+            Sys = spr.Systems[System];
             Sys.Position = new ParticleSprite.ParticleVec2(Source.x, Source.y);
         }
         

@@ -79,9 +79,11 @@ namespace Velleza
         /// </summary>
         internal static void Tick(Game game, bool render = true)
         {
-            float t = (DateTime.Now.Ticks - _startTime - PauseDeltaTime) / (float)TimeSpan.TicksPerMillisecond;
+            float t = (DateTime.Now.Ticks - _startTime) / (float)TimeSpan.TicksPerMillisecond - PauseDeltaTime;
             double delta = Paused ? 0 : _previousTime == 0 ? 0 : t - _previousTime;
-            _previousTime = t;
+            // Held while paused, as t drops by the pause on resume.
+            if (!Paused)
+                _previousTime = t;
             _realTime += delta;
 
             // A short frame snaps fixed time to real time, while a long one advances it by just

@@ -79,12 +79,12 @@ namespace Velleza {
 			currentScene = scene;
 
 			// The new scene is added before the old one is removed, so both are on stage for a
-			// moment; a null scene just clears the current one.
+			// moment; a null scene just clears the current one, and the current scene stays.
 			if (currentScene != null) {
 				Stage2D.I.AddChild(currentScene);
 			}
 
-			if (previousScene != null && previousScene.Parent != null) {
+			if (previousScene != null && previousScene != currentScene && previousScene.Parent != null) {
 				previousScene.RemoveSelf();
 			}
             

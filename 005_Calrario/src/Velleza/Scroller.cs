@@ -342,9 +342,9 @@ namespace Velleza {
 					// Calculate {top/bottom/left/right} in "item" coordinates
 					var point = _Sticky.Parent.ToCoordinateSystem(this, stickyX, stickyY);
 					var top = point.y - _Sticky.PivotY * _Sticky.GetNaturalHeight();
-					var bottom = point.y + _Sticky.PivotY * _Sticky.GetNaturalHeight();
+					var bottom = point.y + (1 - _Sticky.PivotY) * _Sticky.GetNaturalHeight();
 					var left = point.x - _Sticky.PivotX * _Sticky.GetNaturalWidth();
-					var right = point.x + _Sticky.PivotX * _Sticky.GetNaturalWidth();
+					var right = point.x + (1 - _Sticky.PivotX) * _Sticky.GetNaturalWidth();
 
 					// Calculate animX of the _Sticky so it becomes 0 relative to the item
 					if (Direction == UISprite.DirectionEnum.Horizontal) {

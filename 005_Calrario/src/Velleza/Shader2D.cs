@@ -66,6 +66,8 @@ namespace Velleza {
             uniform sampler2D Param_Texture;
             uniform vec4 Param_UserVec;
 
+            USER_FUNCTIONS
+
             vec4 main_fetch_pixel() {
                 USER_CODE
             }
@@ -76,9 +78,9 @@ namespace Velleza {
             }
             ";
 
-			// Helper functions passed in the functions argument are never inserted into the
-			// source.
-			fragment = fragment.Replace("USER_CODE", BuildCode(userCode));
+			// Helper functions passed in the functions argument go before the user code that calls
+			// them.
+			fragment = fragment.Replace("USER_FUNCTIONS", BuildCode(functions)).Replace("USER_CODE", BuildCode(userCode));
 
 			var shader = new Shader2D();
 			shader.Build(vertex, fragment, Graphics.DefaultMeshFormat);

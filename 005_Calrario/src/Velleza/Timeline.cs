@@ -44,7 +44,7 @@ namespace Velleza
         /// <returns></returns>
         public int FindFrameByTime(float time)
         {
-            if (Frames.Count == 0 || time < Frames[0].Time) return -1;
+            if (Frames.Count == 0 || time < Frames[0].Time + animation.DelayAmount) return -1;
             for (int i = 0; i < Frames.Count - 1; i++)
                 if (time >= Frames[i].Time + animation.DelayAmount && time < Frames[i + 1].Time + animation.DelayAmount)
                     return i;
