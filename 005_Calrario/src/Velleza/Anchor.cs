@@ -654,7 +654,7 @@ namespace Velleza
 			int strend = end == -1 ? str.Length : end;
 
 			//check !
-			if (str[p] == '!')
+			if (p < strend && str[p] == '!')
 			{
 				isInverse = true;
 				p++;
@@ -674,7 +674,7 @@ namespace Velleza
 			}
 
 			//checl # 
-			if (str[p] == '#')
+			if (p < strend && str[p] == '#')
 				p++;
 
 			float value = 0;
@@ -688,7 +688,7 @@ namespace Velleza
 			}
             else
             {
-				if (str[p] == '-')
+				if (p < strend && str[p] == '-')
 				{
 					sign = -1;
 					p++;

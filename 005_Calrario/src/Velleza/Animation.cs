@@ -87,6 +87,7 @@ namespace Velleza
             {
                 RemoveOnComplete = RemoveOnComplete,
                 HideOnComplete = HideOnComplete,
+                ShowOnComplete = ShowOnComplete,
                 OnlyVisible = OnlyVisible,
                 OnlyHidden = OnlyHidden,
                 OnShow = OnShow,
@@ -95,9 +96,12 @@ namespace Velleza
                 _AutoShow = _AutoShow,
                 OnComplete = OnComplete,
                 OnStart = OnStart,
+                OnRepeat = OnRepeat,
                 OnInit = OnInit,
                 Repeat = Repeat,
                 DelayAmount = DelayAmount,
+                Interrupt = Interrupt,
+                Speed = Speed,
                 Guide = Guide
             };
             // Timelines and their keys are copied, and each copy belongs to the clone.

@@ -61,7 +61,7 @@ namespace Velleza
         public override bool Update(float time)
         {
             if (animation == null) return false;
-            time *= animation.Speed;
+            time *= animation.Speed * speed;
 
             float t = animation.DelayAmount;
             if (t > time)

@@ -66,7 +66,7 @@ namespace Velleza
 			set
 			{
 				if (value < 0) index = 0;
-				if (value < length)
+				else if (value < length)
 				{
 					index = value;
 				}

@@ -66,8 +66,8 @@ namespace Velleza
         public static float ScreenScaleFactor => GameView.ScreenScaleFactor;
 
         /// <summary>
-        /// Changing the flag is posted to the UI thread, so the getter keeps the old value until
-        /// that runs.
+        /// Changing the flag on the view is posted to the UI thread; the getter has the new value
+        /// at once, so a change back before that runs is posted too.
         /// </summary>
         public static bool KeepScreenOn
         {
@@ -76,9 +76,10 @@ namespace Velleza
             {
                 if (value != _keepScreenOn)
                 {
+                    _keepScreenOn = value;
                     GameActivity.I.RunOnUiThread(() =>
                                                  {
-                                                     GameActivity.I.GameView.KeepScreenOn = _keepScreenOn = value;
+                                                     GameActivity.I.GameView.KeepScreenOn = value;
                                                  });
                 }
             }

@@ -52,11 +52,10 @@ namespace Velleza
             w = (w + 3) / 4;
             h = (h + 3) / 4;
 
-            // The strict upper bounds mean the last h rows and w columns are never used as a start
-            // position.
-            for (int y = 0; y < cellCount - h; y++)
+            // A start position goes up to the last one whose span still ends inside the atlas.
+            for (int y = 0; y <= cellCount - h; y++)
             {
-                for (int x = 0; x < cellCount - w; x++)
+                for (int x = 0; x <= cellCount - w; x++)
                 {
                     int xx = 0;
                     var fit = true;

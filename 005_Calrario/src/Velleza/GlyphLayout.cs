@@ -137,15 +137,17 @@ namespace Velleza
 
             /// <summary>
             /// Drops glyphs from the end until the span fits. The last kept glyph is counted by its
-            /// drawn extent rather than its advance, so no trailing advance is left in the width.
+            /// drawn extent rather than its advance, so no trailing advance is left in the width;
+            /// the first dropped glyph was counted by its advance.
             /// </summary>
             public void AdjustWidth(float kerning, float width)
             {
+                int count = GlyphCount;
                 while (Width > width && GlyphCount > 0)
                 {
                     GlyphCount--;
                     var glyph = Glyphs[GlyphCount];
-                    Width -= glyph.texture.drawX + glyph.texture.drawWidth;
+                    Width -= GlyphCount == count - 1 ? glyph.advance : glyph.texture.drawX + glyph.texture.drawWidth;
                     if (GlyphCount > 0)
                     {
                         Width -= kerning;
@@ -322,6 +324,12 @@ namespace Velleza
                 var span = _spans[i++];
                 if (span.Eol)
                 {
+                    // A break before any line also ends an empty first line.
+                    if (line == null)
+                    {
+                        AllocLine();
+                    }
+
                     line = AllocLine();
                 }
                 else

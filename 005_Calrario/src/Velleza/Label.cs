@@ -251,6 +251,8 @@ namespace Velleza
 					ShadowX = x;
 					ShadowY = y;
 					ShadowBlur = blur;
+					// The shadow font depends on the blur, so it is resolved again.
+					_faceDirty = true;
 					_shadowAlpha = ((col >> 24) & 0xff) / 255.0f;
 				}
 

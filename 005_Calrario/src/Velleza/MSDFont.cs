@@ -70,7 +70,7 @@ namespace Velleza
                 var idf = id[i].Split(':');
                 font.Load(list[i] as List<object>, texture, idf[0].Trim(), idf.Length>1 ? idf[1].ToFloat():1);
                 font.BlurScaleFactor = 1;
-                fontCache[idf[0]] = font;
+                fontCache[idf[0].Trim()] = font;
             }
         }
 

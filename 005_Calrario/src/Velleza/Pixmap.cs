@@ -102,8 +102,7 @@ namespace Velleza
 						zA += (alpha16 * ((a << ZPREC) - zA)) >> APREC;
 						p[ofs] = (byte)((zA >> ZPREC) & 0xff); // drop the low bits
 					}
-					// This zeroes column sx, not sx + x, once per column.
-					p[((sy + h - 1) * Width + sx) * 4 + 3] = 0; // hack: prevent back-sweep from coloring-in the bottom
+					p[((sy + h - 1) * Width + sx + x) * 4 + 3] = 0; // hack: prevent back-sweep from coloring-in the bottom
 					zA = 0;
 
 					for (int y = h - 2; y >= 0; y--)
