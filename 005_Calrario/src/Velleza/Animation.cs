@@ -83,11 +83,11 @@ namespace Velleza
 
         public Animation Clone()
         {
-            return new Animation
+            var clone = new Animation
             {
-                Timelines = Timelines,
                 RemoveOnComplete = RemoveOnComplete,
                 HideOnComplete = HideOnComplete,
+                ShowOnComplete = ShowOnComplete,
                 OnlyVisible = OnlyVisible,
                 OnlyHidden = OnlyHidden,
                 OnShow = OnShow,
@@ -96,11 +96,18 @@ namespace Velleza
                 _AutoShow = _AutoShow,
                 OnComplete = OnComplete,
                 OnStart = OnStart,
+                OnRepeat = OnRepeat,
                 OnInit = OnInit,
                 Repeat = Repeat,
                 DelayAmount = DelayAmount,
+                Interrupt = Interrupt,
+                Speed = Speed,
                 Guide = Guide
             };
+            // Timelines and their keys are copied, and each copy belongs to the clone.
+            foreach (Timeline tl in Timelines)
+                clone.Timelines.Add(new Timeline { Frames = new List<AnimationFrame>(tl.Frames), Accessor = tl.Accessor, animation = clone });
+            return clone;
         }
 
         /// <summary>

@@ -251,6 +251,8 @@ namespace Velleza
 					ShadowX = x;
 					ShadowY = y;
 					ShadowBlur = blur;
+					// The shadow font depends on the blur, so it is resolved again.
+					_faceDirty = true;
 					_shadowAlpha = ((col >> 24) & 0xff) / 255.0f;
 				}
 
@@ -357,7 +359,8 @@ namespace Velleza
 		/// </summary>
 		private void SetTempFont()
 		{
-			_font = Face != null ? Font.getBest(Face, DEFAULTSIZE) : null;
+			string face = (Face == null) ? Font.DefaultFace : Face;
+			_font = face != null ? Font.getBest(face, DEFAULTSIZE) : null;
 		}
 
 		private static GlyphLayout _builder = new GlyphLayout();
@@ -414,6 +417,7 @@ namespace Velleza
 				int newSize = (int)(DEFAULTSIZE * wrapWidth / unconstrainedWidth);
 				Size = _maxSize > 0 ? Mathf.Min(newSize, _maxSize) : newSize;
 				SetFont();
+				unitScale = Font.GetScaleForSize(_size);
 			}
 
 			// Layout runs in font units; the results are multiplied back by unitScale.
@@ -482,16 +486,8 @@ namespace Velleza
 		{
 			if (_faceDirty)
 			{
-
-				if (Face != null)
-				{
-					this.Font = Font.getBest( Face, Size );
-				}
-				else
-				{
-					this.Font = null;
-				}
-
+				SetFont();
+				SetTempFont();
 				_faceDirty = false;
 			}
 
