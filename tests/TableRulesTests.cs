@@ -72,6 +72,8 @@ public class TableRulesTests
     [InlineData("a1 a1 _ b3 b3 _ c5 c5 _ d7 d7 | a9 a9 _ b11 b11 _ c13 c13", 1)]
     [InlineData("a1 J _ b3 b3 _ c5 c5 _ d7 d7 | a9 a9 _ b11 b11 _ c13 J", 1)]
     [InlineData("a1 a1 _ b3 b3 _ c5 c5 _ d7 d7 | a9 a9 _ b11 b11 _ c13 d13", -1)]
+    [InlineData("a1 a1 b3 b3 c5 c5 d7 d7 a9 a9 b11 b11 c13 c13 d13", -1)]
+    [InlineData("_ | a1 a1 b3 b3 c5 c5 d7 d7 a9 a9 b11 b11 c13 c13 d13", -1)]
     public void SevenPairsFinish(string rack, int result)
     {
         Assert.Equal(result, Finish(rack));

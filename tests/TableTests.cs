@@ -296,6 +296,44 @@ public class TableTests : IDisposable
         SummaryModel.Clear();
     }
 
+    /// <summary>A level-up's gift and level are held back once from what is shown; an update that brings neither lowers nothing again.</summary>
+    [Fact]
+    public void AnUpdateWithoutMoneyOrLevelLeavesTheHeldBackLevelUpGiftAsItWas()
+    {
+        SummaryModel.Clear();
+        Receive((Dynamic)Json.parse("{\"c\":1,\"t\":3,\"reason\":\"levelup\",\"player\":{\"id\":1001,\"money\":6000,\"xp\":140,\"minxp\":100,\"maxxp\":300,\"level\":2,\"gndxp\":140,\"gift\":500}}"));
+        Frames(() => GlobalModel.myLevelId == 1);
+        Assert.Equal(5500, GlobalModel.myMoney);
+
+        Receive((Dynamic)Json.parse("{\"c\":1,\"t\":3,\"player\":{\"id\":1001,\"xp\":150}}"));
+        Frames(() => GlobalModel.myXP == 150);
+        Assert.Equal(5500, GlobalModel.myMoney);
+        Assert.Equal(1, GlobalModel.myLevelId);
+        SummaryModel.Clear();
+    }
+
+    /// <summary>My own draw from the left and my own throw are in the model when sent, so their echoes change nothing.</summary>
+    [Fact]
+    public void EchoesOfMyOwnDrawFromTheLeftAndThrowChangeNoPile()
+    {
+        Play(Fourteen, 5, 19);
+
+        var discard = Scene.StoneLayer.CollectStonesBySource(Stone.SRC_THROWN).Last();
+        Drag(new Point2D(discard.X + 40, discard.Y + 40), Slot(12));
+        Assert.Equal(2, Sent(1).ToInt("a"));
+        Drag(11, Middle("THROW0"));
+        Assert.Equal(3, Sent(1).ToInt("a"));
+
+        Receive(Update("\"action\":2,\"played\":0,\"stone\":19,\"thr\":false"),
+            Update("\"action\":3,\"played\":0,\"stone\":11,\"timeout\":false,\"turn\":1,\"rem\":30000"),
+            Update("\"action\":8,\"turn\":2,\"rem\":30000"));
+        Frames(() => model.currentTurn == 2);
+
+        Assert.Equal(new List<int> { 5 }, model.GetThrownStones(3));
+        Assert.Equal(new List<int> { 11 }, model.GetThrownStones(0));
+        Assert.Equal(14, model.MyStones.Count);
+    }
+
     [Fact]
     public void TheOtherSeatsMovesLandOnTheirPilesAndAThrowForMeIsTakenOffMyRack()
     {

@@ -22,9 +22,17 @@ namespace Taltetro
             SetContentView(Resource.Layout.loading);
         }
 
+        Task startupWork;
+
+        /// <summary>
+        /// Starts the one-second wait once; a resume while it runs starts no second one.
+        /// </summary>
         protected override void OnResume () {
             base.OnResume();
-            Task startupWork = new Task(() => { SimulateStartup(); });
+            if (startupWork != null) {
+                return;
+            }
+            startupWork = new Task(() => { SimulateStartup(); });
             startupWork.Start();
         }
 

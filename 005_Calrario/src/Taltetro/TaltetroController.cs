@@ -363,10 +363,15 @@ namespace Taltetro
                 }
 
                 // Shows money and level minus unclaimed level-up gains, e.g. 3000 money with 1000
-                // pending shows 2000.
+                // pending shows 2000. Only a value this update brought is lowered; one it lacks was
+                // lowered already.
                 if( _levelUpMoney > 0 ) {
-                    GlobalModel.ME[ "money" ] = GlobalModel.myMoney - _levelUpMoney;
-                    GlobalModel.ME[ "level" ] = GlobalModel.myLevelId - _levelUpCounter;
+                    if( player.ContainsKey( "money" ) ) {
+                        GlobalModel.ME[ "money" ] = GlobalModel.myMoney - _levelUpMoney;
+                    }
+                    if( player.ContainsKey( "level" ) ) {
+                        GlobalModel.ME[ "level" ] = GlobalModel.myLevelId - _levelUpCounter;
+                    }
                 }
                 Velleza.Binding.DispatchByTag( TagME, GlobalModel.ME );
             }

@@ -155,7 +155,7 @@ namespace Taltetro
 
         public int Gosterge
         {
-            get { return intGameProperty("gosterge", 0); }
+            get { return intGameProperty("gosterge", -1); }
         }
 
         public bool IsVersus
@@ -291,9 +291,7 @@ namespace Taltetro
             }
 
             var result = list[list.Count - 1];
-            // Remove drops the first matching value, so with duplicate stone numbers in a pile, an
-            // earlier copy may be the one removed.
-            list.Remove(result);
+            list.RemoveAt(list.Count - 1);
 
             var seats = raw.ToDynamic("game").ToList<object>("thrown");
             seats[seat] = list.Cast<object>().ToList();
@@ -415,8 +413,8 @@ namespace Taltetro
         public void ThrowStone(int stone)
         {
 
-            // The local model updates before the server confirms, and updateGame also handles the
-            // echoed throw.
+            // The local model updates before the server confirms, and updateGame skips the echoed
+            // throw.
             MyStones.Remove(stone);
             PushThrownStone(mySeat, stone);
 
@@ -608,6 +606,13 @@ namespace Taltetro
 
                 case ACTION_PICKFROMPLAYER:
                     var played2 = val.ToInt("played");
+                    // My own draw was applied when it was sent, so its echo changes nothing; a
+                    // draw the server made for me on a timeout is applied here.
+                    if (played2 == mySeat && !val.ToBool("timeout"))
+                    {
+                        break;
+                    }
+
                     // The drawer takes the top of the discard pile behind them, so that pile is
                     // popped before the result is applied.
                     PopThrownStone(GetPickPosition(played2));
@@ -630,8 +635,9 @@ namespace Taltetro
                     var played3 = val.ToInt("played");
                     var stone = val.ToInt("stone");
                     // A stone of -1 means nothing was thrown, so neither the state nor the UI
-                    // changes.
-                    if (stone != -1)
+                    // changes. My own throw was applied when it was sent, so only a throw the
+                    // server made for me on a timeout is applied here.
+                    if (stone != -1 && (played3 != mySeat || val.ToBool("timeout")))
                     {
                         PushThrownStone(played3, stone);
 

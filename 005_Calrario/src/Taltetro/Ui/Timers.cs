@@ -34,7 +34,6 @@ namespace Taltetro.Ui
 
                 Label label2 = (label == label1 ? label0 : label1);
 
-                label2.Text = value.ToString();
                 label2.AnimY = 0;
                 label2.Visible = false;
 

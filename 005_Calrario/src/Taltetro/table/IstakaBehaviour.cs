@@ -229,7 +229,7 @@ namespace Taltetro.Table
                         lowerClosest = 999;
                     }
 
-                    if (upperClosest <= lowerClosest ||
+                    if (upperClosest < lowerClosest ||
                         upperClosest == lowerClosest && upperClosest != 999 && direction != 2)
                     {
                         direction = 1;

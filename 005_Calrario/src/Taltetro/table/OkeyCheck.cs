@@ -164,21 +164,23 @@ namespace Taltetro.table
 
         /// <summary>
         /// Stones are checked as side-by-side pairs starting at each occupied slot, and a joker
-        /// matches anything.
+        /// matches anything. A stone in a row's last slot has no neighbour to pair with.
         /// </summary>
         private static bool CheckDoubles(int[] board, int okey) {
-            for (int i = 0; i< 14;i++) {
+            for (int i = 0; i< 15;i++) {
                 if (board[i] != -1) {
-                    if (board[i] != JOKER && board[i + 1] != JOKER && board[i] != board[i + 1]) {
+                    var next = i < 14 ? board[i + 1] : -1;
+                    if (board[i] != JOKER && next != JOKER && board[i] != next) {
                         return false;
                     }
                     i++;
                 }
             }
 
-            for (int i = 15; i< 29;i++) {
+            for (int i = 15; i< 30;i++) {
                 if (board[i] != -1) {
-                    if (board[i] != JOKER && board[i + 1] != JOKER && board[i] != board[i + 1]) {
+                    var next = i < 29 ? board[i + 1] : -1;
+                    if (board[i] != JOKER && next != JOKER && board[i] != next) {
                         return false;
                     }
                     i++;

@@ -688,8 +688,8 @@ namespace Taltetro.Table
                     _scene.GameLog(GameLog.HaveToFinishTwin);
                     return;
                 }
-                // After a player chooses pair mode, the first pattern is also refused once a turn
-                // has passed.
+                // Right after a player chooses pair mode, the pair pattern is refused too, until two
+                // own throws have counted TurnsSinceTwinModeEnabled down to 0.
                 if (_model.IsTwinMode(_model.mySeat) && _model.TurnsSinceTwinModeEnabled > 0 && finishRow == 1)
                 {
                     _scene.GameLog(GameLog.HaveToFinishAfter);
