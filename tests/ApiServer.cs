@@ -13,11 +13,13 @@ using Velleza;
 /// <summary>
 /// The web API for tests, on a free port of 127.0.0.1, set as Api's address: each method answers
 /// its replies in turn (the last one for good), any other method the fallback; every request is kept.
+/// A held method's next reply waits for the given task.
 /// </summary>
 sealed class ApiServer : IDisposable
 {
     readonly HttpListener listener = new HttpListener();
     readonly Dictionary<string, Queue<string>> replies = new Dictionary<string, Queue<string>>();
+    readonly Dictionary<string, Task> holds = new Dictionary<string, Task>();
     public readonly string Url;
     public readonly ConcurrentQueue<(string Method, Dynamic Body)> Requests = new ConcurrentQueue<(string, Dynamic)>();
 
@@ -39,14 +41,23 @@ sealed class ApiServer : IDisposable
                 var method = context.Request.Url.Segments.Last();
                 Requests.Enqueue((method, Json.parse(new StreamReader(context.Request.InputStream).ReadToEnd()) as Dynamic));
                 string reply = fallback;
+                Task hold;
                 lock (replies)
                 {
                     if (replies.TryGetValue(method, out var queue))
                         reply = queue.Count > 1 ? queue.Dequeue() : queue.Peek();
+                    holds.Remove(method, out hold);
                 }
-                context.Response.StatusCode = status;
-                context.Response.OutputStream.Write(Encoding.UTF8.GetBytes(reply));
-                context.Response.Close();
+                Action answer = () =>
+                {
+                    context.Response.StatusCode = status;
+                    context.Response.OutputStream.Write(Encoding.UTF8.GetBytes(reply));
+                    context.Response.Close();
+                };
+                if (hold != null)
+                    _ = hold.ContinueWith(_ => answer());
+                else
+                    answer();
             }
         });
     }
@@ -55,6 +66,13 @@ sealed class ApiServer : IDisposable
     {
         lock (replies)
             replies[method] = new Queue<string>(texts);
+        return this;
+    }
+
+    public ApiServer Hold(string method, Task until)
+    {
+        lock (replies)
+            holds[method] = until;
         return this;
     }
 

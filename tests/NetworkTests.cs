@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -248,6 +249,32 @@ public class GameConnectionTests
     }
 
     [Fact]
+    public void APingThatGetsNoReplyWithinFifteenSecondsMarksTheNetworkSlow()
+    {
+        var server = Listen();
+        Start(server);
+        try
+        {
+            using var client = RunUntil(server.AcceptTcpClientAsync(), 5);
+            var stream = client.GetStream();
+            RunUntil(ReadPacket(stream), 5);
+            // A first packet, then no reply to the client's pings.
+            stream.Write(Frame(new Dynamic { { "c", BaseNetwork.CMD_PING } }));
+            while (RunUntil(ReadPacket(stream), 10).ToInt("c") != BaseNetwork.CMD_PING) { }
+            var sentAt = Platform.RealTime;
+            Assert.False(GameNetwork.I.isNetworkSlow);
+
+            RunUntil(() => GameNetwork.I.isNetworkSlow, 20);
+            Assert.InRange(Platform.RealTime - sentAt, 15000, 18000);
+        }
+        finally
+        {
+            Stop();
+            server.Stop();
+        }
+    }
+
+    [Fact]
     public void PacketsSplitAcrossReadsReachTheGameInOrderAndThePlayerIsAnswered()
     {
         var server = Listen();
@@ -260,7 +287,9 @@ public class GameConnectionTests
             RunUntil(ReadPacket(stream), 5);
 
             var player = Frame(new Dynamic { { "c", 1 }, { "t", 3 }, { "player", new Dynamic { { "id", 7 }, { "name", "Ali" }, { "money", 100000 } } } });
-            var lobbies = Frame(new Dynamic { { "c", 1 }, { "t", 0 }, { "status", true }, { "list", new List<object> { new Dynamic { { "id", "101" }, { "params", new Dynamic() } } } } });
+            Dynamic Lobby(string id, long entry, long maxBet) => new Dynamic { { "id", id }, { "params", new Dynamic { { "entry", entry }, { "maxBet", maxBet } } } };
+            var lobbies = Frame(new Dynamic { { "c", 1 }, { "t", 0 }, { "status", true },
+                { "list", new List<object> { Lobby("101", 100, 10), Lobby("102", 100, 10), Lobby("103", 50, 5), Lobby("104", 200, 20) } } });
             RunUntil(Task.Run(async () =>
             {
                 stream.Write(player, 0, 1);
@@ -276,8 +305,9 @@ public class GameConnectionTests
                 answers.Add(RunUntil(ReadPacket(stream), 5).ToString("y") ?? "");
             Assert.Equal("Ali", GlobalModel.ME.ToString("name"));
             Assert.Equal(100000, GlobalModel.ME.ToLong("money"));
-            RunUntil(() => GlobalModel.lobbyList.Count == 1, 5);
-            Assert.Equal("101", GlobalModel.lobbyList[0].ToString("id"));
+            RunUntil(() => GlobalModel.lobbyList.Count == 4, 5);
+            // Sorted by entry, then maxBet; the two equal lobbies keep the server's order.
+            Assert.Equal(new[] { "103", "101", "102", "104" }, GlobalModel.lobbyList.Select(lobby => lobby.ToString("id")));
         }
         finally
         {

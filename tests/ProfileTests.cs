@@ -69,7 +69,7 @@ public class ProfileTests
     }
 
     [Fact]
-    public void TheProfileSendsOnlyANewAvatarAndANewNonEmptyNickname()
+    public void TheProfileSendsOnlyANewKnownAvatarAndANewNonEmptyNickname()
     {
         var server = Listen();
         CalrarioController.Setup(new TaltetroController(), new TaltetroTableModel());
@@ -82,8 +82,20 @@ public class ProfileTests
         try
         {
             Assert.Equal(0, RunUntil(ReadPacket(stream), 5).ToInt("c"));
+            // Another avatar is picked, then the own one again: it is selected back at no price.
+            EditProfileModule.EditProfile();
+            EditProfileModule.ChangeAvatar(3, 3000);
+            EditProfileModule.ChangeAvatar(4, 10000);
+            Assert.Equal(4, EditProfileModule.SelectedAvatarId.Value.ToLong());
+            Assert.Equal(0, EditProfileModule.TotalPrice.Value.ToLong());
             var profile = new EditProfileModule();
-            profile.SaveProfile(4, 0);
+            profile.SaveProfile(EditProfileModule.SelectedAvatarId.Value.ToLong(), EditProfileModule.TotalPrice.Value.ToInt());
+            // An avatar that no loaded list holds is refused.
+            var avatars = new AvatarListModule();
+            var refused = 0;
+            avatars.OnInvalidAvatar = sender => refused++;
+            avatars.ChangeAvatar(9);
+            Assert.Equal(1, refused);
             foreach (var nick in new[] { "", "Ali", "Veli" })
             {
                 profile.ChangeNick();
@@ -152,6 +164,7 @@ public class ProfileTests
 
         var league = await LeagueModel.UpdateLeague(false);
         Assert.Equal(LeagueModel.League.LEAGUE_STATE_NOTELIGIBLE, league.State);
+        Assert.Equal("", league.MyLeagueInfo.NextDivision);
         Assert.Same(league, await LeagueModel.UpdateLeague(true));
 
         Assert.Equal(1, api.Sent("LeagueList").Count);

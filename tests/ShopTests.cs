@@ -15,6 +15,8 @@ using Calrario.Module;
 using Calrario.Net;
 using Taltetro;
 using Velleza;
+using Taltetro.Tools;
+using Velleza.Plugin.Ad;
 using Velleza.Plugin.Billing;
 using Xunit;
 using static GameConnectionTests;
@@ -150,6 +152,21 @@ public class ShopTests : IDisposable
         var settle = server.Sent("EndTransaction").Last(e => e.ToString("receipt") == receipt);
         Assert.Equal(7001, settle.ToLong("transactionId"));
         Assert.Empty(game.RunUntil(Billing.GetPurchases()).Purchases);
+    }
+
+    [Fact]
+    public void AnInterstitialLoadedTwiceReportsItsErrorOnce()
+    {
+        AdModule.SetAdMap(Const.AdMap);
+        var ad = new AdModule { AdId = "daily" };
+        var errors = 0;
+        ad.OnError = sender => errors++;
+
+        ad.LoadInterstitialVideo();
+        ad.LoadInterstitialVideo();
+        AdAPI.Singleton.OnInterstitialError(509);
+
+        Assert.Equal(1, errors);
     }
 
     /// <summary>A game server that has sent the player and a first bonus state, with the bonus screen open.</summary>

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Collections.Concurrent;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using Calrario;
 using Calrario.Model;
 using Calrario.Module;
@@ -183,6 +185,98 @@ public class SocialTests : IDisposable
 
         Assert.Equal(1, Sent(1).ToInt("gifttable"));
         Assert.Equal(1, refused);
+    }
+
+    [Fact]
+    public void AGiftListThatFailedToLoadIsFetchedAgainAndAnUnlistedLanguageReadsTheEnglishDescriptions()
+    {
+        using var api = new ApiServer().Reply("Gift", "[]", "[{\"id\":1,\"chip\":100,\"desc\":\"Çay\",\"desc_en\":\"Tea\",\"desc_de\":\"Tee\"}]");
+        var language = UserPreferences.Language;
+        UserPreferences.Language = "fr";
+        try
+        {
+            var failed = Script.Open("layout/table/gift.xml", new object[] { 2001 });
+            Stage2D.I.AddChild(failed);
+            RunUntil(() => { Stage2D.I.Update(); return failed.GetChildByNameRecursive("Error").Visible; }, 5);
+            failed.RemoveSelf();
+
+            var gifts = (TableGiftModule)Script.Open("layout/table/gift.xml", new object[] { 2001 });
+            Stage2D.I.AddChild(gifts);
+            RunUntil(() => { Stage2D.I.Update(); return gifts.Container.FirstChild != null; }, 5);
+            Assert.Equal(new[] { "Tea" }, Rows(gifts, "Description"));
+            Assert.Equal(2, api.Sent("Gift").Count);
+            gifts.RemoveSelf();
+        }
+        finally
+        {
+            UserPreferences.Language = language;
+        }
+    }
+
+    [Fact]
+    public void ARedeemThatSucceedsAfterAFailedOneReportsOnlyTheSuccess()
+    {
+        using var api = new ApiServer().Reply("InviteCode", "{\"success\":false,\"code\":\"3\"}", "{\"success\":true,\"targetId\":2007,\"avatar\":2,\"name\":\"Deniz\"}");
+        SocialNetwork.I.onPacket(new Dynamic { { "c", 233 }, { "f", new List<object>() } });
+        var referral = new ReferralCodeModule();
+        var results = new ConcurrentQueue<string>();
+        referral.OnReedemError = sender => results.Enqueue("error");
+        referral.OnReedemSuccess = sender => results.Enqueue("success");
+
+        referral.ReedemCode("wrong1");
+        RunUntil(() => results.Count == 1, 5);
+        referral.ReedemCode(" deniz7 ");
+        RunUntil(() => results.Contains("success"), 5);
+        // The rest of the reply's handling runs on; a second error would come within this time.
+        var until = DateTime.Now.AddMilliseconds(300);
+        RunUntil(() => DateTime.Now > until, 5);
+
+        Assert.Equal(new[] { "error", "success" }, results);
+        Assert.Equal("DENIZ7", api.LastBody.ToString("code"));
+        Assert.True(GlobalModel.socialModel.isMyFriend(2007));
+    }
+
+    static string Messages(long sender, string text) =>
+        "[{\"date\":\"01.05.2025\",\"utcdate\":\"2025-05-01T09:30:00\",\"sender\":{\"id\":" + sender + "},\"mid\":11,\"text\":\"" + text + "\"}]";
+
+    static void UntilShown(ChatModule chat, string text) =>
+        RunUntil(() => { Stage2D.I.Update(); return Rows(chat, "Text").Contains(text); }, 5);
+
+    [Fact]
+    public void AChatOpenedWithoutAFriendShowsTheContactChannel()
+    {
+        using var api = new ApiServer().Reply("FetchFriendMessages", Messages(0, "Welcome"));
+
+        var chat = (ChatModule)Script.Open("layout/social/support.xml", new object[0]);
+        Stage2D.I.AddChild(chat);
+
+        UntilShown(chat, "Welcome");
+        Assert.Equal(0, Assert.Single(api.Sent("FetchFriendMessages")).ToInt("friendId"));
+        chat.RemoveSelf();
+    }
+
+    [Fact]
+    public void AChatSwitchedToAnotherFriendWhileTheFirstOnesMessagesAreComingShowsOnlyTheSecondOnes()
+    {
+        SocialNetwork.I.onPacket(new Dynamic { { "c", 233 }, { "f", new List<object> { Friend(2001, "Ayşe", 1, true), Friend(2004, "Can", 1, false) } } });
+        var late = new TaskCompletionSource();
+        using var api = new ApiServer().Reply("FetchFriendMessages", Messages(2001, "From Ayşe"), Messages(2004, "From Can"))
+            .Hold("FetchFriendMessages", late.Task);
+
+        var chat = (ChatModule)Script.Open("layout/social/chat.xml", new object[] { 2001 });
+        Stage2D.I.AddChild(chat);
+        RunUntil(() => api.Sent("FetchFriendMessages").Count == 1, 5);
+        chat.FriendId = 2004;
+        UntilShown(chat, "From Can");
+
+        late.SetResult();
+        var until = DateTime.Now.AddMilliseconds(300);
+        RunUntil(() => { Stage2D.I.Update(); return DateTime.Now > until; }, 5);
+
+        Assert.Equal(new[] { 2001, 2004 }, api.Sent("FetchFriendMessages").Select(body => body.ToInt("friendId")));
+        Assert.DoesNotContain("From Ayşe", Rows(chat, "Text"));
+        Assert.Contains("From Can", Rows(chat, "Text"));
+        chat.RemoveSelf();
     }
 
     [Fact]

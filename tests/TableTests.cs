@@ -341,6 +341,25 @@ public class TableTests : IDisposable
     }
 
     [Fact]
+    public void AGuestWhoComesAndGoesAtATableThatListedNoneIsKeptAndLogged()
+    {
+        Receive((Dynamic)Json.parse("""
+            {"c":1,"t":2,"table":{"id":9,"name":"Masa 9","lobby":{"id":"101","params":{}},"params":{"bet":100,"fl":0},"state":0,"op":1,
+             "seats":[{"id":1001,"name":"Me"},{"id":2001,"name":"Ayse"},{},{}],"game":{"thrown":[[],[],[],[]]}}}
+            """));
+        Frames(() => Scene2D.currentScene is TableScene && model.raw.ToInt("id") == 9);
+
+        Receive(Update("\"guest\":{\"id\":3001,\"name\":\"Ali\"}"));
+        Frames(() => model.raw.ContainsKey("guests"));
+        Assert.Equal(3001, Assert.Single(model.raw.ToList<object>("guests")).ToInt("id"));
+        Assert.Equal((int)GameLog.PlayerJoined, ((Dynamic)Scene.TableLog.Value).ToInt("Type"));
+
+        Receive(Update("\"guest\":3001"));
+        Frames(() => ((Dynamic)Scene.TableLog.Value).ToInt("Type") == (int)GameLog.PlayerLeft);
+        Assert.Empty(model.raw.ToList<object>("guests"));
+    }
+
+    [Fact]
     public void StandingUpMakesThePlayerAGuestAndTakesAwayHisRack()
     {
         Play(Winning);

@@ -95,9 +95,9 @@ namespace Calrario.Module
 
 		public void LoadInterstitialVideo()
 		{
-			// The error handler is added with += on each call, so loading again adds another
-			// handler, while dismiss and ready are replaced.
-			AdAPI.Singleton.OnInterstitialError += (error) =>
+			// The error, dismiss and ready handlers are replaced on each call, so loading again
+			// reports each result once.
+			AdAPI.Singleton.OnInterstitialError = (error) =>
 			{
 				Analytics.Singleton.TrackAds(_analyticsAdName, String.Format("Error-{0}", error));
 				OnError?.Invoke(this);

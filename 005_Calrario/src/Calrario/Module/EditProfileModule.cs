@@ -27,7 +27,7 @@ namespace Calrario.Module
 		}
 
 		/// <summary>
-		/// Picking the current avatar again leaves the selection and price unchanged.
+		/// Picking the current avatar again selects it back at no price.
 		/// </summary>
 		public static void ChangeAvatar(int sAvatarId, long price)
 		{
@@ -37,6 +37,11 @@ namespace Calrario.Module
 				var test = (int)SelectedAvatarId.Value;
 				Changes["avatarId"] = SelectedAvatarId.Value = sAvatarId;
 				TotalPrice.Value = price;
+			}
+			else
+			{
+				Changes["avatarId"] = SelectedAvatarId.Value = sAvatarId;
+				TotalPrice.Value = 0;
 			}
 		}
 

@@ -61,6 +61,7 @@ namespace Calrario.Module
 					{
 						SocialNetwork.ConnectingPlayers(3, reedemedCode.TargetId);
 						GlobalModel.socialModel.TryAddFriend(new Dynamic() { ["id"] = reedemedCode.TargetId, ["name"] = reedemedCode.Nick, ["avatar"] = reedemedCode.Avatar, ["rel"] = 1 });
+						ErrorCode = 0;
 						OnReedemSuccess?.Invoke(this);
 					} 
 					else
@@ -68,8 +69,7 @@ namespace Calrario.Module
 						ErrorCode = reedemedCode.ErrorCode.ToInt();
 					}
 
-					// ErrorCode is a field and is not reset, so an earlier failure code stays set
-					// after a later success.
+					// A success clears the code of an earlier failure.
 					if (ErrorCode > 0)
 					{
 						OnReedemError?.Invoke(this);

@@ -49,10 +49,11 @@ namespace Calrario.Module
             {
                 var response = await Api.Gift();
                 _giftList = response;
-                _lastFetchedTime = Platform.GetTimer();
+                if (response != null && response.Count > 0)
+                    _lastFetchedTime = Platform.GetTimer();
             }
 
-            // A failed fetch still stamps the time, so the error state lasts until the hour is up.
+            // A failed fetch leaves the time unstamped, so the next opening fetches again.
             if (_giftList != null && _giftList.Count > 0)
             {
                 ListBinding.Value = _giftList;

@@ -121,11 +121,11 @@ namespace Calrario.Module
             if (GlobalModel.myAvatarId == avatarId)
                 return;
 
-            // Find returns null when the id is not in the loaded list, so the check below needs
-            // the avatar to be present.
-            var avatarModel = _avatarList.Find(a => a.AvatarId == avatarId);
+            // Find returns null when the id is not in the loaded list, or no list has loaded; such
+            // an id is refused.
+            var avatarModel = _avatarList?.Find(a => a.AvatarId == avatarId);
             // An avatar that costs more than the player's money is refused unless Created is set.
-            if (avatarModel.Chip > GlobalModel.myMoney && avatarModel.Created == null)
+            if (avatarModel == null || avatarModel.Chip > GlobalModel.myMoney && avatarModel.Created == null)
             {
                 OnInvalidAvatar?.Invoke(this);
                 return;

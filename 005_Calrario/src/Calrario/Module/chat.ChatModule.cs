@@ -48,9 +48,9 @@ namespace Calrario.Module
                 if (value == _friendId)
                     return;
 
-                // -1 is stored as 0 and a fetch starts without a friend lookup, so it opens the
-                // contact channel.
-                if (value == -1)
+                // -1 and 0 are stored as 0 and a fetch starts without a friend lookup, so they open
+                // the contact channel.
+                if (value == -1 || value == 0)
                 {
                     _friendId = 0;
                     Update();
@@ -109,12 +109,16 @@ namespace Calrario.Module
                 return;
 
             // Only blocks a repeat fetch for the same id; switching friends mid-fetch starts
-            // another fetch, and whichever returns last fills the list.
+            // another fetch, and only the reply for the friend shown fills the list.
             if (_currentFethingFriendId == FriendId)
                 return;
 
-            _currentFethingFriendId = FriendId;
-            _messages = await Api.FetchFriendMessages(FriendId);
+            var friendId = _currentFethingFriendId = FriendId;
+            var messages = await Api.FetchFriendMessages(friendId);
+            // A reply for a friend no longer shown is dropped and leaves the current fetch's marker.
+            if (friendId != FriendId)
+                return;
+            _messages = messages;
             // Cleared after the await, so a fetch that throws leaves it set, and later updates for
             // this friend are skipped until FriendId changes.
             _currentFethingFriendId = -1;

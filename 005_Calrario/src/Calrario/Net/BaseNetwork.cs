@@ -132,7 +132,8 @@ namespace Calrario.Net
 						if (this.hasFirstPacketReceived)
 						{
 							this._timerLimit = 15000;
-							this.isNetworkSlow = (this._lastPingReceivedTime - this._lastPingSentTime) >= this._timerLimit;
+							// The last ping's wait: until its reply, or until now while no reply has come.
+							this.isNetworkSlow = ((this._lastPingReceivedTime >= this._lastPingSentTime ? this._lastPingReceivedTime : Platform.RealTime) - this._lastPingSentTime) >= this._timerLimit;
 							if (this.isNetworkSlow)
 							{
 								this._lastPingDuration = this._timerLimit;

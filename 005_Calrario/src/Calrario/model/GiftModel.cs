@@ -58,7 +58,7 @@ namespace Calrario.Model
 					return DescriptionDe;	
 
 				default:
-					return _LocaleLanguage;
+					return DescriptionEn;
 				}
 
 			}

@@ -310,8 +310,8 @@ namespace Calrario.Model
             // Lobbies with a higher entry fee sort later. When fees are equal, a higher maxBet
             // sorts later. A free chat lobby adds 2, so it sorts after every lobby that is not
             // free chat. For example, a lobby with entry 100 against one with entry 50 and free
-            // chat scores 1 against 2, so the free chat lobby sorts last. When the two are equal
-            // the result is never 0, so the comparison is not symmetric.
+            // chat scores 1 against 2, so the free chat lobby sorts last. Two lobbies equal in all
+            // three compare as 0.
             lobbyList.Sort(
                 (a, b) =>
                 {
@@ -333,7 +333,7 @@ namespace Calrario.Model
                     {
                         la++;
                     }
-                    else
+                    else if(da.ToLong("maxBet") < db.ToLong("maxBet"))
                     {
                         lb++;
                     }

@@ -65,9 +65,8 @@ namespace Calrario.Model
 			get
 			{
 				var info = LeagueInfoModel.LeagueInfo;
-				// Only the upper bound is checked; an id of 0 or -1 still reaches the indexing
-				// below.
-				if (info.Count < MyLeagueModel.LeagueId)
+				// No stored league (-1) or a reset one (0) has no next division either.
+				if (info.Count < MyLeagueModel.LeagueId || MyLeagueModel.LeagueId < 1)
 				{
 					return "";
 				}

@@ -28,7 +28,7 @@ namespace Calrario.Model
 			}
 			if(((Dynamic)json).ContainsKey("fakeprice"))
 			{
-				FakeChip = (float?)json.ToLong("fakeprice");
+				FakeChip = (float?)json.ToFloat("fakeprice");
 			}
 			OfferBackgroundImage= json.ToString("fakechipamount");
 		}

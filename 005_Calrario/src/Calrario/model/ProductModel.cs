@@ -35,8 +35,7 @@ namespace Calrario.Model
 		public int ProductGroupId { get; set; }
 		
 		/// <summary>
-		/// Returns the banner text for tr, en or de; any other language returns the language code
-		/// itself, not a text.
+		/// Returns the banner text for tr, en or de; any other language gets the English text.
 		/// </summary>
 		public string LocaleLanguage {
 			get {
@@ -52,7 +51,7 @@ namespace Calrario.Model
 					return AttentionDe;	
 					
 				default:
-					return _LocaleLanguage;
+					return AttentionEn;
 				}
 
 			}
@@ -190,8 +189,8 @@ namespace Calrario.Model
 			{	
 				if(_Currency == null)
 				{
-					_Currency = UserPreferences.Language;
-					switch (_Currency) 
+					var language = UserPreferences.Language;
+					switch (language) 
 					{
 					case "tr":
 						return "TRY";
@@ -203,7 +202,7 @@ namespace Calrario.Model
 						return "EUR";	
 						
 					default:
-						return _Currency;
+						return language;
 					}
 				}				
 				

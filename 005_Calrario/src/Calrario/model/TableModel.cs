@@ -392,7 +392,7 @@ namespace Calrario.Model
 			this.Version++;
 
 			if (!raw.ContainsKey("guests"))
-				raw["guests"] = new List<Dynamic>();
+				raw["guests"] = new List<object>();
 
 			var guests = raw.ToList<object>("guests");
 			
@@ -412,7 +412,7 @@ namespace Calrario.Model
 			this.Version++;
 
 			if (!raw.ContainsKey("guests"))
-				raw["guests"] = new List<Dynamic>();
+				raw["guests"] = new List<object>();
 
 			var guests = raw["guests"] as List<object>;
 			Dynamic toRemove = null;
