@@ -80,11 +80,13 @@ namespace Calrario {
             }
             var ms = Platform.GetActualTimer();
             // Frames within a one-second window are counted; the first update after it closes
-            // records the count as a sample, and that frame is not counted.
+            // records the count as a sample, and that frame is not counted. The first update opens
+            // the first window and records nothing.
             if (ms - FPSTimer <= 1000) {
                 FPS++;
             } else {
-                CalcAverageTick((int)FPS);
+                if (FPSTimer != 0)
+                    CalcAverageTick((int)FPS);
                 FPS = 0;
                 FPSTimer = ms;
             }

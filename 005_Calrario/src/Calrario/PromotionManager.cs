@@ -51,10 +51,9 @@ namespace Calrario
 
         internal static void HandleDeepLink(Intent intent)
         {
-            // The duplicate check compares the raw query, but the stored value has "pagePost="
-            // stripped, so a repeated link with that prefix is queued again.
+            // The duplicate check compares the query with "pagePost=" stripped, as it is stored.
             if (intent.Data.Host.EndsWith(_deepLinkUrl, StringComparison.OrdinalIgnoreCase) // Bu deepLinks'in doğru açılması içindir.
-                && !_pagePostData.Contains(intent.Data.Query
+                && !_pagePostData.Contains(intent.Data.Query.Replace("pagePost=", "")
             ))
             {
                 // Example: query "pagePost=123" gives "123"; a query of just "pagePost=" gives an

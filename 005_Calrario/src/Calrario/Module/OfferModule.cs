@@ -226,7 +226,7 @@ namespace Calrario.Module
 					return;
 				}
 				var timer = obj.GetChildByNameRecursive<TimerSprite>("OFFERTIMER");
-				if (timer != null)
+				if (timer != null && GetOfferById(offerId) != null)
 				{
 					// The countdown is in seconds; CalculatedTime is in milliseconds, so 90000
 					// gives 90.
