@@ -10,7 +10,7 @@ using Xamarin.Facebook;
 using Xamarin.Facebook.Login;
 using Xunit;
 
-/// <summary>The plugin wrappers (001-004) as the game and the host call them, over the SDK stand-ins.</summary>
+/// <summary>The plugin wrappers as the game and the host call them, over the SDK stand-ins.</summary>
 [Collection("Plugins")]
 public class PluginTests
 {
