@@ -159,7 +159,7 @@ namespace Velleza.Plugin.Facebook
         // https://developers.facebook.com/docs/unity/reference/current/FB.LogOut
         public static Task<ResponseType> LogOut()
         {
-            TaskCompletionSource<ResponseType> m_TaskSource = new TaskCompletionSource<ResponseType>();
+            TaskCompletionSource<ResponseType> taskSource = new TaskCompletionSource<ResponseType>();
 
             if (_initalized)
             {
@@ -168,9 +168,9 @@ namespace Velleza.Plugin.Facebook
 
             // LogOut always completes synchronously with Success, whether or not the SDK was
             // initialized.
-            m_TaskSource.TrySetResult(ResponseType.Success);
+            taskSource.TrySetResult(ResponseType.Success);
 
-            return m_TaskSource.Task;
+            return taskSource.Task;
         }
 
         // Check if the user has granted this permission.
@@ -202,14 +202,14 @@ namespace Velleza.Plugin.Facebook
 
         public static Task<string> GetFriendList()
         {
-            TaskCompletionSource<string> m_TaskSource = new TaskCompletionSource<string>();
+            TaskCompletionSource<string> taskSource = new TaskCompletionSource<string>();
 
             // A current access token is required, since its user id builds the "/{id}/friends"
             // path. The callback completes the task.
-            GraphRequest graphrequest = new GraphRequest(AccessToken.CurrentAccessToken, "/" + AccessToken.CurrentAccessToken.UserId + "/friends", null, Xamarin.Facebook.HttpMethod.Get, new GraphRequestCallback(m_TaskSource));
+            GraphRequest graphrequest = new GraphRequest(AccessToken.CurrentAccessToken, "/" + AccessToken.CurrentAccessToken.UserId + "/friends", null, Xamarin.Facebook.HttpMethod.Get, new GraphRequestCallback(taskSource));
             graphrequest.ExecuteAsync();
 
-            return m_TaskSource.Task;
+            return taskSource.Task;
         }
 
         #endregion
