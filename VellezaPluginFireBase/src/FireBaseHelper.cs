@@ -19,23 +19,22 @@ namespace Velleza.Plugin.FireBase
         public static void Init(Activity activity, string userId)
         {
             _currentActivity = activity;
-            var firebaseAnalyticsMain = FirebaseAnalytics.GetInstance(_currentActivity);
-            firebaseAnalyticsMain.SetUserId(userId);
+            FirebaseAnalytics.GetInstance(_currentActivity).SetUserId(userId);
         }
 
         public static void LogEvent(string eventId, IDictionary<string, string> parameters = null)
         {
             try
             {
-                var firebaseAnalyticsMain = FirebaseAnalytics.GetInstance(_currentActivity);
+                var analytics = FirebaseAnalytics.GetInstance(_currentActivity);
                 if (parameters == null)
-                    firebaseAnalyticsMain.LogEvent(eventId, null);
+                    analytics.LogEvent(eventId, null);
                 else
                 {
                     Bundle parameterBundle = new Bundle();
                     foreach (var parameter in parameters)
                         parameterBundle.PutString(parameter.Key, parameter.Value);
-                    firebaseAnalyticsMain.LogEvent(eventId, parameterBundle);
+                    analytics.LogEvent(eventId, parameterBundle);
                 }
             }
             catch (Exception ex) { }
@@ -44,8 +43,7 @@ namespace Velleza.Plugin.FireBase
         public static void SetUserProperty(string name, string value)
         {
             // Unlike LogEvent, this is not wrapped, so any exception reaches the caller.
-            var firebaseAnalyticsMain = FirebaseAnalytics.GetInstance(_currentActivity);
-            firebaseAnalyticsMain.SetUserProperty(name, value);
+            FirebaseAnalytics.GetInstance(_currentActivity).SetUserProperty(name, value);
         }
 
         public static void LogStartHttpRequest(string url)
