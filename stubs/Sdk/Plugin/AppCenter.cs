@@ -23,8 +23,3 @@ namespace Velleza.Plugin.AppCenter
         }
     }
 }
-
-// Imported by two game files; nothing in it is used.
-namespace Velleza.Plugin.IronSource
-{
-}

@@ -4,7 +4,7 @@ using Velleza;
 using Velleza.Plugin.AppleSignIn;
 using Velleza.Plugin.FireBase;
 using Velleza.Plugin.Facebook;
-using Velleza.Plugin.IronSource;
+using Velleza.Plugin.Ad;
 
 namespace Calrario.Module
 {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Velleza;
-using Velleza.Plugin.IronSource;
+using Velleza.Plugin.Ad;
 
 namespace Taltetro.Tools
 {
