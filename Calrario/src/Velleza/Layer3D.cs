@@ -11,8 +11,7 @@ namespace Velleza
 			if (_frameVersion == _globalFrameVersion) return _LocalMatrix;
 			_frameVersion = _globalFrameVersion;
 			// Else we do not apply parent transform
-			Mat4x4 local = GetLocalMatrix4();
-			return local;
+			return GetLocalMatrix4();
 		}
 
 		/// <summary>

@@ -184,8 +184,7 @@ namespace Velleza
                 {
                     parms[i-1] = parts[i];
                 }
-                string getLocalized = get(v1, parms);
-                getLocalizedRes += getLocalized;
+                getLocalizedRes += get(v1, parms);
                 last = m.Index + m.Length;
                 m = m.NextMatch();
             }

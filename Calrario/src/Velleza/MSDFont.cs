@@ -86,7 +86,7 @@ namespace Velleza
             this.ScaleFactor = scaleFactor;
             glyphMap = new Map<int, Glyph>();
             // 0: fontsize
-            BaseFontSize = Mathf.Round((json[0].ToInt())*1f);
+            BaseFontSize = Mathf.Round(json[0].ToInt());
             // 1: unitsPerEm
             UnitsPerEM = json[1].ToInt();
             // line height

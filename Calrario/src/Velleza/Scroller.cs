@@ -245,18 +245,18 @@ namespace Velleza {
 					case UISprite.DirectionEnum.Horizontal:
 						CameraPosition.X = Mathf.Clamp(CameraPosition.X, -Elastic, bottomRight.x + Elastic);
 					if (CameraPosition.X < 0) {
-						multiply = ((float) Math.Abs(Elastic - Math.Abs(CameraPosition.X)) / Elastic) * 0.5f;
+						multiply = (Math.Abs(Elastic - Math.Abs(CameraPosition.X)) / Elastic) * 0.5f;
 					} else if (CameraPosition.X >= bottomRight.x) {
-						multiply = ((float) Math.Abs(Elastic - Math.Abs(CameraPosition.X - bottomRight.x)) / Elastic) * 0.5f;
+						multiply = (Math.Abs(Elastic - Math.Abs(CameraPosition.X - bottomRight.x)) / Elastic) * 0.5f;
 					}
 					deltaX *= multiply;
 					break;
 					case UISprite.DirectionEnum.Vertical:
 						CameraPosition.Y = Mathf.Clamp(CameraPosition.Y, -Elastic, bottomRight.y + Elastic);
 						if (CameraPosition.Y < 0) {
-							multiply = ((float) Math.Abs(Elastic - Math.Abs(CameraPosition.Y)) / Elastic) * 0.5f;
+							multiply = (Math.Abs(Elastic - Math.Abs(CameraPosition.Y)) / Elastic) * 0.5f;
 						} else if (CameraPosition.Y >= bottomRight.y) {
-							multiply = ((float) Math.Abs(Elastic - Math.Abs(CameraPosition.Y - bottomRight.y)) / Elastic) * 0.5f;
+							multiply = (Math.Abs(Elastic - Math.Abs(CameraPosition.Y - bottomRight.y)) / Elastic) * 0.5f;
 						}
 						deltaY *= multiply;
 						break;
