@@ -72,7 +72,7 @@ namespace Velleza
 				// normal child pass still sees the original state.
 				var saveFlags = maskSprite._flags;
 
-				maskSprite._flags |= 257;
+				maskSprite._flags |= Sprite2DFlags.VISIBLE;
 				Stage2D.I.RenderSprite(maskSprite, true);
 				maskSprite._flags = saveFlags;
 
