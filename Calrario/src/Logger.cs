@@ -13,22 +13,22 @@ public class Logger {
 	public const int NONE = 4;
 	public static int logLevel = VERBOSE;
 	[Conditional("DEBUG")]
-	public static void Log (object dyn) {
-		Console.WriteLine (dyn.ToString ());
+	public static void Log (object message) {
+		Console.WriteLine (message.ToString ());
 	}
 
 	[Conditional("DEBUG")]
-	public static void LogErr (object dyn) {
-		Console.Error.WriteLine (dyn.ToString ());
+	public static void LogErr (object message) {
+		Console.Error.WriteLine (message.ToString ());
 	}
 
 	[Conditional("DEBUG")]
-	public static void LogVerbose (object dyn) {
-		Console.WriteLine (dyn.ToString ());
+	public static void LogVerbose (object message) {
+		Console.WriteLine (message.ToString ());
 	}
 
 	[Conditional("DEBUG")]
-	public static void LogSpecial (object dyn) {
-		Console.WriteLine (dyn.ToString ());
+	public static void LogSpecial (object message) {
+		Console.WriteLine (message.ToString ());
 	}
 }
