@@ -17,7 +17,7 @@ namespace Velleza
 		private int _shadowQuadCount;
 		private Font _shadowFont = null;
 		private float _shadowAlpha = 0;
-		private Font _font;
+		private Font _measureFont;
 		public Font Font;
 		private string _face;
 		private string _text;
@@ -223,37 +223,37 @@ namespace Velleza
 				}
 				else
 				{
-					string[] arr = value.Trim().Split(" ");
+					string[] parts = value.Trim().Split(" ");
 
-					uint col = 0x90000000;
+					uint color = 0x90000000;
 					float x = 1;
 					float y = 1;
 					int blur = 0;
 
-					if (arr.Length > 0)
+					if (parts.Length > 0)
 					{
-						col = Util.Parser.parseColor(arr[0]);
-						if (arr.Length > 1)
+						color = Util.Parser.parseColor(parts[0]);
+						if (parts.Length > 1)
 						{
-							x = arr[1].ToFloat();
-							if (arr.Length > 2)
+							x = parts[1].ToFloat();
+							if (parts.Length > 2)
 							{
-								y = arr[2].ToFloat();
-								if (arr.Length > 3)
+								y = parts[2].ToFloat();
+								if (parts.Length > 3)
 								{
-									blur = arr[3].ToInt();
+									blur = parts[3].ToInt();
 								}
 							}
 						}
 					}
 
-					ShadowColor = col;
+					ShadowColor = color;
 					ShadowX = x;
 					ShadowY = y;
 					ShadowBlur = blur;
 					// The shadow font depends on the blur, so it is resolved again.
 					_faceDirty = true;
-					_shadowAlpha = ((col >> 24) & 0xff) / 255.0f;
+					_shadowAlpha = ((color >> 24) & 0xff) / 255.0f;
 				}
 
 				MarkContentInvalid();
@@ -360,7 +360,7 @@ namespace Velleza
 		private void SetTempFont()
 		{
 			string face = (Face == null) ? Font.DefaultFace : Face;
-			_font = face != null ? Font.getBest(face, DEFAULTSIZE) : null;
+			_measureFont = face != null ? Font.getBest(face, DEFAULTSIZE) : null;
 		}
 
 		private static GlyphLayout _builder = new GlyphLayout();
@@ -409,7 +409,7 @@ namespace Velleza
 
 			if (_fitToWidth)
 			{
-				float unconstrainedWidth = _font.measureText(_text, 0, _text.Length, _kerning, true);
+				float unconstrainedWidth = _measureFont.measureText(_text, 0, _text.Length, _kerning, true);
 				// Scales DEFAULTSIZE by the ratio of space to text width. For example, a 320 px
 				// space with text measuring 640 px at size 32 gives size 16, capped by MaxSize
 				// when it is set. Assigning Size also sets _faceDirty, so the font is resolved

@@ -166,35 +166,35 @@ namespace Velleza
         /// </summary>
         public static string getLocalizedText(string text)
         {
-            string getLocalizedRes = "";
+            string result = "";
             Match m = Regex.Match(text, @"\{locale:([^\}]+)\}");
             int last = 0;
             while (m.Success)
             {
                 if (m.Index > last)
                 {
-                    getLocalizedRes += text.Substring(last, m.Index - last);
+                    result += text.Substring(last, m.Index - last);
                 }
 
-                string v1 = m.Groups[1].Value;
-                var parts = v1.Split("|");
-                v1 = parts[0];
-                object[] parms = new object[parts.Length-1];
+                string key = m.Groups[1].Value;
+                var parts = key.Split("|");
+                key = parts[0];
+                object[] args = new object[parts.Length-1];
                 for (int i = 1; i < parts.Length; i++)
                 {
-                    parms[i-1] = parts[i];
+                    args[i-1] = parts[i];
                 }
-                getLocalizedRes += get(v1, parms);
+                result += get(key, args);
                 last = m.Index + m.Length;
                 m = m.NextMatch();
             }
 
             if (last < text.Length)
             {
-                getLocalizedRes += text.Substring(last);
+                result += text.Substring(last);
             }
 
-            return getLocalizedRes;
+            return result;
         }
     }
 }

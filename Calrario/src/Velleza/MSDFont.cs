@@ -67,10 +67,10 @@ namespace Velleza
             {
                 var font = new MSDFont();
                 font.Shader = MSDFShader;
-                var idf = id[i].Split(':');
-                font.Load(list[i] as List<object>, texture, idf[0].Trim(), idf.Length>1 ? idf[1].ToFloat():1);
+                var idParts = id[i].Split(':');
+                font.Load(list[i] as List<object>, texture, idParts[0].Trim(), idParts.Length>1 ? idParts[1].ToFloat():1);
                 font.BlurScaleFactor = 1;
-                fontCache[idf[0].Trim()] = font;
+                fontCache[idParts[0].Trim()] = font;
             }
         }
 

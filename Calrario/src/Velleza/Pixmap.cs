@@ -38,22 +38,22 @@ namespace Velleza
         /// When not premultiplied, regions are kept so Sync can premultiply just those. When
         /// premultiplied, only the count matters, so Sync still uploads.
         /// </summary>
-        public void MarkDirty(int x, int y, int width, int heigth)
+        public void MarkDirty(int x, int y, int width, int height)
         {
             if (!Premultiplied)
             {
                 if (DirtyRegions == null || DirtyCount >= DirtyRegions.Length)
                 {
-                    var tmp = new RectI[DirtyCount + 4];
+                    var regions = new RectI[DirtyCount + 4];
                     if (DirtyRegions != null && DirtyCount > 0)
                     {
-                        Array.Copy(DirtyRegions, 0, tmp, 0, DirtyCount);
+                        Array.Copy(DirtyRegions, 0, regions, 0, DirtyCount);
                     }
 
-                    DirtyRegions = tmp;
+                    DirtyRegions = regions;
                 }
 
-                DirtyRegions[DirtyCount++] = new RectI {X = x, Y = y, Width = width,Height = heigth};
+                DirtyRegions[DirtyCount++] = new RectI {X = x, Y = y, Width = width,Height = height};
             }
             else
             {

@@ -129,13 +129,13 @@ namespace Velleza {
 		/// Returns the longest duration started across all UISprite descendants; recursion stops at
 		/// the first UISprite on each branch, so its children are not searched.
 		/// </summary>
-		public float SetAnimation(Sprite2D sprite, string[] name, bool queue = false){
+		public float SetAnimation(Sprite2D sprite, string[] names, bool queue = false){
 			var delay = 0.0f;
 			if(sprite is UISprite){				
-				delay = Mathf.Max((sprite as UISprite).PlayAnimation(name, queue), delay);
+				delay = Mathf.Max((sprite as UISprite).PlayAnimation(names, queue), delay);
 			}else{
 				for(var child = sprite.FirstChild; child != null; child = child.Next){
-					delay = Mathf.Max(SetAnimation(child, name, queue), delay);
+					delay = Mathf.Max(SetAnimation(child, names, queue), delay);
 				}			
 			}
 			return delay;

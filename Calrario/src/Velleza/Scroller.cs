@@ -75,8 +75,8 @@ namespace Velleza {
 		}
 
 		public override void RebuildContent() {
-			float _topLeftX = topLeft.x, _topLeftY = topLeft.y;
-			float _bottomRightX = bottomRight.x, _bottomRightY = bottomRight.y;
+			float previousLeft = topLeft.x, previousTop = topLeft.y;
+			float previousRight = bottomRight.x, previousBottom = bottomRight.y;
 
 			Sprite2D item = FirstChild;
 			// After the loop bottomRight is only the largest child edge; it starts at 0, so
@@ -128,8 +128,8 @@ namespace Velleza {
 			CameraOffset.X = -this._paddingLeft;
 			CameraOffset.Y = -this._paddingTop;
 			if (
-				_topLeftX != topLeft.x      || _topLeftY     != topLeft.y ||
-				_bottomRightX != bottomRight.x || _bottomRightY != bottomRight.y
+				previousLeft != topLeft.x      || previousTop     != topLeft.y ||
+				previousRight != bottomRight.x || previousBottom != bottomRight.y
 			) {
 				// Any change in scroll range cancels a drag or glide in progress so it does not
 				// aim at stale bounds.
@@ -272,13 +272,13 @@ namespace Velleza {
 
 
 
-			float td = Platform.GetTimer() - DragTime;
+			float elapsed = Platform.GetTimer() - DragTime;
 			DragTime = Platform.GetTimer();
 
 			// Velocity is units per second; the +1 avoids dividing by zero when two frames share
 			// the same timer value, and the new sample gets 80% weight.
-			float velX = ((1000*deltaX) / (1+td));
-			float velY = ((1000*deltaY) / (1+td));
+			float velX = ((1000*deltaX) / (1+elapsed));
+			float velY = ((1000*deltaY) / (1+elapsed));
 			Velocity.setTo(0.8f*velX + 0.2f*Velocity.x, 0.8f*velY + 0.2f*Velocity.y);
 
 			LastTouchPos.setTo(Stage2D.I.ScaledPointerX, Stage2D.I.ScaledPointerY);
