@@ -13,8 +13,7 @@ namespace Velleza
         public override void Init()
         {
             base.Init();
-            var spr = Parent as ParticleSprite;
-            Sys = spr.Systems[System];
+            Sys = (Parent as ParticleSprite).Systems[System];
             Sys.Position = new ParticleSprite.ParticleVec2(Source.x, Source.y);
         }
         
