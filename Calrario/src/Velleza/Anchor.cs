@@ -521,7 +521,7 @@ namespace Velleza
 
 			// For a percent offset from the right or bottom, the position is the complement.
 			// Example: 20% from the right of 500 gives 400.
-			if (unit == 1)
+			if (unit == PERCENT)
 				result = parentWidth * (isRight ? (100f - value) : value) / 100f;
 			else if (isRight)
 				result = parentWidth - result;
@@ -563,7 +563,7 @@ namespace Velleza
 		{
 			float result = value;
 
-			if (unit == 1)
+			if (unit == PERCENT)
 				if (isScreen) 
 					result = Device.screenHeight * value / 100f;
                 else if(parentRect != null)

@@ -459,7 +459,7 @@ namespace Velleza
                 if (Target != null)
                 {
                     if (Timeline.animation._AutoShow == true)
-                        Target.setFlags(257);
+                        Target.setFlags(Sprite2DFlags.VISIBLE);
                     if (Timeline.Accessor != null)
                         Timeline.Accessor(Target, CurrentValue);
                 }
