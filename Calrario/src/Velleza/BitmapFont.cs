@@ -49,7 +49,7 @@ namespace Velleza
             List<Font> group = new List<Font>();
             foreach (String font in fonts)
             {
-                BitmapFont fnt = (BitmapFont)register(font);
+                BitmapFont fnt = register(font);
                 if (fnt != null)
                     group.Add(fnt);
             }

@@ -258,7 +258,7 @@ namespace Velleza
                 {
                     // For MSDF parents, advance and bearing are rescaled from font units per em
                     // instead of the glyph scale.
-                    var scale = (float)size / msdf.UnitsPerEM * msdf.ScaleFactor;
+                    var scale = size / msdf.UnitsPerEM * msdf.ScaleFactor;
                     nfl.advance = scale * fl.advance;
                     nfl.leftSideBearing = System.MathF.Round(fl.leftSideBearing * scale);
                 }
