@@ -552,9 +552,8 @@ namespace Velleza
                 _Time = value;
                 if (_Animation != null && _Target != null)
                 {
-                    float t = value;
                     for (int i = 0; i < Players.Count; i++)
-                        Players[i].Time = t;
+                        Players[i].Time = value;
                 }
             }
         }

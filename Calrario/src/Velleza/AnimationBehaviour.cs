@@ -63,8 +63,7 @@ namespace Velleza
             if (animation == null) return false;
             time *= animation.Speed * speed;
 
-            float t = animation.DelayAmount;
-            if (t > time)
+            if (animation.DelayAmount > time)
                 return true;
 
             Animation.Current = animation;

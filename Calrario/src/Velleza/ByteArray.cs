@@ -128,8 +128,7 @@ namespace Velleza
 		{
 			if (index < length)
 			{
-				var ret = buffer[index++];
-				return ret;
+				return buffer[index++];
 			}
 			return 0;
 		}

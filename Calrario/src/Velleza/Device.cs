@@ -140,8 +140,7 @@ namespace Velleza
         /// </summary>
         public static Task<bool> OpenStoreUrl(string appId)
         {
-            string scheme = "market";
-            return OpenUrl(scheme + "://details?id=" + appId, Intent.ActionView);
+            return OpenUrl("market://details?id=" + appId, Intent.ActionView);
         }
 
 
@@ -233,7 +232,7 @@ namespace Velleza
             {
                 // Heuristic emulator check based on build fingerprint, model, manufacturer, brand
                 // and product strings.
-                var isVirtual = Build.Fingerprint.StartsWith("generic", StringComparison.InvariantCulture)
+                return Build.Fingerprint.StartsWith("generic", StringComparison.InvariantCulture)
                 || Build.Fingerprint.StartsWith("unknown", StringComparison.InvariantCulture)
                 || Build.Model.Contains("google_sdk")
                 || Build.Model.Contains("Emulator")
@@ -242,8 +241,6 @@ namespace Velleza
                 || Build.Manufacturer.Contains("VS Emulator")
                 || (Build.Brand.StartsWith("generic", StringComparison.InvariantCulture) && Build.Device.StartsWith("generic", StringComparison.InvariantCulture))
                 || Build.Product.Equals("google_sdk", StringComparison.InvariantCulture);
-
-                return isVirtual;
             }
         }
 

@@ -32,7 +32,7 @@ namespace Velleza
 
         void setCell(int x, int y)
         {
-            var bits = grid[y * (cellCount >> 5) + (x >> 5)] |= 1 << (x % 32);
+            grid[y * (cellCount >> 5) + (x >> 5)] |= 1 << (x % 32);
         }
 
         void updateFreeCell(int y)

@@ -261,9 +261,7 @@ namespace Velleza
 
 			// CREATES HASH
 			Velleza.Util.Crypto.MD5 crypto = new Velleza.Util.Crypto.MD5(fetchedImage.Bytes);
-			string hash = crypto.getMD5();
-
-			return hash;
+			return crypto.getMD5();
 
 		}
 
