@@ -383,8 +383,8 @@ namespace Velleza
 			{
 				// A '!' prefix swaps which edge the offset is measured from. For example, "!left"
 				// measures from the right.
-				bool isLetRightAnchoringOne = _left.isInverse ? (_left.type == LEFT) : (_left.type == RIGHT);
-				float calculatedLeftValue = calculateHorizontal(sprite, isLetRightAnchoringOne, _left.value, _left.isScreen, _left.isSafe, _left.unit, _left.is2);
+				bool isLeftRightAnchoringOne = _left.isInverse ? (_left.type == LEFT) : (_left.type == RIGHT);
+				float calculatedLeftValue = calculateHorizontal(sprite, isLeftRightAnchoringOne, _left.value, _left.isScreen, _left.isSafe, _left.unit, _left.is2);
 				switch (_left.type)
 				{
 					case X:
@@ -701,11 +701,11 @@ namespace Velleza
 				if (p < strend && str[p] == '.')
 				{
 					p++;
-					float p2 = 0.1f;
+					float digitWeight = 0.1f;
 					while (p < strend && (str[p] >= '0' && str[p] <= '9'))
 					{
-						value += (str[p++] - 48) * p2;
-						p2 *= 0.1f;
+						value += (str[p++] - 48) * digitWeight;
+						digitWeight *= 0.1f;
 					}
 				}
 

@@ -318,8 +318,8 @@ namespace Velleza
         {
             if (sprite != null)
             {
-                bool isStatus = (OnlyVisible && !sprite.Visible) || (OnlyHidden && sprite.Visible);
-                if (isStatus) return 0;
+                bool skip = (OnlyVisible && !sprite.Visible) || (OnlyHidden && sprite.Visible);
+                if (skip) return 0;
             }
 
 

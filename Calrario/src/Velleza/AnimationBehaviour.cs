@@ -72,8 +72,8 @@ namespace Velleza
             {
                 FirstRun = false;
 
-                bool isStatus = (animation.OnlyVisible && !Parent.Visible) || (animation.OnlyHidden && Parent.Visible);
-                if (isStatus) return false;
+                bool skip = (animation.OnlyVisible && !Parent.Visible) || (animation.OnlyHidden && Parent.Visible);
+                if (skip) return false;
 
                 animation.OnStart?.Invoke(Parent);
                 if (animation.StayOnTop)

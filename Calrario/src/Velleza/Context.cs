@@ -68,11 +68,11 @@ namespace Velleza
         /// </summary>
         public static void setSingletonInstance(object instance, bool clear = false)
         {
-            var T = instance.GetType();
+            var type = instance.GetType();
             if (clear)
-                _singletonMap.Remove(T.FullName);
+                _singletonMap.Remove(type.FullName);
             else
-                _singletonMap[T.FullName] = instance;
+                _singletonMap[type.FullName] = instance;
         }
 
         public static T singleton<T>()

@@ -39,7 +39,7 @@ namespace Velleza
         {
             int x = freeCells[y];
             // Moves the row's first-free marker past the run of occupied cells.
-            for (var bits = y * (cellCount >> 5); x < cellCount && (grid[bits + (x >> 5)] & (1 << (x % 32))) != 0; x++) ;
+            for (var rowStart = y * (cellCount >> 5); x < cellCount && (grid[rowStart + (x >> 5)] & (1 << (x % 32))) != 0; x++) ;
             freeCells[y] = x;
         }
 

@@ -71,18 +71,18 @@ namespace Velleza
         /// </summary>
         public static Font getBest(string id, float size)
         {
-            var tex = fontCache[id];
-            if(tex != null)
+            var font = fontCache[id];
+            if(font != null)
             {
-                if(size <= 0 || tex.size == size) return tex;
-                if(tex.ScaledVersions == null)
-                    tex.ScaledVersions = new Map<float, Font>();
+                if(size <= 0 || font.size == size) return font;
+                if(font.ScaledVersions == null)
+                    font.ScaledVersions = new Map<float, Font>();
                 // Scaled variants are cached on the base font, keyed by exact float size.
-                var ret = tex.ScaledVersions[size];
+                var ret = font.ScaledVersions[size];
                 if(ret == null)
                 {
-                    ret = tex.CreateScaled(size);
-                    tex.ScaledVersions[size] = ret;
+                    ret = font.CreateScaled(size);
+                    font.ScaledVersions[size] = ret;
                 }
                 return ret;
             }
@@ -248,23 +248,23 @@ namespace Velleza
         /// </summary>
         public override Glyph getGlyph(int code)
         {
-            var fl = glyphMap[code];
-            if(fl == null)
+            var glyph = glyphMap[code];
+            if(glyph == null)
             {
-                fl = Parent.getGlyph(code);
-                if(fl == null) return null;
-                var nfl = glyphMap[code] = fl.getScaled(Scale);
+                glyph = Parent.getGlyph(code);
+                if(glyph == null) return null;
+                var scaled = glyphMap[code] = glyph.getScaled(Scale);
                 if(Parent is MSDFont msdf)
                 {
                     // For MSDF parents, advance and bearing are rescaled from font units per em
                     // instead of the glyph scale.
                     var scale = size / msdf.UnitsPerEM * msdf.ScaleFactor;
-                    nfl.advance = scale * fl.advance;
-                    nfl.leftSideBearing = System.MathF.Round(fl.leftSideBearing * scale);
+                    scaled.advance = scale * glyph.advance;
+                    scaled.leftSideBearing = System.MathF.Round(glyph.leftSideBearing * scale);
                 }
-                return nfl;
+                return scaled;
             }
-            return fl;
+            return glyph;
         }
     }
 }

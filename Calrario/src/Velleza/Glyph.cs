@@ -24,14 +24,14 @@ namespace Velleza
         /// </summary>
         public Glyph getScaled(float scale)
         {
-            var ret = texture.clone();
-            ret.drawWidth = texture.drawWidth*scale;
-            ret.drawHeight = texture.drawHeight*scale;
-            ret.drawX = texture.drawX*scale;
-            ret.drawY = texture.drawY*scale;
-            ret.width = texture.width*scale;
-            ret.height = texture.height*scale;
-            return new Glyph(ret, width * scale, advance * scale, this.code) { leftSideBearing = Mathf.Round(leftSideBearing * scale) };
+            var scaledTexture = texture.clone();
+            scaledTexture.drawWidth = texture.drawWidth*scale;
+            scaledTexture.drawHeight = texture.drawHeight*scale;
+            scaledTexture.drawX = texture.drawX*scale;
+            scaledTexture.drawY = texture.drawY*scale;
+            scaledTexture.width = texture.width*scale;
+            scaledTexture.height = texture.height*scale;
+            return new Glyph(scaledTexture, width * scale, advance * scale, this.code) { leftSideBearing = Mathf.Round(leftSideBearing * scale) };
         }
 
     }

@@ -470,10 +470,10 @@ namespace Velleza
 
                                 // Each quad is grown by the padding and shifted back by half of
                                 // it, so blurred edges stay centred on the glyph.
-                                var _q = canvas.DrawQuad(glyph.texture, color, extraX + gx - padding / 2, y + extraY - padding / 2,
+                                var quad = canvas.DrawQuad(glyph.texture, color, extraX + gx - padding / 2, y + extraY - padding / 2,
                                     0, 0f, 0, Graphics.TextureMode.LinearClamp);
-                                _q.Size += padding;
-                                _q.User = inflate;
+                                quad.Size += padding;
+                                quad.User = inflate;
 
                                 gx += glyph.advance + kerning;
                             }

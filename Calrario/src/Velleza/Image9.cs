@@ -56,7 +56,7 @@ namespace Velleza
 
 		}
 
-		Vec3[] VertesPos;
+		Vec3[] VertexPos;
 		Color[] VertexColor;
 		Vec2[] VertexUV;
 
