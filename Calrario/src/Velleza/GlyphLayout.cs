@@ -247,11 +247,11 @@ namespace Velleza
                 lineHeight = font.lineHeight;
             }
 
-            int l = text.Length;
-            while (i < l)
+            int length = text.Length;
+            while (i < length)
             {
                 int j = 0;
-                while (i < l)
+                while (i < length)
                 {
                     var c = text[i];
                     // Every control character and space counts as whitespace. In single-line mode
@@ -292,10 +292,10 @@ namespace Velleza
                     AddSpan(text, -1, j, false);
                 }
 
-                if (i < l)
+                if (i < length)
                 {
                     int s = i;
-                    while (i < l)
+                    while (i < length)
                     {
                         var c = text[i];
                         if (c <= ' ')

@@ -6,9 +6,9 @@ namespace Velleza
     public interface IFormattable
     {
         int getVersion();
-        void setVersion(int v);
+        void setVersion(int version);
         Dynamic getData();
-        void setData(Dynamic v);
+        void setData(Dynamic data);
         void format(object data, bool selected);
         void updateHidden();
     }

@@ -112,10 +112,10 @@ namespace Velleza
 			}
 		}
 
-		public static void DispatchKeyEvent( bool isDown, int _char, KeyEvent.Modifier modifiers )
+		public static void DispatchKeyEvent( bool isDown, int charCode, KeyEvent.Modifier modifiers )
 		{
 			_KeyEvent.IsDown = isDown;
-			_KeyEvent.Char = _char;
+			_KeyEvent.Char = charCode;
 			_KeyEvent.Modifiers = modifiers;
 			_KeyEvent.Consumed = false;
 			for( int i = 0 ; i < keyEventListeners.Count ; i++ )

@@ -88,7 +88,7 @@ namespace Velleza
                 case JsonValueKind.String:
                     return e.GetString();
                 case JsonValueKind.Number:
-                    return e.TryGetInt64(out var l) ? (object)l : e.GetDouble();
+                    return e.TryGetInt64(out var integer) ? (object)integer : e.GetDouble();
                 case JsonValueKind.True:
                     return true;
                 case JsonValueKind.False:
