@@ -318,8 +318,8 @@ namespace Velleza
         {
             if (sprite != null)
             {
-                bool isStatus = (OnlyVisible && !sprite.Visible) || (OnlyHidden && sprite.Visible);
-                if (isStatus) return 0;
+                bool skip = (OnlyVisible && !sprite.Visible) || (OnlyHidden && sprite.Visible);
+                if (skip) return 0;
             }
 
 
@@ -459,7 +459,7 @@ namespace Velleza
                 if (Target != null)
                 {
                     if (Timeline.animation._AutoShow == true)
-                        Target.setFlags(257);
+                        Target.setFlags(Sprite2DFlags.VISIBLE);
                     if (Timeline.Accessor != null)
                         Timeline.Accessor(Target, CurrentValue);
                 }
@@ -552,9 +552,8 @@ namespace Velleza
                 _Time = value;
                 if (_Animation != null && _Target != null)
                 {
-                    float t = value;
                     for (int i = 0; i < Players.Count; i++)
-                        Players[i].Time = t;
+                        Players[i].Time = value;
                 }
             }
         }

@@ -63,8 +63,7 @@ namespace Velleza
             if (animation == null) return false;
             time *= animation.Speed * speed;
 
-            float t = animation.DelayAmount;
-            if (t > time)
+            if (animation.DelayAmount > time)
                 return true;
 
             Animation.Current = animation;
@@ -73,8 +72,8 @@ namespace Velleza
             {
                 FirstRun = false;
 
-                bool isStatus = (animation.OnlyVisible && !Parent.Visible) || (animation.OnlyHidden && Parent.Visible);
-                if (isStatus) return false;
+                bool skip = (animation.OnlyVisible && !Parent.Visible) || (animation.OnlyHidden && Parent.Visible);
+                if (skip) return false;
 
                 animation.OnStart?.Invoke(Parent);
                 if (animation.StayOnTop)

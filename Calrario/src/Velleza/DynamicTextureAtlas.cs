@@ -32,14 +32,14 @@ namespace Velleza
 
         void setCell(int x, int y)
         {
-            var bits = grid[y * (cellCount >> 5) + (x >> 5)] |= 1 << (x % 32);
+            grid[y * (cellCount >> 5) + (x >> 5)] |= 1 << (x % 32);
         }
 
         void updateFreeCell(int y)
         {
             int x = freeCells[y];
             // Moves the row's first-free marker past the run of occupied cells.
-            for (var bits = y * (cellCount >> 5); x < cellCount && (grid[bits + (x >> 5)] & (1 << (x % 32))) != 0; x++) ;
+            for (var rowStart = y * (cellCount >> 5); x < cellCount && (grid[rowStart + (x >> 5)] & (1 << (x % 32))) != 0; x++) ;
             freeCells[y] = x;
         }
 

@@ -247,11 +247,11 @@ namespace Velleza
                 lineHeight = font.lineHeight;
             }
 
-            int l = text.Length;
-            while (i < l)
+            int length = text.Length;
+            while (i < length)
             {
                 int j = 0;
-                while (i < l)
+                while (i < length)
                 {
                     var c = text[i];
                     // Every control character and space counts as whitespace. In single-line mode
@@ -292,10 +292,10 @@ namespace Velleza
                     AddSpan(text, -1, j, false);
                 }
 
-                if (i < l)
+                if (i < length)
                 {
                     int s = i;
-                    while (i < l)
+                    while (i < length)
                     {
                         var c = text[i];
                         if (c <= ' ')
@@ -468,13 +468,12 @@ namespace Velleza
                                     gx -= glyph.leftSideBearing;
                                 }
 
-                                Texture2D _f = glyph.texture;
                                 // Each quad is grown by the padding and shifted back by half of
                                 // it, so blurred edges stay centred on the glyph.
-                                var _q = canvas.DrawQuad(_f, color, extraX + gx - padding / 2, y + extraY - padding / 2,
+                                var quad = canvas.DrawQuad(glyph.texture, color, extraX + gx - padding / 2, y + extraY - padding / 2,
                                     0, 0f, 0, Graphics.TextureMode.LinearClamp);
-                                _q.Size += padding;
-                                _q.User = inflate;
+                                quad.Size += padding;
+                                quad.User = inflate;
 
                                 gx += glyph.advance + kerning;
                             }
