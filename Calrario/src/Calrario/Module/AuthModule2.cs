@@ -52,7 +52,7 @@ namespace Calrario.Module
                 _response = response;
                 // A null response is treated as error code -13, so a missing reply takes the
                 // failure branch.
-                var error = (LoginError)(response?.ErrorCode ?? -13);
+                var error = (LoginError)(response?.ErrorCode ?? (int)LoginError.WebserverError);
 				if (response != null)
 					BanDuration = response.BanDuration;
 

@@ -30,10 +30,10 @@ namespace Calrario.Module
                 if (error == LoginError.NetworkKilled)
                 {
                     if (_tryingToRecover && _reconnectattempt < TotalReconnectAttempt)
-                        Error.Value = -12;
+                        Error.Value = (int)LoginError.NetworkKilled;
                     else
                     {
-                        Error.Value = -13;
+                        Error.Value = (int)LoginError.WebserverError;
                         Stage2D.I.Animation = "GameNetworkError:Failed";
                     }
                    
@@ -66,7 +66,7 @@ namespace Calrario.Module
             // The counter is raised after start is called, so the check against
             // TotalReconnectAttempt sees this attempt.
             _reconnectattempt++;
-            Error.Value = -11;
+            Error.Value = (int)LoginError.GameserverDc;
         }
     }
 }

@@ -44,7 +44,7 @@ namespace Calrario.Net
 
                     callback?.Invoke(new LoginModel
                     {
-                        ErrorCode = fbCallBack.Response == Velleza.Plugin.Facebook.ResponseType.CancelledByUser ? -15 : -5
+                        ErrorCode = fbCallBack.Response == Velleza.Plugin.Facebook.ResponseType.CancelledByUser ? (int)LoginError.CancelFbLogin : (int)LoginError.InvalidFbToken
                     });
                     return;
                 }
@@ -59,7 +59,7 @@ namespace Calrario.Net
                 {
                     callback?.Invoke(new LoginModel
                     {
-                        ErrorCode = -21
+                        ErrorCode = (int)LoginError.InvalidAppleLogin
                     });
                     return;
                 }
@@ -105,7 +105,7 @@ namespace Calrario.Net
             else if (response != null && response.ErrorCode != 0)
             {
                 // A server error of -5 on an interactive Facebook login also ends the SDK session.
-                if (type == LoginType.Facebook && fbPermissions != null && response.ErrorCode == -5)
+                if (type == LoginType.Facebook && fbPermissions != null && response.ErrorCode == (int)LoginError.InvalidFbToken)
                 {
                     await Velleza.Plugin.Facebook.FbHelper.LogOut();
                 }
@@ -120,7 +120,7 @@ namespace Calrario.Net
             {
                 callback?.Invoke(new LoginModel
                 {
-                    ErrorCode = Api.InternetFiltered ? -17 : -13
+                    ErrorCode = Api.InternetFiltered ? (int)LoginError.InternetFilter : (int)LoginError.WebserverError
                 });
             }
         }
