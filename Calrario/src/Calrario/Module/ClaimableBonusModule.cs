@@ -10,8 +10,8 @@ namespace Calrario.Module
 		public const string ClaimTag = "ClaimableBonus:Claim";
 
 		public Action<Sprite2D> OnRefresh;
-		public Binding RefreshListenerBinding = new Binding(null, "ClaimableBonus:Update");
-		public Binding ClaimBonusBinding = new Binding(null, "ClaimableBonus:Claim");
+		public Binding RefreshListenerBinding = new Binding(null, RefreshTag);
+		public Binding ClaimBonusBinding = new Binding(null, ClaimTag);
 		public Binding ClaimableBonus = new Binding(null);
 
 		public int Count = 0;

@@ -53,10 +53,10 @@ namespace Calrario.Module
 			if (GlobalModel.myAvatarId != avatarId)
 			{
 				GameNetwork.sendByInstance(
-				   1,
+				   GameNetwork.UPDATE,
 				   new Dynamic
 				   {
-					   ["t"] = 3,
+					   ["t"] = GameNetwork.TARGET_PLAYER,
 					   ["avatar"] = avatarId,
 					   ["chip"] = chip,
 				   }
@@ -87,10 +87,10 @@ namespace Calrario.Module
 				if (!string.IsNullOrEmpty(nick) && !nick.Equals(GlobalModel.myNick))
 				{
 					GameNetwork.sendByInstance(
-					1,
+					GameNetwork.UPDATE,
 					new Dynamic
 					{
-						["t"] = 3,
+						["t"] = GameNetwork.TARGET_PLAYER,
 						["name"] = nick,
 					}
 				);

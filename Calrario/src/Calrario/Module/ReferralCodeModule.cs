@@ -59,7 +59,7 @@ namespace Calrario.Module
 					var reedemedCode = await Api.InviteCode<InviteCodeModel>(code);
 					if (reedemedCode.Success)
 					{
-						SocialNetwork.ConnectingPlayers(3, reedemedCode.TargetId);
+						SocialNetwork.ConnectingPlayers((int)RELATION_OPCODES.ACCEPTREQUEST, reedemedCode.TargetId);
 						GlobalModel.socialModel.TryAddFriend(new Dynamic() { ["id"] = reedemedCode.TargetId, ["name"] = reedemedCode.Nick, ["avatar"] = reedemedCode.Avatar, ["rel"] = 1 });
 						ErrorCode = 0;
 						OnReedemSuccess?.Invoke(this);

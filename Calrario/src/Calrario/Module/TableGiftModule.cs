@@ -77,9 +77,9 @@ namespace Calrario.Module
                 return -1;
             }
 
-            GameNetwork.sendByInstance(1, new Dynamic()
+            GameNetwork.sendByInstance(GameNetwork.UPDATE, new Dynamic()
             {
-                ["t"] = 2
+                ["t"] = GameNetwork.TARGET_TABLE
                 , ["receiver"] = PlayerId
                 , ["gift"] = giftId
                 , ["animated"] = animated
@@ -109,9 +109,9 @@ namespace Calrario.Module
                 return -1;
             }
 
-            GameNetwork.sendByInstance(1, new Dynamic()
+            GameNetwork.sendByInstance(GameNetwork.UPDATE, new Dynamic()
             {
-                ["t"] = 2
+                ["t"] = GameNetwork.TARGET_TABLE
                 , ["gifttable"] = giftId
             });
 

@@ -131,9 +131,9 @@ namespace Calrario.Module
                 return;
             }
 
-            GameNetwork.sendByInstance(1, new Dynamic()
+            GameNetwork.sendByInstance(GameNetwork.UPDATE, new Dynamic()
             {
-                ["t"] = 3
+                ["t"] = GameNetwork.TARGET_PLAYER
                 ,["avatar"] = avatarId
             });
 
@@ -146,9 +146,9 @@ namespace Calrario.Module
         /// </summary>
         public void ChangeAvatarFromSelected()
         {
-            GameNetwork.sendByInstance(1, new Dynamic()
+            GameNetwork.sendByInstance(GameNetwork.UPDATE, new Dynamic()
             {
-                ["t"] = 3
+                ["t"] = GameNetwork.TARGET_PLAYER
                 ,["avatar"] = SelectedAvatarId.Value.ToInt()
             });
         }

@@ -14,7 +14,7 @@ namespace Calrario.Module
         public Action<Sprite2D> OnUpdate;
 
         public const string TableChatTag = "TableChat";
-        public Binding Chat = new Binding(new Dynamic(), "TableChat");
+        public Binding Chat = new Binding(new Dynamic(), TableChatTag);
         public ListBinding ListBinding;
 
         public Sprite2D Container;
@@ -100,9 +100,9 @@ namespace Calrario.Module
 
             var chat = Locale.get("tableChatQuickMessage" + i);
 
-            GameNetwork.sendByInstance(1, new Dynamic()
+            GameNetwork.sendByInstance(GameNetwork.UPDATE, new Dynamic()
             {
-                ["t"] = 2,
+                ["t"] = GameNetwork.TARGET_TABLE,
                 ["chat"] = chat
             });
 
@@ -139,9 +139,9 @@ namespace Calrario.Module
                     value = Keyboard.Text;
                     if (!string.IsNullOrWhiteSpace(value))
                     {
-                        GameNetwork.sendByInstance(1, new Dynamic()
+                        GameNetwork.sendByInstance(GameNetwork.UPDATE, new Dynamic()
                         {
-                            ["t"] = 2,
+                            ["t"] = GameNetwork.TARGET_TABLE,
                             ["chat"] = value.Trim()
                         });
                     }
@@ -157,9 +157,9 @@ namespace Calrario.Module
         {
             if (!string.IsNullOrWhiteSpace(value))
             {
-                GameNetwork.sendByInstance(1, new Dynamic()
+                GameNetwork.sendByInstance(GameNetwork.UPDATE, new Dynamic()
                 {
-                    ["t"] = 2,
+                    ["t"] = GameNetwork.TARGET_TABLE,
                     ["chat"] = value.Trim()
                 });
             }
