@@ -22,9 +22,9 @@ namespace Calrario.Module
 
         public GameNetworkErrorModule()
         {
-            ErrorCode.OnChange = (sprite, val1, val2) =>
+            ErrorCode.OnChange = (sprite, value, old) =>
             {
-                var error = (LoginError)(val1).ToInt();
+                var error = (LoginError)value.ToInt();
                 // A killed network is treated as a failed reconnect. It shows -12 while recovery
                 // attempts remain, otherwise -13 and the failed screen.
                 if (error == LoginError.NetworkKilled)
@@ -41,7 +41,7 @@ namespace Calrario.Module
                 else
                 {
                     Stage2D.I.Animation = "GameNetworkError:Open";
-                    Error.Value = (int)val1;
+                    Error.Value = (int)value;
                     // Any other error opens the dialog and begins a recovery window, so a later
                     // NetworkKilled counts against TotalReconnectAttempt.
                     _tryingToRecover = true;
@@ -49,7 +49,7 @@ namespace Calrario.Module
                 
                 return true;
             };
-            Me.OnChange = (sprite, val1, val2) =>
+            Me.OnChange = (sprite, value, old) =>
             {
                 Stage2D.I.Animation = "GameNetworkError:Close";
                 // A change to the "ME" binding closes the dialog and resets the attempt counter

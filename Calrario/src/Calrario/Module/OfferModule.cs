@@ -50,15 +50,15 @@ namespace Calrario.Module
 		{
 			get
 			{
-				var c = Container.FirstChild as UISprite;
-				var a = 0;
-				while (c != null)
+				var child = Container.FirstChild as UISprite;
+				var count = 0;
+				while (child != null)
 				{
-					if (!c.Hidden && c.Name != null && c.Name.Contains("@StaticOffer@"))
-						++a;
-					c = c.Next as UISprite;
+					if (!child.Hidden && child.Name != null && child.Name.Contains("@StaticOffer@"))
+						++count;
+					child = child.Next as UISprite;
 				}
-				return a;
+				return count;
 			}
 		}
 
@@ -218,21 +218,21 @@ namespace Calrario.Module
 			}
 			try
 			{
-				var obj = XmlLoader.loadFromString(response);
-				if (obj == null)
+				var offerSprite = XmlLoader.loadFromString(response);
+				if (offerSprite == null)
 				{
 					XmlLoadError();
 					SendAnalytics(offerId, (int)OfferShowType.Fail);
 					return;
 				}
-				var timer = obj.GetChildByNameRecursive<TimerSprite>("OFFERTIMER");
+				var timer = offerSprite.GetChildByNameRecursive<TimerSprite>("OFFERTIMER");
 				if (timer != null && GetOfferById(offerId) != null)
 				{
 					// The countdown is in seconds; CalculatedTime is in milliseconds, so 90000
 					// gives 90.
 					timer.CountDown = (int)(GetOfferById(offerId).CalculatedTime / 1000);
 				}
-				var priceObjs = obj.GetChildByTagRecursive("PRICE");
+				var priceObjs = offerSprite.GetChildByTagRecursive("PRICE");
 				var offerInfo = GetOfferById(offerId);
 				var count = priceObjs.Count;
 				// Prices are replaced only when the store returned a local price, otherwise the
@@ -254,13 +254,13 @@ namespace Calrario.Module
 					return;
 				}
 
-				var buyModule = obj.GetChildByNameRecursive<BuyModule>("BUY");
+				var buyModule = offerSprite.GetChildByNameRecursive<BuyModule>("BUY");
 				if (buyModule != null)
 				{
 					buyModule._source = source;
 				}
 
-				Scene2D.currentScene.AddChild(obj);
+				Scene2D.currentScene.AddChild(offerSprite);
 				SendAnalytics(offerId, isAuto ? (int)OfferShowType.AutoShow : (int)OfferShowType.LobbyClick);
 
 			}

@@ -291,9 +291,9 @@ namespace Calrario.Net
 				this.networkParams["port"] = this.lastPortTried;
 		  	else 
 			{
-				List<string> arr = this.networkParams.ToList<string>("portAlternatives");
-				this.alternativePortIndex %= arr.Count;
-				this.networkParams["port"] = this.lastPortTried = int.Parse(arr[this.alternativePortIndex]);
+				List<string> portAlternatives = this.networkParams.ToList<string>("portAlternatives");
+				this.alternativePortIndex %= portAlternatives.Count;
+				this.networkParams["port"] = this.lastPortTried = int.Parse(portAlternatives[this.alternativePortIndex]);
 			}
 		}
 
@@ -305,10 +305,10 @@ namespace Calrario.Net
 			{
 				return;
 			}
-			ByteArray arr = this.encoder.encode(message);
-			if (this.state == BaseNetwork.STATE_CONNECTED && this._client != null && arr != null)
+			ByteArray bytes = this.encoder.encode(message);
+			if (this.state == BaseNetwork.STATE_CONNECTED && this._client != null && bytes != null)
 			{
-				this._client.write(arr);
+				this._client.write(bytes);
 				this._lastTimerTick = Platform.RealTime;
 			}
 		}

@@ -186,14 +186,14 @@ namespace Calrario.Net
 							}
 							else if (message.ContainsKey("guest"))
 							{
-								object seat = message["guest"];
-								if (seat is int)
+								object guest = message["guest"];
+								if (guest is int)
 								{
-									GlobalModel.tableModel.removeGuest((int)seat, message);
+									GlobalModel.tableModel.removeGuest((int)guest, message);
 								}
 								else
 								{
-									GlobalModel.tableModel.addGuest((Dynamic)seat, message, true);
+									GlobalModel.tableModel.addGuest((Dynamic)guest, message, true);
 								}
 							}
 							else if(message.ContainsKey("chat"))
