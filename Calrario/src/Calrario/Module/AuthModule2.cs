@@ -157,7 +157,7 @@ namespace Calrario.Module
             // agreement is then sent.
             if ((int)IsPrivacyEverAccepted.Value == 1)
                 Proceed();
-            var agreementModel = await Api.AcceptAgreement<AgreementModel>();
+            await Api.AcceptAgreement<AgreementModel>();
             PrivacyStatus = 1;
         }
 

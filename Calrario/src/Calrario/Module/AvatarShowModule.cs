@@ -21,8 +21,7 @@ namespace Calrario.Module
 		public async void GetAvatars()
 		{
 			AvatarList = ListBinding;
-			List<AvatarModel> newAvatarList = await Api.Avatar();
-			ListBinding.Value = newAvatarList;
+			ListBinding.Value = await Api.Avatar();
 
 		}
 	}

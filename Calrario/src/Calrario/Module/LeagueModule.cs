@@ -172,8 +172,7 @@ namespace Calrario.Module
         {
             if ((_selfUpdating && autoUpdate) || !_selfUpdating)
             {
-                LeagueModel league = await LeagueModel.UpdateLeague(forced);
-                LeagueModel.League = league;
+                LeagueModel.League = await LeagueModel.UpdateLeague(forced);
             }
 
             if (!LeagueModel.League.LeagueStatus || LeagueModel.League.State != LeagueModel.League.LEAGUE_STATE_RESTARTING)

@@ -37,7 +37,7 @@ namespace Calrario.Module
 
 		public async void ShareCode(string title, string text, string appId)
 		{
-			var result = await Share.ShareText(new ShareMessage
+			await Share.ShareText(new ShareMessage
 			{
 				Title = title,
 				Text = text,

@@ -84,9 +84,7 @@ namespace Calrario.Net
                 // calls.
                 Api.ApiUrl = response.ServiceHost;
 
-                bool isNew = response.IsNew;
-
-                GlobalModel.isNewPlayer = isNew;
+                GlobalModel.isNewPlayer = response.IsNew;
                 GlobalModel.myId = response.PlayerId.ToInt();
 
                 Dynamic networkParams = new Dynamic();

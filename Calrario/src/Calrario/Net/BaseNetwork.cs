@@ -387,8 +387,7 @@ namespace Calrario.Net
 			if (input.Available >= this._payload)
 			{
 				this._payload = -1;
-				object output = this.decoder.decode(input);
-				return output;
+				return this.decoder.decode(input);
 			}
 			return null;
 		}

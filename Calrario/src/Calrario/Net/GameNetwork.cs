@@ -57,8 +57,7 @@ namespace Calrario.Net
 		public override void calculateNetworkQuality(int lastPingDuration)
 		{
 			base.calculateNetworkQuality(lastPingDuration);
-			int duration = lastPingDuration / 200;
-			GlobalModel.refreshNetworkQuality(duration);
+			GlobalModel.refreshNetworkQuality(lastPingDuration / 200);
 		}
 
 		public override void destroy()
