@@ -29,18 +29,18 @@ namespace Calrario.Module
 		/// <summary>
 		/// Picking the current avatar again selects it back at no price.
 		/// </summary>
-		public static void ChangeAvatar(int sAvatarId, long price)
+		public static void ChangeAvatar(int avatarId, long price)
 		{
-			if (GlobalModel.myAvatarId != sAvatarId)
+			if (GlobalModel.myAvatarId != avatarId)
 			{
-				SelectedAvatarId.Value = sAvatarId;
+				SelectedAvatarId.Value = avatarId;
 				var test = (int)SelectedAvatarId.Value;
-				Changes["avatarId"] = SelectedAvatarId.Value = sAvatarId;
+				Changes["avatarId"] = SelectedAvatarId.Value = avatarId;
 				TotalPrice.Value = price;
 			}
 			else
 			{
-				Changes["avatarId"] = SelectedAvatarId.Value = sAvatarId;
+				Changes["avatarId"] = SelectedAvatarId.Value = avatarId;
 				TotalPrice.Value = 0;
 			}
 		}
