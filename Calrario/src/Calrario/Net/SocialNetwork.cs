@@ -50,15 +50,15 @@ namespace Calrario.Net
                 SocialNetwork.sendFriendListRequest();
                 // The replay sends a copy, so adding "loc" below never changes sentProps itself.
                 if (sentProps != null) {
-                    Dynamic d = new Dynamic().AddAll(sentProps);
+                    Dynamic props = new Dynamic().AddAll(sentProps);
                     string loc = sentProps.ToString("loc");
                     // When "loc" was never sent, the current lobby id is used so friends still see
                     // where the player is.
                     if (loc == null && GlobalModel.lobbyId != null) {
                         loc = GlobalModel.lobbyId;
-                        d["loc"] = loc;
+                        props["loc"] = loc;
                     }
-                    SocialNetwork.sendPropertyUpdate("f/" + GlobalModel.myId.ToString(), d);
+                    SocialNetwork.sendPropertyUpdate("f/" + GlobalModel.myId.ToString(), props);
                 }
             }
         }
@@ -130,14 +130,14 @@ namespace Calrario.Net
             if (properties == null) {
                 return;
             }
-            Dynamic d = getModifiedProperties(properties);
-            if (d.Count == 0) {
+            Dynamic modified = getModifiedProperties(properties);
+            if (modified.Count == 0) {
                 return;
             }
             // The changed values are recorded before sending, so they are also replayed on the
             // next onConnect.
-            sentProps.AddAll(d);
-            SocialNetwork.sendPropertyUpdate("f/" + GlobalModel.myId.ToString(), d);
+            sentProps.AddAll(modified);
+            SocialNetwork.sendPropertyUpdate("f/" + GlobalModel.myId.ToString(), modified);
         }
 
         static Dynamic getModifiedProperties(Dynamic properties) {
