@@ -86,7 +86,7 @@ namespace Calrario {
                 FPS++;
             } else {
                 if (FPSTimer != 0)
-                    CalcAverageTick((int)FPS);
+                    CalcAverageTick(FPS);
                 FPS = 0;
                 FPSTimer = ms;
             }

@@ -15,8 +15,8 @@ namespace Calrario.Model
             if (json == null)
                 return;
             base.Deserialize(json);
-            id = (int)json.ToInt("i");
-            Completed = (int)json.ToInt("c");
+            id = json.ToInt("i");
+            Completed = json.ToInt("c");
         }
     }
 
@@ -37,7 +37,7 @@ namespace Calrario.Model
             if (json == null)
                 return;
             base.Deserialize(json);
-            id = (int)json.ToInt("id");
+            id = json.ToInt("id");
             name = json.ToString("name");
             desc = json.ToString("desc");
             money = json.ToLong("money");

@@ -9,7 +9,7 @@ namespace Calrario.Model
 		{
 			// No null guard here, unlike the other models.
 			base.Deserialize(json);
-			Success = (bool)json.ToBool("success");
+			Success = json.ToBool("success");
 		}
 	}
 }

@@ -175,7 +175,7 @@ namespace Calrario.Model
 				return;
 			base.Deserialize(json);
 			Name = json.ToString("name");
-			Id = (int)json.ToInt("id");
+			Id = json.ToInt("id");
 			Desc = json.ToString("desc");
 		}
 	}
@@ -221,7 +221,7 @@ namespace Calrario.Model
 			if (json == null)
 				return;
 			base.Deserialize(json);
-			RatedBefore = (bool)json.ToBool("isRated");
+			RatedBefore = json.ToBool("isRated");
 		}
 	}
 
@@ -395,7 +395,7 @@ namespace Calrario.Model
                     claim = new BonusClaimInfo
                     {
                         Index = moneyMap.ToInt("c"),
-                        Money = (long)moneyMap.ToLong("m")
+                        Money = moneyMap.ToLong("m")
                     };
                 }
                 CalrarioController.instance.RefreshBonus(bonusId, claim);

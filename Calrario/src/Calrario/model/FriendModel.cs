@@ -41,28 +41,28 @@ namespace Calrario.Model
 			{
 				// Loc is "lobby/table/bet"; LobbyId, TableId and TableBet are parsed from it on
 				// every read.
-				if (dict.Contains("loc")) Loc = (string?)dict.ToString("loc");
+				if (dict.Contains("loc")) Loc = dict.ToString("loc");
 				if (dict.Contains("online")) Online = dict.ToBool("online");
-				if (dict.Contains("lobbyName")) LobbyName = (string?)dict.ToString("lobbyName");
-				if (dict.Contains("LastPlayed")) LastPlayed = (string?)dict.ToString("LastPlayed");
-				if (dict.Contains("WinCount")) WinCount = (int)dict.ToInt("WinCount");
-				if (dict.Contains("LostCount")) LostCount = (int)dict.ToInt("LostCount");
-				if (dict.Contains("id")) PlayerId = (long)dict.ToLong("id");
-				if (dict.Contains("fbid")) FacebookId = (long)dict.ToLong("fbid");
-				if (dict.Contains("name")) Nick = (string?)dict.ToString("name");
-				if (dict.Contains("avatar")) AvatarId = (long)dict.ToLong("avatar");
-				if (dict.Contains("money")) Money = (long)dict.ToLong("money");
-				if (dict.Contains("level")) LevelId = (int)dict.ToInt("level");
-                if (dict.Contains("country")) Country = (string?)dict.ToString("country");
+				if (dict.Contains("lobbyName")) LobbyName = dict.ToString("lobbyName");
+				if (dict.Contains("LastPlayed")) LastPlayed = dict.ToString("LastPlayed");
+				if (dict.Contains("WinCount")) WinCount = dict.ToInt("WinCount");
+				if (dict.Contains("LostCount")) LostCount = dict.ToInt("LostCount");
+				if (dict.Contains("id")) PlayerId = dict.ToLong("id");
+				if (dict.Contains("fbid")) FacebookId = dict.ToLong("fbid");
+				if (dict.Contains("name")) Nick = dict.ToString("name");
+				if (dict.Contains("avatar")) AvatarId = dict.ToLong("avatar");
+				if (dict.Contains("money")) Money = dict.ToLong("money");
+				if (dict.Contains("level")) LevelId = dict.ToInt("level");
+                if (dict.Contains("country")) Country = dict.ToString("country");
                 if (dict.Contains("rel")) RelationTypeId = (ProfileModel.RelationType)dict.ToInt("rel");
-				if (dict.Contains("channel")) ChannelId = (int)dict.ToInt("channel");
+				if (dict.Contains("channel")) ChannelId = dict.ToInt("channel");
 				// Unread count accumulates across deserializations rather than being replaced, so
 				// the same payload applied twice doubles it.
-				if (dict.Contains("unreadcount")) UnreadCount += (int)dict.ToInt("unreadcount");
+				if (dict.Contains("unreadcount")) UnreadCount += dict.ToInt("unreadcount");
 				// Read as int then widened, so a login value above int range does not survive this
 				// path.
 				if (dict.Contains("login")) LastLogin = (long)dict.ToInt("login");
-				if (dict.Contains("isGinner")) IsGinner = (bool)dict.ToBool("isGinner");
+				if (dict.Contains("isGinner")) IsGinner = dict.ToBool("isGinner");
 			}
 		}
 

@@ -16,8 +16,8 @@ namespace Calrario.Model
 		public override void Deserialize(object json)
 		{
 			base.Deserialize(json);
-			FriendCount = (int)json.ToInt("count");
-			FriendIds = (string?)json.ToString("ids");
+			FriendCount = json.ToInt("count");
+			FriendIds = json.ToString("ids");
 		}
 	}
 }
