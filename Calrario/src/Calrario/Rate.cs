@@ -132,8 +132,7 @@ namespace Calrario
             var isFirstDay = data.ToBool("IsFirstDay");
             var firstDayDate = data.ToDouble("FirstDayDate");
 
-            var rateModel = new RateModel(playScore, ratedBefore, nextRateDate, isFirstDay, firstDayDate);
-            return rateModel;
+            return new RateModel(playScore, ratedBefore, nextRateDate, isFirstDay, firstDayDate);
         }
 
         public void IncrementPlayScore(int amount)

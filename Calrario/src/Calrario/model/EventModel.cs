@@ -90,8 +90,7 @@ namespace Calrario.Model
 			if (EventDescModel.EventDescs!.Count == 0)
 			{
 				var eventResponse = await Api.GetEventDescriptions<List<EventDescModel>>();
-                var sorted = eventResponse!.OrderBy(c => c.Id).ToList();
-				EventDescModel.EventDescs = sorted;
+				EventDescModel.EventDescs = eventResponse!.OrderBy(c => c.Id).ToList();
 			}
 			
 			Events = Deserialize<List<EventModel>>(events);
@@ -326,8 +325,7 @@ namespace Calrario.Model
         {
             if (IsWaiting == true)
             {
-                var current = Current;
-                this.Duration = current.Duration;
+                this.Duration = Current.Duration;
                 this.ReceiveTime = Platform.RealTime;
                 this.IsWaiting = false;
             }

@@ -72,7 +72,7 @@ namespace Calrario.Model
 		/// </summary>
 		public override Object Serialize()
 		{
-		   Dynamic s = new Dynamic
+		   return new Dynamic
 			{
 				{ "loc", Loc },
 				{ "online",Online  },
@@ -93,7 +93,6 @@ namespace Calrario.Model
 				{ "country", Country },
                 { "isGinner", IsGinner }
             };
-			return s;
 		}
 
         #region flags

@@ -199,9 +199,8 @@ namespace Calrario.Model
             // Setting the current lobby also sets the requested lobby to the same value.
             set
             {
-                var val = value;
-                RequestedLobbyId = val;
-                _lobbyId = val;
+                RequestedLobbyId = value;
+                _lobbyId = value;
             }
         }
 

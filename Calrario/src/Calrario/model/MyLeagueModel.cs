@@ -96,8 +96,7 @@ namespace Calrario.Model
 			set
 			{
 				Dynamic OldRankLists = Storage.Load<Dynamic>(LeagueListKey) ?? new Dynamic();
-				Dynamic newOldRankList = value;
-				OldRankLists[$"{GlobalModel.myId}"] = newOldRankList;
+				OldRankLists[$"{GlobalModel.myId}"] = value;
 				Storage.Save(LeagueListKey, OldRankLists);
 			}
 		}
