@@ -357,20 +357,20 @@ namespace Calrario.Model
             _lastBonusPlayerId = GlobalModel.myId;
             foreach (string bonusId in map.Keys)
             {
-                Dynamic bonusMap = map[bonusId] as Dynamic;
-                Dynamic data = bonusMap["d"] as Dynamic;
+                Dynamic bonusEntry = map[bonusId] as Dynamic;
+                Dynamic data = bonusEntry["d"] as Dynamic;
                 BonusModel bonus = new BonusModel
                 {
                     Id = bonusId,
                     Type = (Calrario.Model.BonusType)data.ToInt("t"),
-                    CurrentIndex = bonusMap.ToInt("c"),
-                    Duration = bonusMap.ToInt("r"),
-                    AdBonusMultiplier = bonusMap.ToInt("adm"),
-                    IsWaiting = bonusMap.ToBool("w"),
+                    CurrentIndex = bonusEntry.ToInt("c"),
+                    Duration = bonusEntry.ToInt("r"),
+                    AdBonusMultiplier = bonusEntry.ToInt("adm"),
+                    IsWaiting = bonusEntry.ToBool("w"),
                     ReceiveTime = Platform.RealTime,
-                    NextRefreshTime = bonusMap.ToLong("n"),
-                    Order = bonusMap.ToInt("o"),
-                    PlayRestriction = bonusMap.ToInt("rc"),
+                    NextRefreshTime = bonusEntry.ToLong("n"),
+                    Order = bonusEntry.ToInt("o"),
+                    PlayRestriction = bonusEntry.ToInt("rc"),
                 };
                 var items = data["l"] as List<object>;
                 foreach (Object item in items!)
@@ -387,9 +387,9 @@ namespace Calrario.Model
                 BonusClaimInfo? claim = null;
                 // A "m" entry carries a claim result that is passed on with this refresh but not
                 // stored.
-                if (bonusMap.ContainsKey("m"))
+                if (bonusEntry.ContainsKey("m"))
                 {
-                    Dynamic moneyMap = bonusMap.ToDynamic("m");
+                    Dynamic moneyMap = bonusEntry.ToDynamic("m");
                     claim = new BonusClaimInfo
                     {
                         Index = moneyMap.ToInt("c"),

@@ -448,9 +448,9 @@ namespace Calrario.Model
         {
             for (int i = 0; i < GlobalModel.tableList.Count; i++)
             {
-                object obj = GlobalModel.tableList[i];
+                object listedTable = GlobalModel.tableList[i];
 
-                if (obj != null && obj.ToInt("id") == id)
+                if (listedTable != null && listedTable.ToInt("id") == id)
                 {
                     GlobalModel.tableList.RemoveAt(i);
 
@@ -471,11 +471,11 @@ namespace Calrario.Model
             Dynamic table = null;
             for (int i = 0; i < GlobalModel.tableList.Count; i++)
             {
-                object obj = GlobalModel.tableList[i];
+                object listedTable = GlobalModel.tableList[i];
 
-                if (obj != null && obj.ToInt("id") == id)
+                if (listedTable != null && listedTable.ToInt("id") == id)
                 {
-                    table = obj as Dynamic;
+                    table = listedTable as Dynamic;
                     break;
                 }
             }

@@ -145,12 +145,12 @@ namespace Calrario.Model
 			// plus one.
 			League.List = League.List.OrderByDescending(o => o.Score).ThenBy(o => o.Id).ToList();
 			CalrarioController.instance.RefreshLeagueInfo("LeagueModule:MyGroupListCount", League.List.Count);
-			bool isRenew = false;
+			bool isInGroup = false;
 			for (int i = 0; i < League.List.Count; i++)
 			{
 				if (League.List[i].Id == GlobalModel.myId)
 				{
-					isRenew = true;
+					isInGroup = true;
 					MyLeagueModel.Score = League.List[i].Score;
 					CalrarioController.instance.RefreshLeagueInfo("LeagueModule:MyScore", MyLeagueModel.Score);
 					MyLeagueModel.LeagueId = League.MyLeagueInfo.LeagueId;
@@ -163,7 +163,7 @@ namespace Calrario.Model
 			}
 			// Rank changes are saved only when the current player is in the group, since
 			// SaveRankChanges reads the list at Rank - 1.
-			if (isRenew)
+			if (isInGroup)
 			{
 				SaveRankChanges();
 				SaveList();

@@ -65,28 +65,28 @@ namespace Calrario.Model
 		/// A different table id counts as entering a new table. The current money is then recorded
 		/// as the entry amount, and FirstTime stays true until the controller has refreshed.
 		/// </summary>
-		public virtual void refresh(Dynamic val, Dynamic board)
+		public virtual void refresh(Dynamic table, Dynamic board)
 		{
 			RefreshCount++;
 			Version++;
-			if (this.raw == null || this.raw.ToInt("id") != val.ToInt("id"))
+			if (this.raw == null || this.raw.ToInt("id") != table.ToInt("id"))
 			{
 				this.entryMoney = GlobalModel.myMoney;
 				this.FirstTime = true;
 			}
-			this.raw = val;
+			this.raw = table;
 			// Reset before the seat scan, so a player who is no longer seated becomes a guest.
 			mySeat = -1;
 
-			if (val.ContainsKey("turn"))
-				this.currentTurn = val.ToInt("turn");
+			if (table.ContainsKey("turn"))
+				this.currentTurn = table.ToInt("turn");
 			else
 				this.currentTurn = -1;
 
-			if (val.ContainsKey("rem"))
+			if (table.ContainsKey("rem"))
 			{
 				this.currentTimerStartedAt = Platform.GetActualTimer();
-				this.currentTimerEndsAt = this.currentTimerStartedAt + val.ToInt("rem");
+				this.currentTimerEndsAt = this.currentTimerStartedAt + table.ToInt("rem");
 			}
 			else
 				this.currentTimerEndsAt = 0;
@@ -327,8 +327,8 @@ namespace Calrario.Model
 
 			// mySeat is cleared before the player moves to the guests, so turn checks already
 			// treat this player as a guest.
-			bool iAmSeatController = seat == mySeat;
-			if (iAmSeatController)
+			bool isMySeat = seat == mySeat;
+			if (isMySeat)
 				mySeat = -1;
 
 			Dynamic player = seats[seat] as Dynamic;
