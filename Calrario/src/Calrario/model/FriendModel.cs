@@ -117,7 +117,7 @@ namespace Calrario.Model
 		{
 			get
 			{
-				return ChannelId == 1;
+				return ChannelId == (int)ChannelType.Facebook;
 			}
 		}
 
@@ -133,7 +133,7 @@ namespace Calrario.Model
 				{
 					return false;
 				}
-				if (ChannelId != 1)
+				if (ChannelId != (int)ChannelType.Facebook)
 				{
 					return true;
 				}
