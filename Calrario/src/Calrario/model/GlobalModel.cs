@@ -460,14 +460,14 @@ namespace Calrario.Model
             }
         }
 
-        public static void updateTableList(Dynamic u)
+        public static void updateTableList(Dynamic update)
         {
-            if (u == null || !u.ContainsKey("id"))
+            if (update == null || !update.ContainsKey("id"))
             {
                 return;
             }
 
-            int id = u.ToInt("id");
+            int id = update.ToInt("id");
             Dynamic table = null;
             for (int i = 0; i < GlobalModel.tableList.Count; i++)
             {
@@ -480,17 +480,17 @@ namespace Calrario.Model
                 }
             }
 
-            // A table that is not in the list is added as it is, and the object u is stored. A
+            // A table that is not in the list is added as it is, and the object update is stored. A
             // known table has its fields merged in place.
             if (table == null)
             {
-                GlobalModel.tableList.Add(u);
+                GlobalModel.tableList.Add(update);
 
-                CalrarioController.instance.addNewTableToTableList(u);
+                CalrarioController.instance.addNewTableToTableList(update);
             }
             else
             {
-                table.AddAll(u);
+                table.AddAll(update);
 
                 CalrarioController.instance.updateTableInTableList(table);
             }
