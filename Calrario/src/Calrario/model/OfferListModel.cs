@@ -61,15 +61,15 @@ namespace Calrario.Model
                 return;
 
             base.Deserialize(json);
-            Path = (string?)json.ToString("carouselimagepath");
-            Id = (int)json.ToInt("orderid");
-            Title = (String?)json.ToString("orderdesc");
-            Interval = (long)json.ToLong("interval");
-            AutoShow = (bool)json.ToBool("autoshow");
-            GameId = (string?)json.ToString("gameid");
+            Path = json.ToString("carouselimagepath");
+            Id = json.ToInt("orderid");
+            Title = json.ToString("orderdesc");
+            Interval = json.ToLong("interval");
+            AutoShow = json.ToBool("autoshow");
+            GameId = json.ToString("gameid");
             ExternalRefCode = json.ToString("externalref");
             LobbyIconPath = json.ToString("lobbyiconpath");
-            Rem = (long)json.ToLong("rem");
+            Rem = json.ToLong("rem");
             IsTimeOffer = json.ContainsKey("rem");
             Action = json.ToString("action");
             // Price and OriginalPrice start equal from the server price.

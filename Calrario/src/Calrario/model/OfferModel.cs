@@ -20,15 +20,15 @@ namespace Calrario.Model
 				return;
 
 			base.Deserialize(json);
-			OfferId = (int)json.ToInt("id");
-			Price = (Single)json.ToFloat("price");
+			OfferId = json.ToInt("id");
+			Price = json.ToFloat("price");
 			if((((Dynamic)json).ContainsKey("fakechipamount")))
 			{
-				Chip = (long?)json.ToLong("fakechipamount");
+				Chip = json.ToLong("fakechipamount");
 			}
 			if(((Dynamic)json).ContainsKey("fakeprice"))
 			{
-				FakeChip = (float?)json.ToFloat("fakeprice");
+				FakeChip = json.ToFloat("fakeprice");
 			}
 			OfferBackgroundImage= json.ToString("fakechipamount");
 		}
