@@ -90,8 +90,7 @@ namespace Calrario.Model
 			if (EventDescModel.EventDescs!.Count == 0)
 			{
 				var eventResponse = await Api.GetEventDescriptions<List<EventDescModel>>();
-                var sorted = eventResponse!.OrderBy(c => c.Id).ToList();
-				EventDescModel.EventDescs = sorted;
+				EventDescModel.EventDescs = eventResponse!.OrderBy(c => c.Id).ToList();
 			}
 			
 			Events = Deserialize<List<EventModel>>(events);
@@ -175,7 +174,7 @@ namespace Calrario.Model
 				return;
 			base.Deserialize(json);
 			Name = json.ToString("name");
-			Id = (int)json.ToInt("id");
+			Id = json.ToInt("id");
 			Desc = json.ToString("desc");
 		}
 	}
@@ -221,7 +220,7 @@ namespace Calrario.Model
 			if (json == null)
 				return;
 			base.Deserialize(json);
-			RatedBefore = (bool)json.ToBool("isRated");
+			RatedBefore = json.ToBool("isRated");
 		}
 	}
 
@@ -326,8 +325,7 @@ namespace Calrario.Model
         {
             if (IsWaiting == true)
             {
-                var current = Current;
-                this.Duration = current.Duration;
+                this.Duration = Current.Duration;
                 this.ReceiveTime = Platform.RealTime;
                 this.IsWaiting = false;
             }
@@ -359,20 +357,20 @@ namespace Calrario.Model
             _lastBonusPlayerId = GlobalModel.myId;
             foreach (string bonusId in map.Keys)
             {
-                Dynamic bonusMap = map[bonusId] as Dynamic;
-                Dynamic data = bonusMap["d"] as Dynamic;
+                Dynamic bonusEntry = map[bonusId] as Dynamic;
+                Dynamic data = bonusEntry["d"] as Dynamic;
                 BonusModel bonus = new BonusModel
                 {
                     Id = bonusId,
                     Type = (Calrario.Model.BonusType)data.ToInt("t"),
-                    CurrentIndex = bonusMap.ToInt("c"),
-                    Duration = bonusMap.ToInt("r"),
-                    AdBonusMultiplier = bonusMap.ToInt("adm"),
-                    IsWaiting = bonusMap.ToBool("w"),
+                    CurrentIndex = bonusEntry.ToInt("c"),
+                    Duration = bonusEntry.ToInt("r"),
+                    AdBonusMultiplier = bonusEntry.ToInt("adm"),
+                    IsWaiting = bonusEntry.ToBool("w"),
                     ReceiveTime = Platform.RealTime,
-                    NextRefreshTime = bonusMap.ToLong("n"),
-                    Order = bonusMap.ToInt("o"),
-                    PlayRestriction = bonusMap.ToInt("rc"),
+                    NextRefreshTime = bonusEntry.ToLong("n"),
+                    Order = bonusEntry.ToInt("o"),
+                    PlayRestriction = bonusEntry.ToInt("rc"),
                 };
                 var items = data["l"] as List<object>;
                 foreach (Object item in items!)
@@ -389,13 +387,13 @@ namespace Calrario.Model
                 BonusClaimInfo? claim = null;
                 // A "m" entry carries a claim result that is passed on with this refresh but not
                 // stored.
-                if (bonusMap.ContainsKey("m"))
+                if (bonusEntry.ContainsKey("m"))
                 {
-                    Dynamic moneyMap = bonusMap.ToDynamic("m");
+                    Dynamic moneyMap = bonusEntry.ToDynamic("m");
                     claim = new BonusClaimInfo
                     {
                         Index = moneyMap.ToInt("c"),
-                        Money = (long)moneyMap.ToLong("m")
+                        Money = moneyMap.ToLong("m")
                     };
                 }
                 CalrarioController.instance.RefreshBonus(bonusId, claim);

@@ -199,9 +199,8 @@ namespace Calrario.Model
             // Setting the current lobby also sets the requested lobby to the same value.
             set
             {
-                var val = value;
-                RequestedLobbyId = val;
-                _lobbyId = val;
+                RequestedLobbyId = value;
+                _lobbyId = value;
             }
         }
 
@@ -449,9 +448,9 @@ namespace Calrario.Model
         {
             for (int i = 0; i < GlobalModel.tableList.Count; i++)
             {
-                object obj = GlobalModel.tableList[i];
+                object listedTable = GlobalModel.tableList[i];
 
-                if (obj != null && obj.ToInt("id") == id)
+                if (listedTable != null && listedTable.ToInt("id") == id)
                 {
                     GlobalModel.tableList.RemoveAt(i);
 
@@ -461,37 +460,37 @@ namespace Calrario.Model
             }
         }
 
-        public static void updateTableList(Dynamic u)
+        public static void updateTableList(Dynamic update)
         {
-            if (u == null || !u.ContainsKey("id"))
+            if (update == null || !update.ContainsKey("id"))
             {
                 return;
             }
 
-            int id = u.ToInt("id");
+            int id = update.ToInt("id");
             Dynamic table = null;
             for (int i = 0; i < GlobalModel.tableList.Count; i++)
             {
-                object obj = GlobalModel.tableList[i];
+                object listedTable = GlobalModel.tableList[i];
 
-                if (obj != null && obj.ToInt("id") == id)
+                if (listedTable != null && listedTable.ToInt("id") == id)
                 {
-                    table = obj as Dynamic;
+                    table = listedTable as Dynamic;
                     break;
                 }
             }
 
-            // A table that is not in the list is added as it is, and the object u is stored. A
+            // A table that is not in the list is added as it is, and the object update is stored. A
             // known table has its fields merged in place.
             if (table == null)
             {
-                GlobalModel.tableList.Add(u);
+                GlobalModel.tableList.Add(update);
 
-                CalrarioController.instance.addNewTableToTableList(u);
+                CalrarioController.instance.addNewTableToTableList(update);
             }
             else
             {
-                table.AddAll(u);
+                table.AddAll(update);
 
                 CalrarioController.instance.updateTableInTableList(table);
             }
