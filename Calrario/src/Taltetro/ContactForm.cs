@@ -34,11 +34,11 @@ namespace Taltetro
         // Only the email step is checked.
         if( step == 0 ) {
           if( !validEmailRegex.IsMatch( Keyboard.Text ) ) {
-            OnWrongEmail?.Invoke((Sprite2D)this);
+            OnWrongEmail?.Invoke(this);
             return;
           }
           Mail.Value = Keyboard.Text;
-          OnStepChange?.Invoke((Sprite2D)this);
+          OnStepChange?.Invoke(this);
         }
         else {
           Message.Value = Keyboard.Text;

@@ -468,7 +468,7 @@ namespace Taltetro
 
             for (var i = 0; i < seats.Count; i++)
             {
-                var o = (Dynamic)new Dynamic
+                var o = new Dynamic
                 {
                         { "name", seats[i].ToString("name") },
                 {"id", seats[i].ToLong("id")},
@@ -575,7 +575,7 @@ namespace Taltetro
             switch (action)
             {
                 case ACTION_PICKFROMBOARD:
-                    var game2 = (Dynamic)raw.ToDynamic("game");
+                    var game2 = raw.ToDynamic("game");
                     var played = val.ToInt("played");
 
                     //NOTE: It's important to set these before the mySeat/playerSeat Takes the thing
@@ -661,7 +661,7 @@ namespace Taltetro
                     break;
 
                 case ACTION_FINISH:
-                    var game = (Dynamic)raw.ToDynamic("game");
+                    var game = raw.ToDynamic("game");
 
                     // The seat snapshot from refreshBoard is recorded once per round, if one
                     // exists.
@@ -721,7 +721,7 @@ namespace Taltetro
                     break;
 
                 case ACTION_GOSTERGE:
-                    var game3 = (Dynamic)raw.ToDynamic("game");
+                    var game3 = raw.ToDynamic("game");
                     if (raw == null)
                     {
                         return;
@@ -735,7 +735,7 @@ namespace Taltetro
                     break;
 
                 case ACTION_TWIN:
-                    var game4 = (Dynamic)raw.ToDynamic("game");
+                    var game4 = raw.ToDynamic("game");
                     if (val.ToInt("st") != -1)
                     {
                         // Sets the seat's bit in the twin mask, and keeps bits already set for

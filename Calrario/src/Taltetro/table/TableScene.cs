@@ -106,7 +106,7 @@ namespace Taltetro.Table
 			// Half the horizontal space left over beyond the scaled design width, expressed in
 			// design units. For example, a 1200 px screen with a 1000 design width at scale 1
 			// gives 100.
-			int availableWidth = (int)((float)(Device.screenWidth - (float)Stage2D.I.designSize.x * Stage2D.I.scaleFactor) / Stage2D.I.scaleFactor * 0.5f);
+			int availableWidth = (int)((Device.screenWidth - Stage2D.I.designSize.x * Stage2D.I.scaleFactor) / Stage2D.I.scaleFactor * 0.5f);
 			AvailableWidth.Value = availableWidth;
 			ChatNewMessage.OnChange = (Sprite2D sender, object value, object old) =>
 			{
