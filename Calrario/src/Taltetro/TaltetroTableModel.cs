@@ -362,9 +362,9 @@ namespace Taltetro
             CanMakeGosterge = false;
             // Every move packet uses "t" = 2 as its message type, and "a" carries the actual
             // action.
-            GameNetwork.sendByInstance(1, new Dynamic
+            GameNetwork.sendByInstance(GameNetwork.UPDATE, new Dynamic
             {
-                    {"t", ACTION_PICKFROMPLAYER},
+                    {"t", GameNetwork.TARGET_TABLE},
             {"a", ACTION_PICKFROMPLAYER}
             });
         }
@@ -377,9 +377,9 @@ namespace Taltetro
 
             // Any draw ends the chance to show the indicator this round.
             CanMakeGosterge = false;
-            GameNetwork.sendByInstance(1, new Dynamic
+            GameNetwork.sendByInstance(GameNetwork.UPDATE, new Dynamic
             {
-                    {"t", ACTION_PICKFROMPLAYER},
+                    {"t", GameNetwork.TARGET_TABLE},
             {"a", ACTION_PICKFROMBOARD}
             });
         }
@@ -394,9 +394,9 @@ namespace Taltetro
             IsLastActionThrowAway = true;
             PushThrownStone(mySeat, stone);
             CanMakeGosterge = false;
-            GameNetwork.sendByInstance(1, new Dynamic
+            GameNetwork.sendByInstance(GameNetwork.UPDATE, new Dynamic
             {
-                    {"t", ACTION_PICKFROMPLAYER},
+                    {"t", GameNetwork.TARGET_TABLE},
             {"a", ACTION_PICKFROMPLAYER},
             {"ta", true}
             });
@@ -418,9 +418,9 @@ namespace Taltetro
             MyStones.Remove(stone);
             PushThrownStone(mySeat, stone);
 
-            GameNetwork.sendByInstance(1, new Dynamic
+            GameNetwork.sendByInstance(GameNetwork.UPDATE, new Dynamic
             {
-                    {"t", ACTION_PICKFROMPLAYER},
+                    {"t", GameNetwork.TARGET_TABLE},
             {"a", ACTION_THROWSTONE},
             {"s", stone}
             });
@@ -435,9 +435,9 @@ namespace Taltetro
 
         public void SendGosterge(int stone)
         {
-            GameNetwork.sendByInstance(1, new Dynamic
+            GameNetwork.sendByInstance(GameNetwork.UPDATE, new Dynamic
             {
-                    {"t", ACTION_PICKFROMPLAYER},
+                    {"t", GameNetwork.TARGET_TABLE},
             {"a", ACTION_GOSTERGE},
             {"s", stone}
             });
@@ -448,9 +448,9 @@ namespace Taltetro
         /// </summary>
         public void Finish(int stone, int[] arr)
         {
-            GameNetwork.sendByInstance(1, new Dynamic
+            GameNetwork.sendByInstance(GameNetwork.UPDATE, new Dynamic
             {
-                    {"t", ACTION_PICKFROMPLAYER},
+                    {"t", GameNetwork.TARGET_TABLE},
             {"a", ACTION_FINISH},
             {"s", stone},
             {"fn", true},

@@ -419,7 +419,7 @@ namespace Taltetro.Table
 
 		public void TwinMode()
 		{
-			GameNetwork.sendByInstance(1, new Dynamic { ["t"] = 2, ["a"] = 7 }, false);
+			GameNetwork.sendByInstance(GameNetwork.UPDATE, new Dynamic { ["t"] = GameNetwork.TARGET_TABLE, ["a"] = TaltetroTableModel.ACTION_TWIN }, false);
 			// Sets the model's twin-mode turn counter to 2 right after sending the request.
 			_tableModel.TurnsSinceTwinModeEnabled = 2;
 		}
