@@ -89,7 +89,7 @@ namespace Taltetro.Table
 
             bool sorted = false;
 
-            List<Stone> stones = CollectStonesBySource(5);
+            List<Stone> stones = CollectStonesBySource(Stone.SRC_ISTAKA);
 
             stones.ForEach((Stone it) =>
             {
@@ -139,7 +139,7 @@ namespace Taltetro.Table
             for (Sprite2D child = FirstChild; child != null; child = child.Next)
             {
                 Stone stone = child as Stone;
-                if (stone != null && stone.Source == 5 && stone.Order != -1)
+                if (stone != null && stone.Source == Stone.SRC_ISTAKA && stone.Order != -1)
                 {
                     istakaStones[stone.Order] = stone;
                 }
@@ -210,7 +210,7 @@ namespace Taltetro.Table
                     return;
                 }
 
-                if(stone.Source != 5)
+                if(stone.Source != Stone.SRC_ISTAKA)
                 {
                     if (!_model.isMyTurn)
                     {
@@ -247,13 +247,13 @@ namespace Taltetro.Table
                     DraggingStones.Add(stone);
                     AddBehaviour(new StoneDragBehaviour());
 
-                    if (stone.Source == 4)
+                    if (stone.Source == Stone.SRC_BOARD)
                     {
                         // The drawn tile goes into the right-most free slot, searching from the
                         // end of the bottom row backwards. If the rack has no free slot, Order
                         // keeps its old value.
                         Stone[] orderedHand = CollectOrderedHand();
-                        stone.Source = 5;
+                        stone.Source = Stone.SRC_ISTAKA;
                         for (int j = orderedHand.Length - 1; j >= 0; j--)
                         {
                             if (orderedHand[j] == null)
@@ -290,7 +290,7 @@ namespace Taltetro.Table
                         // sees 15 tiles in both places.
                         _model.PickFromPlayerToIstaka();
                         Stone[] orderedHand = CollectOrderedHand();
-                        stone.Source = 5;
+                        stone.Source = Stone.SRC_ISTAKA;
                         for (int j = orderedHand.Length - 1; j >= 0; j--)
                         {
                             if (orderedHand[j] == null)
@@ -307,7 +307,7 @@ namespace Taltetro.Table
                         ValidateMyStones(15, _logAfterPickFromPlayer); 
                         #endregion
                     }
-                    else if (stone.Source == 5)
+                    else if (stone.Source == Stone.SRC_ISTAKA)
                     {
                         // Tile 52 is only flipped when double-clicked; it is never thrown by a
                         // double click.
@@ -373,7 +373,7 @@ namespace Taltetro.Table
         /// </summary>
         public void SaveDragChanges()
         {
-            List<Stone> stones = CollectStonesBySource(5);
+            List<Stone> stones = CollectStonesBySource(Stone.SRC_ISTAKA);
 
             stones.ForEach((stone) =>
             {
@@ -551,7 +551,7 @@ namespace Taltetro.Table
                     {
                         Audio.StonePick();
                     }
-                    stone.Source = 5;
+                    stone.Source = Stone.SRC_ISTAKA;
                     stone.Order = target;
 
                     #region VALIDATION
@@ -650,14 +650,14 @@ namespace Taltetro.Table
 
                 // A drop on the indicator area within 500 ms of a pile draw is ignored, so a drag
                 // that started on the pile cannot end the game by mistake.
-                if (stone.Source == 5 && _boardPickTimer != 0 && (Platform.RealTime - _boardPickTimer) < 500)
+                if (stone.Source == Stone.SRC_ISTAKA && _boardPickTimer != 0 && (Platform.RealTime - _boardPickTimer) < 500)
                 {
                     return;
                 }
 
                 // Showing the indicator tile is checked first; it is allowed out of turn and with
                 // 14 tiles.
-                if (stone.Source == 5 && stone.No == _model.Gosterge && _model.CanMakeGosterge)
+                if (stone.Source == Stone.SRC_ISTAKA && stone.No == _model.Gosterge && _model.CanMakeGosterge)
                 {
                     _model.SendGosterge(stone.No);
                     return;
@@ -707,7 +707,7 @@ namespace Taltetro.Table
                 for (Sprite2D child = FirstChild; child != null; child = child.Next)
                 {
                     Stone stone2 = child as Stone;
-                    if (stone2 != null && stone2.Source == 5 && !stone2.Dragging)
+                    if (stone2 != null && stone2.Source == Stone.SRC_ISTAKA && !stone2.Dragging)
                     {
                         orderedHand[stone2.Order] = stone2.No;
                     }
@@ -740,7 +740,7 @@ namespace Taltetro.Table
             for (Sprite2D child = FirstChild; child != null; child = child.Next)
             {
                 Stone stone = child as Stone;
-                if (stone != null && stone.Source == 5 && !stone.Dragging)
+                if (stone != null && stone.Source == Stone.SRC_ISTAKA && !stone.Dragging)
                 {
                     if (stone.Order > 12)
                     {
@@ -803,7 +803,7 @@ namespace Taltetro.Table
             while (child != null)
             {
                 Stone stone = child as Stone;
-                if (stone != null && stone.Source == 5 && !stone.Dragging)
+                if (stone != null && stone.Source == Stone.SRC_ISTAKA && !stone.Dragging)
                 {
                     result[stone.Anim] = stone;
                 }
@@ -828,7 +828,7 @@ namespace Taltetro.Table
             while (child != null)
             {
                 Stone stone = child as Stone;
-                if (stone != null && stone.Source == 5 && !stone.Dragging)
+                if (stone != null && stone.Source == Stone.SRC_ISTAKA && !stone.Dragging)
                 {
                     result[stone.Order] = stone;
                 }
@@ -913,7 +913,7 @@ namespace Taltetro.Table
             // half-finished drag layout.
             if (forced)
             {
-                List<Stone> stones = CollectStonesBySource(5);
+                List<Stone> stones = CollectStonesBySource(Stone.SRC_ISTAKA);
                 for (int i = 0; i < stones.Count; i++)
                 {
                     stones[i].Order = stones[i].Anim;
@@ -983,7 +983,7 @@ namespace Taltetro.Table
                             while (child != null)
                             {
                                 Stone stone2 = child as Stone;
-                                if (stone2 != null && stone2.Source == 5 && stone2.No == stoneNo)
+                                if (stone2 != null && stone2.Source == Stone.SRC_ISTAKA && stone2.No == stoneNo)
                                 {
                                     // With duplicates, the copy in the highest slot is the one
                                     // taken out.
@@ -1085,11 +1085,11 @@ namespace Taltetro.Table
         {
             if (_model.amIGuest)
             {
-                RemoveStonesBySource(5);
+                RemoveStonesBySource(Stone.SRC_ISTAKA);
                 return;
             }
 
-            List<Stone> visualIstaka = CollectStonesBySource(5);
+            List<Stone> visualIstaka = CollectStonesBySource(Stone.SRC_ISTAKA);
             // A new indicator redraws every tile, so the rack is rebuilt from nothing.
             if (_lastGosterge != _model.Gosterge)
             {
@@ -1117,7 +1117,7 @@ namespace Taltetro.Table
             {
                 Stone stone = new Stone()
                 {
-                    Source = 5,
+                    Source = Stone.SRC_ISTAKA,
                     No = no,
                     Visible = false
                 };
@@ -1175,7 +1175,7 @@ namespace Taltetro.Table
             while (child != null)
             {
                 Stone stone = child as Stone;
-                if (stone != null && stone.Source == 4)
+                if (stone != null && stone.Source == Stone.SRC_BOARD)
                 {
                     _boardStack[current++] = stone;
                 }
@@ -1189,7 +1189,7 @@ namespace Taltetro.Table
             if (tableModel.LastPlayerPickedBoardStone != -1 && tableModel.LastPlayerPickedBoardStone != tableModel.mySeat && current > 0)
             {
                 Stone stone = _boardStack[current - 1];
-                stone.Source = 6;
+                stone.Source = Stone.SRC_BOARD_INACTIVE;
                 stone.Depth = DEPTH_TOOLTIP;
                 stone.RemoveWhenArrive = true;
 
@@ -1214,7 +1214,7 @@ namespace Taltetro.Table
             {
                 Stone stone = new Stone()
                 {
-                    Source = 4,
+                    Source = Stone.SRC_BOARD,
                     No = 53,
                     X = bottom.x + Velleza.Util.Random.Float(-3, 3),
                     Interactive = false

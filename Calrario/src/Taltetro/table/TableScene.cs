@@ -635,7 +635,7 @@ namespace Taltetro.Table
 				_Source = value;
 				// Board, throw-pile and indicator stones draw at 0.84; rack and UI stones use the
 				// rack scale.
-				Scale = ((_Source == 4 || _Source == 7 || (_Source >= 0 && _Source < 4) || _Source == 6) ? 0.84f : StoneLayer.IstakaStoneScale);
+				Scale = ((_Source == SRC_BOARD || _Source == SRC_BOARD_GOSTERGE || (_Source >= 0 && _Source < 4) || _Source == SRC_BOARD_INACTIVE) ? StoneLayer.BoardStoneScale : StoneLayer.IstakaStoneScale);
 			}
 		}
 
@@ -651,7 +651,7 @@ namespace Taltetro.Table
 			{
 				// Order is ignored for stones that are not on the rack, and setting it also snaps
 				// the animation slot to it.
-				if (Source == 5)
+				if (Source == SRC_ISTAKA)
 				{
 					_Order = value;
 					_Anim = Order;
@@ -667,7 +667,7 @@ namespace Taltetro.Table
 			}
 			set
 			{
-				if (Source == 5 && _Anim != value)
+				if (Source == SRC_ISTAKA && _Anim != value)
 				{
 					_Anim = value;
 				}
@@ -775,7 +775,7 @@ namespace Taltetro.Table
 
 		public void MoveToOrder(bool noAnim = false)
 		{
-			if (Source != 5)
+			if (Source != SRC_ISTAKA)
 			{
 				return;
 			}
@@ -796,7 +796,7 @@ namespace Taltetro.Table
 
 		public void MoveToAnim()
 		{
-			if (Source != 5)
+			if (Source != SRC_ISTAKA)
 			{
 				return;
 			}
@@ -810,7 +810,7 @@ namespace Taltetro.Table
 			base.UpdateBehaviours(time, isParentVisible && base.Visible);
 			// UI stones and force-UI stones are never tweened here; _startPosition is null when no
 			// move is pending.
-			if (Source == 8 || ForceUI || !(_startPosition != null))
+			if (Source == SRC_UI || ForceUI || !(_startPosition != null))
 			{
 				return;
 			}
@@ -837,7 +837,7 @@ namespace Taltetro.Table
 			elapsed = _easing(progress);
 			X = _startPosition.x + elapsed * distanceX;
 			Y = _startPosition.y + elapsed * distanceY;
-			if (!Dragging && Source != 5)
+			if (!Dragging && Source != SRC_ISTAKA)
 			{
 				// Scale pulses up to 0.2 at the midpoint of the flight and returns to 0 at
 				// arrival; rack and dragged stones do not pulse.
