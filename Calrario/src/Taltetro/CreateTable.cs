@@ -33,13 +33,13 @@ namespace Taltetro
     {
       var flag = 0;
       if( TableFlags.Fast ) {
-        flag |= 4;
+        flag |= TableFlags.FlagFast;
       }
       if( TableFlags.Versus ) {
-        flag |= 2;
+        flag |= TableFlags.FlagVersus;
       }
       if( TableFlags.Revenge ) {
-        flag |= 1;
+        flag |= TableFlags.FlagRevenge;
       }
       return flag;
     }

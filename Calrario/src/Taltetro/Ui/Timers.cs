@@ -97,7 +97,7 @@ namespace Taltetro.Ui
             }
             
             var rem = Rem;
-            var status = rem < 0 ? -1 : (rem > 0 ? 0 : 1);
+            var status = rem < 0 ? STATUS_UNKNOWN : (rem > 0 ? STATUS_COUNT : 1);
             if (status != _lastBonusStatus) {
                 BonusStatus.Value = _lastBonusStatus = status;
             }

@@ -69,11 +69,11 @@ namespace Taltetro.Table
 		{
 			get
 			{
-				return Storage.Load("__gamecountkey__", 0);
+				return Storage.Load(GAMECOUNTKEY, 0);
 			}
 			set
 			{
-				Storage.Save("__gamecountkey__", value);
+				Storage.Save(GAMECOUNTKEY, value);
 			}
 		}
 
@@ -81,11 +81,11 @@ namespace Taltetro.Table
 		{
 			get
 			{
-				return Storage.Load("__lastplaytypekey__", 0);
+				return Storage.Load(LASTPLAYTYPEKEY, 0);
 			}
 			set
 			{
-				Storage.Save("__lastplaytypekey__", value);
+				Storage.Save(LASTPLAYTYPEKEY, value);
 			}
 		}
 
@@ -152,16 +152,16 @@ namespace Taltetro.Table
 			_tableStateManager.Add(((!_tableModel.IsFull || !_tableModel.amIGuest) && !_tableModel.amIGuest) ? "Table:Available" : "Table:NotAvailable");
 			// States below 3 are pre-game and 2 is starting; guests still count as not playing in
 			// state 3. State 4 is finished.
-			if (_tableModel.State < 3 || (_tableModel.State < 4 && _tableModel.amIGuest))
+			if (_tableModel.State < TaltetroTableModel.STATE_PLAYING || (_tableModel.State < TaltetroTableModel.STATE_FINISH && _tableModel.amIGuest))
 			{
 				SuccessType = 0;
 				_tableStateManager.Add("Table:NotPlaying");
-				if (_tableModel.State == 2)
+				if (_tableModel.State == TaltetroTableModel.STATE_WAITING_TIMER_START)
 				{
 					_tableStateManager.Add("Table:Starting");
 				}
 			}
-			else if (_tableModel.State == 4)
+			else if (_tableModel.State == TaltetroTableModel.STATE_FINISH)
 			{
 				GameCount = 1;
 				LastPlayType = PlayType;
@@ -200,7 +200,7 @@ namespace Taltetro.Table
 				{
 					StoneLayer?.Refresh();
 				}
-				if (_tableModel.State == 0)
+				if (_tableModel.State == TaltetroTableModel.STATE_WAITING_PLAYERS)
 				{
 					StoneLayer?.Reset();
 				}
@@ -306,7 +306,7 @@ namespace Taltetro.Table
 			string nick = ((seatData != null && seatData["name"] != null) ? seatData["name"].ToString() : null);
 			// Values 202 and 203 select the log entry for the local player and for another player
 			// respectively.
-			GameLog gameLog = (GameLog)((playerId == GlobalModel.myId) ? 202 : 203);
+			GameLog gameLog = (playerId == GlobalModel.myId) ? Taltetro.Table.GameLog.PuffSelf : Taltetro.Table.GameLog.PuffThem;
 			if (playerId == GlobalModel.myId)
 			{
 				Analytics.Singleton.TrackPuff();
@@ -500,7 +500,7 @@ namespace Taltetro.Table
 			if (_tableModel.isSeatEmpty(No))
 			{
 				Gift.Value = null;
-				_seatStateManager.Add(((No == 1 || No == 3) && _tableModel.IsVersus) || _tableModel.isPlaying() || (_tableModel.State == 4 && _tableModel.RevengeRound) ? "Seat:Hidden" : "Seat:Empty");
+				_seatStateManager.Add(((No == 1 || No == 3) && _tableModel.IsVersus) || _tableModel.isPlaying() || (_tableModel.State == TaltetroTableModel.STATE_FINISH && _tableModel.RevengeRound) ? "Seat:Hidden" : "Seat:Empty");
 			}
 			else
 			{
