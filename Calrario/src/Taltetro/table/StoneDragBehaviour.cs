@@ -136,7 +136,7 @@ namespace Taltetro.Table
                         s.Y = current.Y;
                         // Lays the group out side by side on the held tile's row, one tile width
                         // of 108 plus the gap apart.
-                        s.X = _layer.DraggingStones[firstIndex].X + (i - firstIndex) * (108 + StoneLayer.StonesGap);
+                        s.X = _layer.DraggingStones[firstIndex].X + (i - firstIndex) * (Stone.WIDTH + StoneLayer.StonesGap);
                         _anim.Play(s);
                     }
                 }

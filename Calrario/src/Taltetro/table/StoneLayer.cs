@@ -476,7 +476,7 @@ namespace Taltetro.Table
 
             if (y >= ISTAKA_ROWS[0].y)
             {
-                int column = (int)System.Math.Floor((x - ISTAKA_ROWS[0].x) / (108 + StonesGap)) - offset;
+                int column = (int)System.Math.Floor((x - ISTAKA_ROWS[0].x) / (Stone.WIDTH + StonesGap)) - offset;
                 // Any point under the top row is clamped to a rack column, so drops past either
                 // end land in the outer slot.
                 if (column < 0)
@@ -519,7 +519,7 @@ namespace Taltetro.Table
                 {
                     continue;
                 }
-                int column = (int)System.Math.Floor((centerX - ISTAKA_ROWS[0].x) / (108 + StonesGap));
+                int column = (int)System.Math.Floor((centerX - ISTAKA_ROWS[0].x) / (Stone.WIDTH + StonesGap));
                 if (column < 0 && column < extreme)
                 {
                     extreme = column;
