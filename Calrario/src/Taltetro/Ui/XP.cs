@@ -37,8 +37,8 @@ namespace Taltetro.Ui
                 // shown level.
                 new Animation()
                     .Width()
-                                    .Key1(delay, (i == 0 ? oldPercent.ToFloat() : (float)LevelBar.Min))
-                                    .Key1(delay + 700, (float)LevelBar.Max)
+                                    .Key1(delay, (i == 0 ? oldPercent.ToFloat() : LevelBar.Min))
+                                    .Key1(delay + 700, LevelBar.Max)
                     .End()
                     .Play(LevelBar.THUMB, () => {
                         LevelBar.Level.Value = LevelBar.Level.Value.ToInt() + 1;

@@ -781,7 +781,7 @@ namespace Taltetro.Table
 			}
 			// Order is the rack slot; for example, with 15 stones per row, slot 17 goes to row 1,
 			// column 2.
-			float x = StoneLayer.ISTAKA_ROWS[0].x + (float)(Order % StoneLayer.StonesPerRow * (WIDTH + StoneLayer.StonesGap));
+			float x = StoneLayer.ISTAKA_ROWS[0].x + (Order % StoneLayer.StonesPerRow * (WIDTH + StoneLayer.StonesGap));
 			float y = StoneLayer.ISTAKA_ROWS[Order / StoneLayer.StonesPerRow].y;
 			if (noAnim)
 			{
@@ -800,7 +800,7 @@ namespace Taltetro.Table
 			{
 				return;
 			}
-			float x = StoneLayer.ISTAKA_ROWS[0].x + (float)(Anim % StoneLayer.StonesPerRow * (WIDTH + StoneLayer.StonesGap));
+			float x = StoneLayer.ISTAKA_ROWS[0].x + (Anim % StoneLayer.StonesPerRow * (WIDTH + StoneLayer.StonesGap));
 			float y = StoneLayer.ISTAKA_ROWS[Anim / StoneLayer.StonesPerRow].y;
 			MoveTo(x, y);
 		}
