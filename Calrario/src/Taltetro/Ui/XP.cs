@@ -46,7 +46,7 @@ namespace Taltetro.Ui
                 delay += 700;
             }
 
-            var x = animcount == 0 ? XP.DEPTH_TOOLTIP : 600;
+            var x = animcount == 0 ? 1000 : 600;
             // This final move goes to the new width. When it ends the summary is cleared, so the
             // next Setup starts fresh.
             new Animation()
