@@ -47,17 +47,17 @@ namespace Taltetro {
     /// </summary>
     public int getFlags()
     {
-      var flag = 0;
+      var flags = 0;
       if( TableFlags.Fast ) {
-        flag |= TableFlags.FlagFast;
+        flags |= TableFlags.FlagFast;
       }
       if( TableFlags.Versus ) {
-        flag |= TableFlags.FlagVersus;
+        flags |= TableFlags.FlagVersus;
       }
       if( TableFlags.Revenge ) {
-        flag |= TableFlags.FlagRevenge;
+        flags |= TableFlags.FlagRevenge;
       }
-      return flag;
+      return flags;
     }
 
     public void Accept()

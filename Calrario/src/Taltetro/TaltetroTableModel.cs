@@ -446,7 +446,7 @@ namespace Taltetro
         /// <summary>
         /// "tbl" carries the winning rack layout, and "s" the finishing stone.
         /// </summary>
-        public void Finish(int stone, int[] arr)
+        public void Finish(int stone, int[] istaka)
         {
             GameNetwork.sendByInstance(GameNetwork.UPDATE, new Dynamic
             {
@@ -454,7 +454,7 @@ namespace Taltetro
             {"a", ACTION_FINISH},
             {"s", stone},
             {"fn", true},
-            {"tbl", arr}
+            {"tbl", istaka}
             });
         }
 

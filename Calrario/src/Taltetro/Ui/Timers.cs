@@ -32,10 +32,10 @@ namespace Taltetro.Ui
                     .End()
                     .Play(label);
 
-                Label label2 = (label == label1 ? label0 : label1);
+                Label oldLabel = (label == label1 ? label0 : label1);
 
-                label2.AnimY = 0;
-                label2.Visible = false;
+                oldLabel.AnimY = 0;
+                oldLabel.Visible = false;
 
                 new Animation()
                     .AnimPosition()
@@ -43,7 +43,7 @@ namespace Taltetro.Ui
                         .Key2(250, 0, 50)
                     .End()
                     .Hide()
-                    .Play(label2);
+                    .Play(oldLabel);
             }
         }
     }
@@ -82,10 +82,10 @@ namespace Taltetro.Ui
             BonusStatus.Value = _lastBonusStatus = STATUS_UNKNOWN;
         }
         
-       public void UpdateRemaining(float val) {
+       public void UpdateRemaining(float seconds) {
             // Takes seconds and stores milliseconds, the unit that the update loop and time
             // compare with.
-            Rem = val * 1000f;
+            Rem = seconds * 1000f;
        }
 
         public override void UpdateBehaviours(float time, bool isParentVisible)

@@ -46,13 +46,13 @@ namespace Taltetro.Ui
                 delay += 700;
             }
 
-            var x = animcount == 0 ? 1000 : 600;
+            var duration = animcount == 0 ? 1000 : 600;
             // This final move goes to the new width. When it ends the summary is cleared, so the
             // next Setup starts fresh.
             new Animation()
                 .Width()
                     .Key1(delay, (animcount > 0 ? LevelBar.Min.ToFloat() : oldPercent))
-                    .Key1(delay + x, newPercent)
+                    .Key1(delay + duration, newPercent)
                 .End()
                 .Play(LevelBar.THUMB, () => {
                     Animation = animcount > 0 ? "LevelUpShow" : "XpUpClose";

@@ -14,7 +14,7 @@ namespace Taltetro.table
         /// This is a set of 3 or 4 stones with the same number, no repeated stone, and jokers
         /// filling in for anything.
         /// </summary>
-        private static bool Check2(int[] myStones, int i, int j) {
+        private static bool CheckSet(int[] myStones, int i, int j) {
             var pivot = 0;
 
             if (j - i < 2 || j - i > 3)
@@ -46,7 +46,7 @@ namespace Taltetro.table
         /// This is a run of at least 3 stones of one color in consecutive numbers, up or down, with
         /// jokers filling gaps.
         /// </summary>
-        private static bool Check1(int[] myStones, int i, int j, int okey) {
+        private static bool CheckRun(int[] myStones, int i, int j, int okey) {
             var pivot = 0;
             var step = 0;
 
@@ -92,8 +92,8 @@ namespace Taltetro.table
             return true;
         }
 
-        private static bool Checkx(int[] board, int i, int j, int okey) {
-            return Check1(board, i, j, okey) || Check2(board, i, j);
+        private static bool CheckGroup(int[] board, int i, int j, int okey) {
+            return CheckRun(board, i, j, okey) || CheckSet(board, i, j);
         }
 
         /// <summary>
@@ -114,7 +114,7 @@ namespace Taltetro.table
                 if (j - k <= 2) {
                     k = j;
                 }
-                if (Checkx(board, i, k, okey)) {
+                if (CheckGroup(board, i, k, okey)) {
                     if (k == j)
                         return true;
 

@@ -706,10 +706,10 @@ namespace Taltetro.Table
 
                 for (Sprite2D child = FirstChild; child != null; child = child.Next)
                 {
-                    Stone stone2 = child as Stone;
-                    if (stone2 != null && stone2.Source == Stone.SRC_ISTAKA && !stone2.Dragging)
+                    Stone rackStone = child as Stone;
+                    if (rackStone != null && rackStone.Source == Stone.SRC_ISTAKA && !rackStone.Dragging)
                     {
-                        orderedHand[stone2.Order] = stone2.No;
+                        orderedHand[rackStone.Order] = rackStone.No;
                     }
                 }
 
@@ -982,14 +982,14 @@ namespace Taltetro.Table
                             Sprite2D child = FirstChild;
                             while (child != null)
                             {
-                                Stone stone2 = child as Stone;
-                                if (stone2 != null && stone2.Source == Stone.SRC_ISTAKA && stone2.No == stoneNo)
+                                Stone rackStone = child as Stone;
+                                if (rackStone != null && rackStone.Source == Stone.SRC_ISTAKA && rackStone.No == stoneNo)
                                 {
                                     // With duplicates, the copy in the highest slot is the one
                                     // taken out.
-                                    if (istakadakiAtilan == null || stone2.Order > istakadakiAtilan.Order)
+                                    if (istakadakiAtilan == null || rackStone.Order > istakadakiAtilan.Order)
                                     {
-                                        istakadakiAtilan = stone2;
+                                        istakadakiAtilan = rackStone;
                                     }
                                 }
                                 child = child.Next;
