@@ -37,8 +37,7 @@ namespace Taltetro
             // Sets up the table controller and model used by the Calrario layer, and must run before
             // any scene needs them.
             CalrarioController.Setup (new TaltetroController (), new TaltetroTableModel (), null);
-            var noti = new TaltetroNotification();
-            Notification.Setup (noti);
+            Notification.Setup (new TaltetroNotification());
 
             Analytics.Setup(new OkeyAnalytics());
 

@@ -30,8 +30,7 @@ namespace Taltetro
                 NotificationParams.Add("Nick", props.ToString("Gift"));
                 NotificationParams.Add("Params", props);
             }
-            var param = NotificationParams;
-            OpenNotification(param);
+            OpenNotification(NotificationParams);
         }
 
         public override void ShowCustom(int logCode)
@@ -39,8 +38,7 @@ namespace Taltetro
             NotificationParams = new Dynamic {
                 ["Type"] = logCode
             };
-            var param = NotificationParams;
-            OpenNotification(param);
+            OpenNotification(NotificationParams);
         }
 
         public override void ShowError(Dynamic props)
@@ -51,8 +49,7 @@ namespace Taltetro
                 return;
 
             base.ShowError(props);
-            var param = NotificationParams;
-            OpenNotification(param);
+            OpenNotification(NotificationParams);
         }
 
         public override void ShowFriend(Dynamic props, object obj) {
@@ -85,8 +82,7 @@ namespace Taltetro
             NotificationParams["Bonus"] = obj.ToInt("bonus");
             NotificationParams["FacebookId"] = obj.ToLong("faceId");
 
-            var param = NotificationParams;
-            OpenNotification(param);
+            OpenNotification(NotificationParams);
         }
         
         public override void ShowInformation(Dynamic props) {

@@ -81,8 +81,7 @@ namespace Taltetro.Table
         {
 
             #region TALTETRO_EVENT
-            OkeyAnalytics @okey =(OkeyAnalytics) Analytics.Singleton;
-            @okey.TrackSort(type);
+            ((OkeyAnalytics)Analytics.Singleton).TrackSort(type);
             #endregion
 
             List<int> arr = new List<int>();
