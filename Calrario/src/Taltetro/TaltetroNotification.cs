@@ -52,35 +52,35 @@ namespace Taltetro
             OpenNotification(NotificationParams);
         }
 
-        public override void ShowFriend(Dynamic props, object obj) {
+        public override void ShowFriend(Dynamic props, object friend) {
             // Friend notices and game invites appear only while the lobby scene is current.
             if (!(Scene2D.currentScene is LobbyScene))
                 return;
 
-            base.ShowFriend(props, obj);
+            base.ShowFriend(props, friend);
             var param = NotificationParams;
 
             if (NotificationParams != null) {
-                NotificationParams["FacebookId"] = (obj as FriendModel).FacebookId;
+                NotificationParams["FacebookId"] = (friend as FriendModel).FacebookId;
             }
 
             OpenNotification(param);
         }
 
-        public override void ShowInvite(object obj) {
+        public override void ShowInvite(object invite) {
 
             if (!(Scene2D.currentScene is LobbyScene) || !UserPreferences.GameInvite)
                 return;
 
-            base.ShowInvite(obj);
+            base.ShowInvite(invite);
 
             // The lobby key is the part of "loc" before the first '/'. Turkish uses "name"; other
             // locales use "name_" plus the locale code from params.
-            var lobbyinfo = GlobalModel.getLobbyInfo(obj.ToString("loc").Split('/')[0]);
+            var lobbyinfo = GlobalModel.getLobbyInfo(invite.ToString("loc").Split('/')[0]);
             NotificationParams["LobbyName"] = Locale.Current != "tr" ? lobbyinfo.ToDynamic("params").ToString("name_" + Locale.Current) : (lobbyinfo != null ? lobbyinfo.ToString("name") : null);
-            NotificationParams["Flags"] = obj.ToInt("fl");
-            NotificationParams["Bonus"] = obj.ToInt("bonus");
-            NotificationParams["FacebookId"] = obj.ToLong("faceId");
+            NotificationParams["Flags"] = invite.ToInt("fl");
+            NotificationParams["Bonus"] = invite.ToInt("bonus");
+            NotificationParams["FacebookId"] = invite.ToLong("faceId");
 
             OpenNotification(NotificationParams);
         }
