@@ -31,17 +31,17 @@ namespace Taltetro
 
     public int GetFlags()
     {
-      var flag = 0;
+      var flags = 0;
       if( TableFlags.Fast ) {
-        flag |= 4;
+        flags |= TableFlags.FlagFast;
       }
       if( TableFlags.Versus ) {
-        flag |= 2;
+        flags |= TableFlags.FlagVersus;
       }
       if( TableFlags.Revenge ) {
-        flag |= 1;
+        flags |= TableFlags.FlagRevenge;
       }
-      return flag;
+      return flags;
     }
 
     public void Accept()

@@ -362,9 +362,9 @@ namespace Taltetro
             CanMakeGosterge = false;
             // Every move packet uses "t" = 2 as its message type, and "a" carries the actual
             // action.
-            GameNetwork.sendByInstance(1, new Dynamic
+            GameNetwork.sendByInstance(GameNetwork.UPDATE, new Dynamic
             {
-                    {"t", ACTION_PICKFROMPLAYER},
+                    {"t", GameNetwork.TARGET_TABLE},
             {"a", ACTION_PICKFROMPLAYER}
             });
         }
@@ -377,9 +377,9 @@ namespace Taltetro
 
             // Any draw ends the chance to show the indicator this round.
             CanMakeGosterge = false;
-            GameNetwork.sendByInstance(1, new Dynamic
+            GameNetwork.sendByInstance(GameNetwork.UPDATE, new Dynamic
             {
-                    {"t", ACTION_PICKFROMPLAYER},
+                    {"t", GameNetwork.TARGET_TABLE},
             {"a", ACTION_PICKFROMBOARD}
             });
         }
@@ -394,9 +394,9 @@ namespace Taltetro
             IsLastActionThrowAway = true;
             PushThrownStone(mySeat, stone);
             CanMakeGosterge = false;
-            GameNetwork.sendByInstance(1, new Dynamic
+            GameNetwork.sendByInstance(GameNetwork.UPDATE, new Dynamic
             {
-                    {"t", ACTION_PICKFROMPLAYER},
+                    {"t", GameNetwork.TARGET_TABLE},
             {"a", ACTION_PICKFROMPLAYER},
             {"ta", true}
             });
@@ -418,9 +418,9 @@ namespace Taltetro
             MyStones.Remove(stone);
             PushThrownStone(mySeat, stone);
 
-            GameNetwork.sendByInstance(1, new Dynamic
+            GameNetwork.sendByInstance(GameNetwork.UPDATE, new Dynamic
             {
-                    {"t", ACTION_PICKFROMPLAYER},
+                    {"t", GameNetwork.TARGET_TABLE},
             {"a", ACTION_THROWSTONE},
             {"s", stone}
             });
@@ -435,9 +435,9 @@ namespace Taltetro
 
         public void SendGosterge(int stone)
         {
-            GameNetwork.sendByInstance(1, new Dynamic
+            GameNetwork.sendByInstance(GameNetwork.UPDATE, new Dynamic
             {
-                    {"t", ACTION_PICKFROMPLAYER},
+                    {"t", GameNetwork.TARGET_TABLE},
             {"a", ACTION_GOSTERGE},
             {"s", stone}
             });
@@ -446,15 +446,15 @@ namespace Taltetro
         /// <summary>
         /// "tbl" carries the winning rack layout, and "s" the finishing stone.
         /// </summary>
-        public void Finish(int stone, int[] arr)
+        public void Finish(int stone, int[] istaka)
         {
-            GameNetwork.sendByInstance(1, new Dynamic
+            GameNetwork.sendByInstance(GameNetwork.UPDATE, new Dynamic
             {
-                    {"t", ACTION_PICKFROMPLAYER},
+                    {"t", GameNetwork.TARGET_TABLE},
             {"a", ACTION_FINISH},
             {"s", stone},
             {"fn", true},
-            {"tbl", arr}
+            {"tbl", istaka}
             });
         }
 
@@ -468,7 +468,7 @@ namespace Taltetro
 
             for (var i = 0; i < seats.Count; i++)
             {
-                var o = (Dynamic)new Dynamic
+                var o = new Dynamic
                 {
                         { "name", seats[i].ToString("name") },
                 {"id", seats[i].ToLong("id")},
@@ -575,7 +575,7 @@ namespace Taltetro
             switch (action)
             {
                 case ACTION_PICKFROMBOARD:
-                    var game2 = (Dynamic)raw.ToDynamic("game");
+                    var game2 = raw.ToDynamic("game");
                     var played = val.ToInt("played");
 
                     //NOTE: It's important to set these before the mySeat/playerSeat Takes the thing
@@ -661,7 +661,7 @@ namespace Taltetro
                     break;
 
                 case ACTION_FINISH:
-                    var game = (Dynamic)raw.ToDynamic("game");
+                    var game = raw.ToDynamic("game");
 
                     // The seat snapshot from refreshBoard is recorded once per round, if one
                     // exists.
@@ -721,7 +721,7 @@ namespace Taltetro
                     break;
 
                 case ACTION_GOSTERGE:
-                    var game3 = (Dynamic)raw.ToDynamic("game");
+                    var game3 = raw.ToDynamic("game");
                     if (raw == null)
                     {
                         return;
@@ -735,7 +735,7 @@ namespace Taltetro
                     break;
 
                 case ACTION_TWIN:
-                    var game4 = (Dynamic)raw.ToDynamic("game");
+                    var game4 = raw.ToDynamic("game");
                     if (val.ToInt("st") != -1)
                     {
                         // Sets the seat's bit in the twin mask, and keeps bits already set for

@@ -69,11 +69,11 @@ namespace Taltetro.Table
 		{
 			get
 			{
-				return Storage.Load("__gamecountkey__", 0);
+				return Storage.Load(GAMECOUNTKEY, 0);
 			}
 			set
 			{
-				Storage.Save("__gamecountkey__", value);
+				Storage.Save(GAMECOUNTKEY, value);
 			}
 		}
 
@@ -81,11 +81,11 @@ namespace Taltetro.Table
 		{
 			get
 			{
-				return Storage.Load("__lastplaytypekey__", 0);
+				return Storage.Load(LASTPLAYTYPEKEY, 0);
 			}
 			set
 			{
-				Storage.Save("__lastplaytypekey__", value);
+				Storage.Save(LASTPLAYTYPEKEY, value);
 			}
 		}
 
@@ -106,7 +106,7 @@ namespace Taltetro.Table
 			// Half the horizontal space left over beyond the scaled design width, expressed in
 			// design units. For example, a 1200 px screen with a 1000 design width at scale 1
 			// gives 100.
-			int availableWidth = (int)((float)(Device.screenWidth - (float)Stage2D.I.designSize.x * Stage2D.I.scaleFactor) / Stage2D.I.scaleFactor * 0.5f);
+			int availableWidth = (int)((Device.screenWidth - Stage2D.I.designSize.x * Stage2D.I.scaleFactor) / Stage2D.I.scaleFactor * 0.5f);
 			AvailableWidth.Value = availableWidth;
 			ChatNewMessage.OnChange = (Sprite2D sender, object value, object old) =>
 			{
@@ -152,16 +152,16 @@ namespace Taltetro.Table
 			_tableStateManager.Add(((!_tableModel.IsFull || !_tableModel.amIGuest) && !_tableModel.amIGuest) ? "Table:Available" : "Table:NotAvailable");
 			// States below 3 are pre-game and 2 is starting; guests still count as not playing in
 			// state 3. State 4 is finished.
-			if (_tableModel.State < 3 || (_tableModel.State < 4 && _tableModel.amIGuest))
+			if (_tableModel.State < TaltetroTableModel.STATE_PLAYING || (_tableModel.State < TaltetroTableModel.STATE_FINISH && _tableModel.amIGuest))
 			{
 				SuccessType = 0;
 				_tableStateManager.Add("Table:NotPlaying");
-				if (_tableModel.State == 2)
+				if (_tableModel.State == TaltetroTableModel.STATE_WAITING_TIMER_START)
 				{
 					_tableStateManager.Add("Table:Starting");
 				}
 			}
-			else if (_tableModel.State == 4)
+			else if (_tableModel.State == TaltetroTableModel.STATE_FINISH)
 			{
 				GameCount = 1;
 				LastPlayType = PlayType;
@@ -200,7 +200,7 @@ namespace Taltetro.Table
 				{
 					StoneLayer?.Refresh();
 				}
-				if (_tableModel.State == 0)
+				if (_tableModel.State == TaltetroTableModel.STATE_WAITING_PLAYERS)
 				{
 					StoneLayer?.Reset();
 				}
@@ -306,7 +306,7 @@ namespace Taltetro.Table
 			string nick = ((seatData != null && seatData["name"] != null) ? seatData["name"].ToString() : null);
 			// Values 202 and 203 select the log entry for the local player and for another player
 			// respectively.
-			GameLog gameLog = (GameLog)((playerId == GlobalModel.myId) ? 202 : 203);
+			GameLog gameLog = (playerId == GlobalModel.myId) ? Taltetro.Table.GameLog.PuffSelf : Taltetro.Table.GameLog.PuffThem;
 			if (playerId == GlobalModel.myId)
 			{
 				Analytics.Singleton.TrackPuff();
@@ -419,7 +419,7 @@ namespace Taltetro.Table
 
 		public void TwinMode()
 		{
-			GameNetwork.sendByInstance(1, new Dynamic { ["t"] = 2, ["a"] = 7 }, false);
+			GameNetwork.sendByInstance(GameNetwork.UPDATE, new Dynamic { ["t"] = GameNetwork.TARGET_TABLE, ["a"] = TaltetroTableModel.ACTION_TWIN }, false);
 			// Sets the model's twin-mode turn counter to 2 right after sending the request.
 			_tableModel.TurnsSinceTwinModeEnabled = 2;
 		}
@@ -500,7 +500,7 @@ namespace Taltetro.Table
 			if (_tableModel.isSeatEmpty(No))
 			{
 				Gift.Value = null;
-				_seatStateManager.Add(((No == 1 || No == 3) && _tableModel.IsVersus) || _tableModel.isPlaying() || (_tableModel.State == 4 && _tableModel.RevengeRound) ? "Seat:Hidden" : "Seat:Empty");
+				_seatStateManager.Add(((No == 1 || No == 3) && _tableModel.IsVersus) || _tableModel.isPlaying() || (_tableModel.State == TaltetroTableModel.STATE_FINISH && _tableModel.RevengeRound) ? "Seat:Hidden" : "Seat:Empty");
 			}
 			else
 			{
@@ -635,7 +635,7 @@ namespace Taltetro.Table
 				_Source = value;
 				// Board, throw-pile and indicator stones draw at 0.84; rack and UI stones use the
 				// rack scale.
-				Scale = ((_Source == 4 || _Source == 7 || (_Source >= 0 && _Source < 4) || _Source == 6) ? 0.84f : StoneLayer.IstakaStoneScale);
+				Scale = ((_Source == SRC_BOARD || _Source == SRC_BOARD_GOSTERGE || (_Source >= 0 && _Source < 4) || _Source == SRC_BOARD_INACTIVE) ? StoneLayer.BoardStoneScale : StoneLayer.IstakaStoneScale);
 			}
 		}
 
@@ -651,7 +651,7 @@ namespace Taltetro.Table
 			{
 				// Order is ignored for stones that are not on the rack, and setting it also snaps
 				// the animation slot to it.
-				if (Source == 5)
+				if (Source == SRC_ISTAKA)
 				{
 					_Order = value;
 					_Anim = Order;
@@ -667,7 +667,7 @@ namespace Taltetro.Table
 			}
 			set
 			{
-				if (Source == 5 && _Anim != value)
+				if (Source == SRC_ISTAKA && _Anim != value)
 				{
 					_Anim = value;
 				}
@@ -727,12 +727,12 @@ namespace Taltetro.Table
 
 		public override float GetNaturalWidth()
 		{
-			return 108f;
+			return WIDTH;
 		}
 
 		public override float GetNaturalHeight()
 		{
-			return 148f;
+			return HEIGHT;
 		}
 
 		public void TurnStone()
@@ -775,13 +775,13 @@ namespace Taltetro.Table
 
 		public void MoveToOrder(bool noAnim = false)
 		{
-			if (Source != 5)
+			if (Source != SRC_ISTAKA)
 			{
 				return;
 			}
 			// Order is the rack slot; for example, with 15 stones per row, slot 17 goes to row 1,
 			// column 2.
-			float x = StoneLayer.ISTAKA_ROWS[0].x + (float)(Order % StoneLayer.StonesPerRow * (108 + StoneLayer.StonesGap));
+			float x = StoneLayer.ISTAKA_ROWS[0].x + (Order % StoneLayer.StonesPerRow * (WIDTH + StoneLayer.StonesGap));
 			float y = StoneLayer.ISTAKA_ROWS[Order / StoneLayer.StonesPerRow].y;
 			if (noAnim)
 			{
@@ -796,11 +796,11 @@ namespace Taltetro.Table
 
 		public void MoveToAnim()
 		{
-			if (Source != 5)
+			if (Source != SRC_ISTAKA)
 			{
 				return;
 			}
-			float x = StoneLayer.ISTAKA_ROWS[0].x + (float)(Anim % StoneLayer.StonesPerRow * (108 + StoneLayer.StonesGap));
+			float x = StoneLayer.ISTAKA_ROWS[0].x + (Anim % StoneLayer.StonesPerRow * (WIDTH + StoneLayer.StonesGap));
 			float y = StoneLayer.ISTAKA_ROWS[Anim / StoneLayer.StonesPerRow].y;
 			MoveTo(x, y);
 		}
@@ -810,7 +810,7 @@ namespace Taltetro.Table
 			base.UpdateBehaviours(time, isParentVisible && base.Visible);
 			// UI stones and force-UI stones are never tweened here; _startPosition is null when no
 			// move is pending.
-			if (Source == 8 || ForceUI || !(_startPosition != null))
+			if (Source == SRC_UI || ForceUI || !(_startPosition != null))
 			{
 				return;
 			}
@@ -837,7 +837,7 @@ namespace Taltetro.Table
 			elapsed = _easing(progress);
 			X = _startPosition.x + elapsed * distanceX;
 			Y = _startPosition.y + elapsed * distanceY;
-			if (!Dragging && Source != 5)
+			if (!Dragging && Source != SRC_ISTAKA)
 			{
 				// Scale pulses up to 0.2 at the midpoint of the flight and returns to 0 at
 				// arrival; rack and dragged stones do not pulse.
