@@ -50,7 +50,7 @@ namespace Calrario {
         /// </summary>
         public virtual void refreshTableList(){ Velleza.Binding.DispatchByTag("LobbyListModule:CurrentLobby", new Dynamic { ["Id"] = GlobalModel.LobbyIndex, ["Name"] = GlobalModel.lobbyName }); }
         public virtual void addNewTableToTableList(Dynamic table){}
-        public virtual void removeTableFromTableList(int it){}
+        public virtual void removeTableFromTableList(int id){}
         public virtual void updateTableInTableList(Dynamic table){}
         #endregion
 

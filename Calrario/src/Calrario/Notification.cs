@@ -65,15 +65,15 @@ namespace Calrario
             }
         }
 
-        public virtual void ShowInvite(object obj)
+        public virtual void ShowInvite(object invite)
         {
             NotificationParams = new Dynamic
             {
-                ["Nick"] = TypeExtensions.ToString(obj, "name"),
-                ["AvatarId"] = TypeExtensions.ToLong(obj, "avatar"),
-                ["Bet"] = TypeExtensions.ToLong(obj, "bet"),
+                ["Nick"] = TypeExtensions.ToString(invite, "name"),
+                ["AvatarId"] = TypeExtensions.ToLong(invite, "avatar"),
+                ["Bet"] = TypeExtensions.ToLong(invite, "bet"),
                 ["Type"] = -100,
-                ["Loc"] = TypeExtensions.ToString(obj, "loc"),
+                ["Loc"] = TypeExtensions.ToString(invite, "loc"),
             };
         }
 
@@ -81,9 +81,9 @@ namespace Calrario
         /// Type codes: -1 and -2 by relation 0 and 1, -2 or -3 for online or offline, -4 for a
         /// joinable room, -5 for unread messages; only the -4 case stores the type as a string.
         /// </summary>
-        public virtual void ShowFriend(Dynamic props, object obj)
+        public virtual void ShowFriend(Dynamic props, object friend)
         {
-            FriendModel model = obj as FriendModel;
+            FriendModel model = friend as FriendModel;
             if (model == null)
             {
                 NotificationParams = null;

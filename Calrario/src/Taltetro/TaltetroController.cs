@@ -185,7 +185,7 @@ namespace Taltetro
             refreshPollingTableList( GlobalModel.tableList );
         }
 
-        public override void removeTableFromTableList ( int it )
+        public override void removeTableFromTableList ( int id )
         {
             refreshPollingTableList( GlobalModel.tableList );
         }
