@@ -14,8 +14,8 @@ namespace Calrario
     public class PromotionManager
     {
         public static Action OnReady;
-        private const string _deepLinkHost = "pagePost";
-        private const string _deepLinkUrl = "gamestudio.example";
+        private const string _deepLinkQuery = "pagePost";
+        private const string _deepLinkHost = "gamestudio.example";
         private static List<string> _notifyData = new List<string>();
         private static List<string> _pagePostData = new List<string>();
 
@@ -52,7 +52,7 @@ namespace Calrario
         internal static void HandleDeepLink(Intent intent)
         {
             // The duplicate check compares the query with "pagePost=" stripped, as it is stored.
-            if (intent.Data.Host.EndsWith(_deepLinkUrl, StringComparison.OrdinalIgnoreCase) // Bu deepLinks'in doğru açılması içindir.
+            if (intent.Data.Host.EndsWith(_deepLinkHost, StringComparison.OrdinalIgnoreCase) // Bu deepLinks'in doğru açılması içindir.
                 && !_pagePostData.Contains(intent.Data.Query.Replace("pagePost=", "")
             ))
             {
